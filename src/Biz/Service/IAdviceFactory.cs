@@ -1,0 +1,19 @@
+using AopAlliance.Aop;
+using VALRELIO.Runtime.Metadata.Common;
+using VALRELIO.Runtime.Metadata.Model.Persistent.Common;
+using Spring.Aop;
+
+namespace VALRELIO.Runtime.Biz.Service
+{
+    /// <summary>
+    /// 切入点创建工厂
+    /// </summary>
+    public interface IAdviceFactory
+    {
+        /// <summary>
+        /// 创建AOP拦截
+        /// </summary>
+        /// <param name="target">目标类型</param>
+        IAdvice CreateAdvice(object target);
+    }
+}

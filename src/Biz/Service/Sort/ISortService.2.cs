@@ -1,0 +1,19 @@
+using VALRELIO.Runtime.DataObject.Entity;
+using VALRELIO.Runtime.Metadata.Common;
+
+namespace VALRELIO.Runtime.Biz.Service.Sort
+{
+    /// <summary>
+    /// Moves the record identified by id relative to targetId; it runs in its own new transaction,
+    /// so its changes commit or roll back apart from any caller's transaction.
+    /// </summary>
+    public interface ISortService<TKey, TEntity> : IBaseEntityService<TKey, TEntity>
+        where TEntity : SortEntity
+    {
+        /// <summary>
+        /// 移动操作
+        /// </summary>
+        [Transaction(TransactionType.RequiredNew)]
+        int Move(TKey id, TKey targetId);
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using Quartz;
+using VALRELIO.Runtime.Schedule.Triggers;
+
+namespace VALRELIO.Runtime.Schedule.Quartz
+{
+    public static class JumpScheduleBuilderExtensions
+    {
+        /// <summary>
+        /// Attaches a jump schedule to the trigger builder, for alternate-week schedules.
+        /// </summary>
+        public static TriggerBuilder WithJumpSchedule(this TriggerBuilder triggerBuilder,string cronExpression,int interval, TriggerType TriggerType,DateTimeOffset startTime)
+        {
+            JumpScheduleBuilder jsbulider = JumpScheduleBuilder.JumpSchedule(cronExpression, interval, TriggerType, startTime);
+           
+            return triggerBuilder.WithSchedule(jsbulider);
+           
+        }
+
+        public static TriggerBuilder WithJumpSchedule(this TriggerBuilder triggerBuilder, string cronExpression, int interval, TriggerType TriggerTypet, DateTimeOffset startTime, Action<JumpScheduleBuilder> action)
+        {
+             
+
+           JumpScheduleBuilder jsbulider=JumpScheduleBuilder.JumpSchedule(cronExpression, interval, TriggerTypet, startTime);
+
+            // The action can adjust the jump builder before it is attached; a null action throws
+            // here.
+            action.Invoke(jsbulider);
+
+
+            return triggerBuilder.WithSchedule(jsbulider);
+
+            
+           
+        }
+    }
+}
