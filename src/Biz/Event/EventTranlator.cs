@@ -33,5 +33,19 @@ namespace VALRELIO.Runtime.Biz.Event
                 bizFormName = value;
             }
         }
+
+        /// <summary>
+        /// Two translators are equal when they bind the same subscriber to the same form.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as EventTranlator;
+            return other != null && ReferenceEquals(subscriber, other.subscriber) && bizFormName == other.bizFormName;
+        }
+
+        public override int GetHashCode()
+        {
+            return subscriber == null ? 0 : subscriber.GetHashCode();
+        }
     }
 }

@@ -1,10 +1,6 @@
 using VALRELIO.Runtime.Biz.Event.Engine;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Core.Loaders;
-using VALRELIO.Runtime.Metadata.Runtime;
-using VALRELIO.Runtime.Metadata.Model.Event;
-using VALRELIO.Runtime.Metadata.Runtime.Event;
 
 namespace VALRELIO.Runtime.Biz.Event
 {

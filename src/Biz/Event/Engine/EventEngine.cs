@@ -235,8 +235,7 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
         public static void Unsubscribe(string key)
         {
             // Matches use EventTranlator.Equals; the key's entries are new objects, distinct from
-            // the ones in the regex map, so whether anything is removed depends on how that type
-            // defines equality.
+            // the ones in the regex map, so they are matched by subscriber and form name.
             if (_key2regex.ContainsKey(key))
             {
                 var regexes = _key2regex[key];

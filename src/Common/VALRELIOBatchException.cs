@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+
+namespace VALRELIO.Runtime.Common
+{
+    /// <summary>
+    /// 批量操作中收集的多个异常。
+    /// </summary>
+    [Serializable]
+    public class VALRELIOBatchException : VALRELIOException
+    {
+        private readonly List<VALRELIOException> _exceptions = new List<VALRELIOException>();
+
+        public VALRELIOBatchException(string errorCode, params object[] parameters)
+            : base(null, errorCode, parameters)
+        {
+        }
+
+        public IList<VALRELIOException> Exceptions
+        {
+            get { return _exceptions; }
+        }
+
+        public bool HasException()
+        {
+            return _exceptions.Count > 0;
+        }
+
+        protected override string ErrorCodePrefix
+        {
+            get { return "BATCH"; }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using VALRELIO.Runtime.Common;
+
+namespace VALRELIO.Runtime.Metadata.Engine
+{
+    /// <summary>
+    /// 元数据错误。
+    /// </summary>
+    [Serializable]
+    public class VALRELIOMetadataException : VALRELIORuntimeException
+    {
+        public VALRELIOMetadataException(string errorCode, params object[] parameters)
+            : base(errorCode, parameters)
+        {
+        }
+
+        protected override string ErrorCodePrefix
+        {
+            get { return "METADATA"; }
+        }
+    }
+}
