@@ -1,11 +1,12 @@
 using System;
 using VALRELIO.Runtime.Config;
 using VALRELIO.Runtime.Core;
+using VALRELIO.Runtime.Core.Databases;
 
 namespace VALRELIO.Runtime.Host
 {
     /// <summary>
-    /// 启动程序：mono host.exe &lt;配置文件&gt;。启动配置文件列出的监听器，读标准输入：
+    /// 启动程序：mono host.exe &lt;配置文件&gt;。创建缺少的数据库，启动配置文件列出的监听器，读标准输入：
     /// refresh 刷新，stop 或输入结束时停止。
     /// </summary>
     public static class Program
@@ -18,6 +19,7 @@ namespace VALRELIO.Runtime.Host
                 return 2;
             }
             VALRELIOConfiguration config = new VALRELIOConfiguration(args[0]);
+            VALRELIODbProviderFactory.CreateMissingDatabases(config);
             RuntimeListenerManager runtime = new RuntimeListenerManager(config);
             runtime.Start();
             Console.WriteLine("started: " + string.Join(", ", config.Listeners));

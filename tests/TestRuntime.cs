@@ -4,11 +4,18 @@ using System.IO;
 using System.Threading;
 using VALRELIO.Runtime.Biz.Event;
 using VALRELIO.Runtime.Config;
+using VALRELIO.Runtime.Core.Databases;
+using VALRELIO.Runtime.DataObject.Entity;
+using VALRELIO.Runtime.DataService;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace VALRELIO.Runtime.Tests
 {
     /// <summary>
-    /// The test configuration (data/test.config.xml), made current once for all tests.
+    /// The test configuration (data/test.config.xml), made current once for all tests, on a new
+    /// database with the test tables (data/schema.sql).
     /// </summary>
     public static class TestRuntime
     {
@@ -16,12 +23,34 @@ namespace VALRELIO.Runtime.Tests
         {
             var config = new VALRELIOConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "test.config.xml"));
             VALRELIOConfigurationManager.VALRELIOConfiguration = config;
+            foreach (var dataSource in config.DataSources)
+            {
+                File.Delete(dataSource.FileName);
+            }
+            VALRELIODbProviderFactory.CreateMissingDatabases(config);
+            Execute(File.ReadAllText(config.ResolvePath("schema.sql")));
             return config;
         });
 
         public static VALRELIOConfiguration Config
         {
             get { return _config.Value; }
+        }
+
+        public static int Execute(string gsql)
+        {
+            using (var command = ConnectionHelper.CreateCommand("default", gsql))
+            {
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public static object Scalar(string gsql)
+        {
+            using (var command = ConnectionHelper.CreateCommand("default", gsql))
+            {
+                return command.ExecuteScalar();
+            }
         }
     }
 
@@ -38,5 +67,15 @@ namespace VALRELIO.Runtime.Tests
             ThreadId = Thread.CurrentThread.ManagedThreadId;
             Received.Add(args);
         }
+    }
+
+    public class Order : SimpleEntity
+    {
+        public Order() : base(typeof(Order).FullName) { }
+    }
+
+    public class Customer : SimpleEntity
+    {
+        public Customer() : base(typeof(Customer).FullName) { }
     }
 }

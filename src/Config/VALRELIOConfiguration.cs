@@ -23,7 +23,12 @@ namespace VALRELIO.Runtime.Config
             _root = document.DocumentElement;
 
             Listeners = _root.SelectNodes("listeners/listener").Cast<XmlElement>().Select(e => e.GetAttribute("type")).ToList();
+            DataSources = _root.SelectNodes("dataSources/dataSource").Cast<XmlElement>()
+                .Select(e => new DataSourceConfig(e.GetAttribute("name"), e.GetAttribute("databaseType"), ResolvePath(e.GetAttribute("file"))))
+                .ToList();
             MetadataPath = ResolvePath(Attribute("metadata", "path") ?? "model");
+            CurrentCulture = Attribute("cultures", "current") ?? "en";
+            SupportedCultures = (Attribute("cultures", "supported") ?? CurrentCulture).Split(',').Select(c => c.Trim()).ToList();
             string level = Attribute("logging", "level");
             LogLevel = level == null ? LogLevel.Info : (LogLevel)Enum.Parse(typeof(LogLevel), level, true);
         }
@@ -39,11 +44,26 @@ namespace VALRELIO.Runtime.Config
         public IList<string> Listeners { get; private set; }
 
         /// <summary>
+        /// 数据源：名称、数据库类型和数据库文件。
+        /// </summary>
+        public IList<DataSourceConfig> DataSources { get; private set; }
+
+        /// <summary>
         /// 模型文件所在的目录。
         /// </summary>
         public string MetadataPath { get; private set; }
 
         public LogLevel LogLevel { get; private set; }
+
+        /// <summary>
+        /// 当前语言的键，如 "zh"。
+        /// </summary>
+        public string CurrentCulture { get; private set; }
+
+        /// <summary>
+        /// 支持的语言的键；多语言属性每种语言一列。
+        /// </summary>
+        public IList<string> SupportedCultures { get; private set; }
 
         public bool IsExistSection(string sectionName)
         {
@@ -80,5 +100,24 @@ namespace VALRELIO.Runtime.Config
             XmlElement e = _root[element];
             return e == null || !e.HasAttribute(name) ? null : e.GetAttribute(name);
         }
+    }
+
+    /// <summary>
+    /// 配置文件中的一个数据源。
+    /// </summary>
+    public class DataSourceConfig
+    {
+        public DataSourceConfig(string name, string databaseType, string fileName)
+        {
+            Name = name;
+            DatabaseType = databaseType;
+            FileName = fileName;
+        }
+
+        public string Name { get; private set; }
+
+        public string DatabaseType { get; private set; }
+
+        public string FileName { get; private set; }
     }
 }

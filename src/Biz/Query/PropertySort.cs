@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.Entity;
-using VALRELIO.Runtime.Metadata.Model.DataType;
 using VALRELIO.Runtime.EntityService.Query;
 
 namespace VALRELIO.Runtime.Biz.Query

@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.BizForm;
-using VALRELIO.Runtime.Metadata.Model.Entity;
 
 namespace VALRELIO.Runtime.Metadata.Engine
 {
@@ -16,7 +15,8 @@ namespace VALRELIO.Runtime.Metadata.Engine
         private static readonly Dictionary<string, Func<IMetadataEngine, XmlElement, IRootMetadataObject>> _readers =
             new Dictionary<string, Func<IMetadataEngine, XmlElement, IRootMetadataObject>>
             {
-                { "entity", (engine, e) => new EntityInfo(engine, e) },
+                { "entity", (engine, e) => new PersistentEntityInfo(engine, e) },
+                { "queryEntity", (engine, e) => new QueryEntityInfo(engine, e) },
                 { "bizForm", (engine, e) => new BizFormInfo(engine, e) },
             };
 

@@ -8,9 +8,10 @@ namespace VALRELIO.Runtime.Metadata.Model
     /// </summary>
     public abstract class RootMetadataObject : IRootMetadataObject
     {
-        protected RootMetadataObject(IMetadataEngine engine, XmlElement element)
+        protected RootMetadataObject(IMetadataEngine engine, XmlElement element, RootObjectType objectType)
         {
             Engine = engine;
+            ObjectType = objectType;
             FullName = element.GetAttribute("name");
             int dot = FullName.LastIndexOf('.');
             Namespace = dot < 0 ? "" : FullName.Substring(0, dot);
@@ -24,5 +25,7 @@ namespace VALRELIO.Runtime.Metadata.Model
         public string Namespace { get; private set; }
 
         public string FullName { get; private set; }
+
+        public RootObjectType ObjectType { get; private set; }
     }
 }

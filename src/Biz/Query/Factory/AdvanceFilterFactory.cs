@@ -1,6 +1,4 @@
-using VALRELIO.Runtime.Biz.Service.EntityService.Query;
 using VALRELIO.Runtime.DataObject.Enums;
-using VALRELIO.Runtime.Biz.Query.Expression;
 using VALRELIO.Runtime.EntityService.Query;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 

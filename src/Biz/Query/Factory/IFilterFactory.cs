@@ -1,4 +1,3 @@
-using VALRELIO.Runtime.Biz.Service.EntityService.Query;
 using VALRELIO.Runtime.DataObject.Enums;
 using System.Collections;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ namespace VALRELIO.Runtime.Metadata.Model.BizForm
         private readonly string _masterEntity;
 
         public BizFormInfo(IMetadataEngine engine, XmlElement element)
-            : base(engine, element)
+            : base(engine, element, RootObjectType.BizForm)
         {
             _masterEntity = element.GetAttribute("masterEntity");
         }

@@ -1,0 +1,37 @@
+using VALRELIO.Runtime.Core.Databases;
+using VALRELIO.Runtime.Core.Transactions;
+using VALRELIO.Runtime.GSql.Client.ADO;
+
+namespace VALRELIO.Runtime.DataService
+{
+    /// <summary>
+    /// 数据源的 GSQL 连接。
+    /// </summary>
+    public static class ConnectionHelper
+    {
+        public static string GetGSqlConnectionString(string dataSourceName)
+        {
+            return "Data Source=" + VALRELIODbProviderFactory.GetDbProvider(dataSourceName).FileName;
+        }
+
+        public static GSqlConnection OpenConnection(string dataSourceName)
+        {
+            var connection = new GSqlConnection(GetGSqlConnectionString(dataSourceName));
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>
+        /// 在数据源上创建命令：在事务范围内时使用该事务的连接；否则使用自己的连接，命令释放时关闭。
+        /// </summary>
+        public static GSqlCommand CreateCommand(string dataSourceName, string gsql)
+        {
+            GSqlTransaction transaction = DefaultTransactionScope.GetTransaction(dataSourceName);
+            if (transaction == null)
+            {
+                return new GSqlCommand(gsql, OpenConnection(dataSourceName)) { OwnsConnection = true };
+            }
+            return new GSqlCommand(gsql, (GSqlConnection)transaction.Connection) { Transaction = transaction };
+        }
+    }
+}

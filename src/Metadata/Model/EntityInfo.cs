@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using VALRELIO.Runtime.Metadata.Engine;
+using VALRELIO.Runtime.Metadata.Model.Entity;
+using VALRELIO.Runtime.Metadata.Model.Query;
+
+namespace VALRELIO.Runtime.Metadata.Model
+{
+    /// <summary>
+    /// 模型文件中的实体：key 属性是主键属性名，ext 是扩展数据。属性是 property 子元素：
+    /// name、type（BasicDataType）、column、collection、multilingual、enumType、link（关联实体）、ext。
+    /// </summary>
+    public abstract class EntityInfo : RootMetadataObject, IEntityInfo, IEntityKeyInfo
+    {
+        private readonly List<PropertyInfo> _properties;
+        private readonly string _keyName;
+
+        protected EntityInfo(IMetadataEngine engine, XmlElement element, RootObjectType objectType)
+            : base(engine, element, objectType)
+        {
+            _keyName = element.GetAttribute("key");
+            ExtData = new ExtData(element.GetAttribute("ext"));
+            _properties = element.SelectNodes("property").Cast<XmlElement>().Select(e => PropertyInfo.Create(e, objectType)).ToList();
+        }
+
+        public IEntityKeyInfo EntityKey
+        {
+            get { return _keyName == "" ? null : this; }
+        }
+
+        public IPropertyInfo this[string propertyName]
+        {
+            get { return _properties.FirstOrDefault(p => p.Name == propertyName); }
+        }
+
+        public IPropertyInfo[] GetAllProperties()
+        {
+            return _properties.ToArray();
+        }
+
+        public ExtData ExtData { get; private set; }
+
+        string IEntityKeyInfo.EntityName
+        {
+            get { return FullName; }
+        }
+
+        string IEntityKeyInfo.PropertyName
+        {
+            get { return _keyName; }
+        }
+
+        DataType IEntityKeyInfo.DataType
+        {
+            get { return this[_keyName].DataType; }
+        }
+    }
+
+    /// <summary>
+    /// entity 元素：保存在 table 属性指定的表中的持久化实体。
+    /// </summary>
+    public class PersistentEntityInfo : EntityInfo, IPersistentEntityInfo, ITableInfo
+    {
+        public PersistentEntityInfo(IMetadataEngine engine, XmlElement element)
+            : base(engine, element, RootObjectType.PersistentEntity)
+        {
+            DbTableName = element.GetAttribute("table");
+        }
+
+        public ITableInfo Table
+        {
+            get { return this; }
+        }
+
+        public string DbTableName { get; private set; }
+
+        public IPersistentPropertyInfo[] GetAllPersistentProperties()
+        {
+            return GetAllProperties().OfType<IPersistentPropertyInfo>().ToArray();
+        }
+    }
+
+    /// <summary>
+    /// queryEntity 元素：由 gsql 子元素中的查询定义的实体。
+    /// </summary>
+    public class QueryEntityInfo : EntityInfo, IQueryEntityInfo
+    {
+        public QueryEntityInfo(IMetadataEngine engine, XmlElement element)
+            : base(engine, element, RootObjectType.QueryEntity)
+        {
+            GSql = element["gsql"].InnerText.Trim();
+            IncludeAbstractedEntity = element.GetAttribute("includeAbstractedEntity") == "true";
+        }
+
+        public string GSql { get; private set; }
+
+        public bool IncludeAbstractedEntity { get; private set; }
+    }
+
+    /// <summary>
+    /// 模型文件中的属性，对应一列（多语言属性每种语言一列：列名_语言）。
+    /// </summary>
+    public abstract class PropertyInfo : IPropertyInfo, IPropertyExpression
+    {
+        protected PropertyInfo(XmlElement element)
+        {
+            Name = element.GetAttribute("name");
+            DataType = new DataType((BasicDataType)Enum.Parse(typeof(BasicDataType), element.GetAttribute("type")),
+                element.GetAttribute("collection") == "true", element.GetAttribute("enumType"));
+            ColumnName = element.GetAttribute("column");
+            IsMultilingual = element.GetAttribute("multilingual") == "true";
+            ExtData = new ExtData(element.GetAttribute("ext"));
+        }
+
+        internal static PropertyInfo Create(XmlElement element, RootObjectType objectType)
+        {
+            if (element.HasAttribute("link"))
+            {
+                return new LinkPropertyInfo(element);
+            }
+            return objectType == RootObjectType.QueryEntity ? (PropertyInfo)new QueryPropertyInfo(element) : new PersistentPropertyInfo(element);
+        }
+
+        public string Name { get; private set; }
+
+        public DataType DataType { get; private set; }
+
+        public ExtData ExtData { get; private set; }
+
+        public string ColumnName { get; private set; }
+
+        public bool IsMultilingual { get; private set; }
+
+        public string[] CompileDataFieldExpression(string cultureKey)
+        {
+            return new[] { IsMultilingual ? ColumnName + "_" + cultureKey : ColumnName };
+        }
+    }
+
+    public class PersistentPropertyInfo : PropertyInfo, IPersistentPropertyInfo
+    {
+        public PersistentPropertyInfo(XmlElement element) : base(element) {}
+    }
+
+    public class QueryPropertyInfo : PropertyInfo, IQueryPropertyInfo
+    {
+        public QueryPropertyInfo(XmlElement element) : base(element) {}
+    }
+
+    /// <summary>
+    /// 关联属性：值是 link 属性指定的实体的主键，保存在 column 列中。
+    /// </summary>
+    public class LinkPropertyInfo : PropertyInfo, ILinkPropertyInfo, IRelationInfo
+    {
+        public LinkPropertyInfo(XmlElement element)
+            : base(element)
+        {
+            TargetEntityName = element.GetAttribute("link");
+        }
+
+        public IRelationInfo Relation
+        {
+            get { return this; }
+        }
+
+        public string TargetEntityName { get; private set; }
+    }
+}
