@@ -26,8 +26,6 @@ namespace VALRELIO.Runtime.Tests
         [Fact]
         public void StartupListenerRegistersConfiguredSubscribersAndRunsThemSyncAndAsync()
         {
-            new EventStartupListener().OnStart(new RuntimeEventArgs(TestRuntime.Config));
-
             var subscribers = EventEngine.GetSubscribes("configured").Cast<RecordingSubscriber>().ToList();
             Assert.Equal(new[] { false, true }, subscribers.Select(s => s.IsAsyn));
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using VALRELIO.Runtime.Biz.Event;
 using VALRELIO.Runtime.Config;
+using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Core.Databases;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.DataService;
@@ -14,20 +15,20 @@ using Xunit;
 namespace VALRELIO.Runtime.Tests
 {
     /// <summary>
-    /// The test configuration (data/test.config.xml), made current once for all tests, on a new
-    /// database with the test tables (data/schema.sql).
+    /// The test configuration (data/test.config.xml) on a new database with the test tables
+    /// (data/schema.sql), and the runtime started from it once for all tests, as the start does.
     /// </summary>
     public static class TestRuntime
     {
         private static readonly Lazy<VALRELIOConfiguration> _config = new Lazy<VALRELIOConfiguration>(() =>
         {
             var config = new VALRELIOConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "test.config.xml"));
-            VALRELIOConfigurationManager.VALRELIOConfiguration = config;
             foreach (var dataSource in config.DataSources)
             {
                 File.Delete(dataSource.FileName);
             }
             VALRELIODbProviderFactory.CreateMissingDatabases(config);
+            new RuntimeListenerManager(config).Start();
             Execute(File.ReadAllText(config.ResolvePath("schema.sql")));
             return config;
         });

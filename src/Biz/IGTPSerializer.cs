@@ -1,5 +1,4 @@
 using System.Reflection.Emit;
-using VALRELIO.Runtime.Data.BOServiceComponents;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Config;
+using VALRELIO.Runtime.EntityService.Logging;
 
 namespace VALRELIO.Runtime.Core
 {
@@ -28,7 +28,7 @@ namespace VALRELIO.Runtime.Core
         public void Start()
         {
             VALRELIOConfigurationManager.VALRELIOConfiguration = _args.SysConfig;
-            VALRELIOLogManager.Level = _args.SysConfig.LogLevel;
+            LoggingInitializaer.Initialize();
             foreach (var listener in _listeners)
             {
                 listener.OnStart(_args);

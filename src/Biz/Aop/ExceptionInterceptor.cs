@@ -7,8 +7,6 @@ using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Biz.Service;
 using VALRELIO.Runtime.Biz.Scopes;
 using VALRELIO.Runtime.Config;
-using VALRELIO.Runtime.Common.Helper;
-using Spring.Dao;
 
 namespace VALRELIO.Runtime.Biz.Aop
 {

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using VALRELIO.Runtime.Biz.Service;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Core.Configuration;
 using VALRELIO.Runtime.Core.Transactions;
 using VALRELIO.Runtime.Metadata.Common;
 using Spring.Transaction;

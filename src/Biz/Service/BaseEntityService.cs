@@ -22,7 +22,7 @@ namespace VALRELIO.Runtime.Biz.Service
     /// </summary>
     [Business("VALRELIO.Runtime.Metadata.BaseEntity")]
     public class BaseEntityService<TKey, TEntity> : QueryService<TKey, TEntity>,
-                                                    IBaseEntityService<TKey, TEntity>
+                                                    IBaseEntityService, IBaseEntityService<TKey, TEntity>
         where TEntity : IEntity
     {
         /// <summary>

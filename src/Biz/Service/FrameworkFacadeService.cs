@@ -1,16 +1,14 @@
 using VALRELIO.Runtime.Core.Loaders;
+using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.GSql;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.EntityService;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Cache;
-using VALRELIO.Runtime.Metadata.Data;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Runtime.Core;
-using VALRELIO.Runtime.DataObject.Csla;
 using VALRELIO.Runtime.DataObject.Entity;
 
 namespace VALRELIO.Runtime.Biz.Service

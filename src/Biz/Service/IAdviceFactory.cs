@@ -1,6 +1,4 @@
 using AopAlliance.Aop;
-using VALRELIO.Runtime.Metadata.Common;
-using VALRELIO.Runtime.Metadata.Model.Persistent.Common;
 using Spring.Aop;
 
 namespace VALRELIO.Runtime.Biz.Service

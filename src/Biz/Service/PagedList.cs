@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using VALRELIO.Runtime.DataObject.Core;
 
 namespace VALRELIO.Runtime.Biz.Service
 {

@@ -9,16 +9,11 @@ using Spring.Aop.Framework;
 using System;
 using System.Runtime.Remoting;
 using Spring.Aop;
-using Spring.Context;
-using VALRELIO.Runtime.Metadata.Model.DataAccess;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Runtime.Metadata.Model.Query;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Runtime.Metadata.Model.Service;
 using VALRELIO.Runtime.Biz.Service.Local;
-using VALRELIO.Runtime.Query;
-using Spring.Core;
 using AopAlliance.Aop;
 
 namespace VALRELIO.Runtime.Biz.Service

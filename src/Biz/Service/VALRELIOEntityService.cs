@@ -2,12 +2,10 @@ using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model.Entity;
-using VALRELIO.Runtime.Metadata.Data;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Core.Loaders;
 using VALRELIO.Runtime.Metadata.Model;
-using VALRELIO.Runtime.Metadata.Model.Service;
 
 namespace VALRELIO.Runtime.Biz.Service
 {

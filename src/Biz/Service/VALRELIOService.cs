@@ -3,6 +3,7 @@ using System.Reflection;
 using VALRELIO.Runtime.Core.Loaders;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.EntityService;
+using VALRELIO.Runtime.Biz.Query;
 
 namespace VALRELIO.Runtime.Biz.Service
 {

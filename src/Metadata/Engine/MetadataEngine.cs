@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Xml;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.BizForm;
@@ -8,7 +10,7 @@ using VALRELIO.Runtime.Metadata.Model.BizForm;
 namespace VALRELIO.Runtime.Metadata.Engine
 {
     /// <summary>
-    /// 读取目录中全部模型文件（*.xml）的元数据引擎。
+    /// 元数据引擎：读取随程序发布的模型文件（嵌入的 *.model.xml）和目录中的全部模型文件（*.xml）。
     /// </summary>
     public class MetadataEngine : IMetadataEngine
     {
@@ -18,6 +20,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
                 { "entity", (engine, e) => new PersistentEntityInfo(engine, e) },
                 { "queryEntity", (engine, e) => new QueryEntityInfo(engine, e) },
                 { "bizForm", (engine, e) => new BizFormInfo(engine, e) },
+                { "service", (engine, e) => new ServiceInfo(engine, e) },
             };
 
         private readonly Dictionary<string, IRootMetadataObject> _objects = new Dictionary<string, IRootMetadataObject>();
@@ -25,22 +28,34 @@ namespace VALRELIO.Runtime.Metadata.Engine
         public MetadataEngine(string path)
         {
             Path = path;
-            if (!Directory.Exists(path))
+            Assembly assembly = typeof(MetadataEngine).Assembly;
+            foreach (string resource in assembly.GetManifestResourceNames().Where(n => n.EndsWith(".model.xml")))
             {
-                return;
+                Load(assembly.GetManifestResourceStream(resource));
             }
-            foreach (string file in Directory.GetFiles(path, "*.xml", SearchOption.AllDirectories))
+            if (Directory.Exists(path))
             {
-                XmlDocument document = new XmlDocument();
-                document.Load(file);
-                foreach (XmlNode node in document.DocumentElement.ChildNodes)
+                foreach (string file in Directory.GetFiles(path, "*.xml", SearchOption.AllDirectories))
                 {
-                    Func<IMetadataEngine, XmlElement, IRootMetadataObject> reader;
-                    if (node is XmlElement && _readers.TryGetValue(node.Name, out reader))
+                    using (Stream stream = File.OpenRead(file))
                     {
-                        IRootMetadataObject md = reader(this, (XmlElement)node);
-                        _objects[md.FullName] = md;
+                        Load(stream);
                     }
+                }
+            }
+        }
+
+        private void Load(Stream stream)
+        {
+            XmlDocument document = new XmlDocument();
+            document.Load(stream);
+            foreach (XmlNode node in document.DocumentElement.ChildNodes)
+            {
+                Func<IMetadataEngine, XmlElement, IRootMetadataObject> reader;
+                if (node is XmlElement && _readers.TryGetValue(node.Name, out reader))
+                {
+                    IRootMetadataObject md = reader(this, (XmlElement)node);
+                    _objects[md.FullName] = md;
                 }
             }
         }

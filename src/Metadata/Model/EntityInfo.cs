@@ -59,12 +59,12 @@ namespace VALRELIO.Runtime.Metadata.Model
     }
 
     /// <summary>
-    /// entity 元素：保存在 table 属性指定的表中的持久化实体。
+    /// entity 元素：保存在 table 属性指定的表中的持久化实体，也是以实体名取得的业务数据服务。
     /// </summary>
     public class PersistentEntityInfo : EntityInfo, IPersistentEntityInfo, ITableInfo
     {
         public PersistentEntityInfo(IMetadataEngine engine, XmlElement element)
-            : base(engine, element, RootObjectType.PersistentEntity)
+            : base(engine, element, RootObjectType.BusinessQueryDataService)
         {
             DbTableName = element.GetAttribute("table");
         }
@@ -79,6 +79,17 @@ namespace VALRELIO.Runtime.Metadata.Model
         public IPersistentPropertyInfo[] GetAllPersistentProperties()
         {
             return GetAllProperties().OfType<IPersistentPropertyInfo>().ToArray();
+        }
+    }
+
+    /// <summary>
+    /// service 元素：type 属性是其种类（RootObjectType），服务由标记了 [Business(name)] 的接口取得。
+    /// </summary>
+    public class ServiceInfo : RootMetadataObject
+    {
+        public ServiceInfo(IMetadataEngine engine, XmlElement element)
+            : base(engine, element, (RootObjectType)Enum.Parse(typeof(RootObjectType), element.GetAttribute("type")))
+        {
         }
     }
 

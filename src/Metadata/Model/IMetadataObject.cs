@@ -9,11 +9,10 @@ namespace VALRELIO.Runtime.Metadata.Model
     }
 
     /// <summary>
-    /// 顶层元数据对象的种类。
+    /// 顶层元数据对象的种类。持久化实体是业务数据服务：以实体名取得它的服务。
     /// </summary>
     public enum RootObjectType
     {
-        PersistentEntity,
         QueryEntity,
         BizForm,
         BusinessFacadeService,
