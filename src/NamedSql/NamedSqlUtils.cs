@@ -11,8 +11,12 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
+using VALRELIO.Runtime.DataObject;
+using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.DataService;
 using VALRELIO.Runtime.GSql.Client.ADO;
+using VALRELIO.Runtime.Metadata.Model;
+using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Runtime.NamedSql.Bindings;
 
 namespace VALRELIO.Runtime.NamedSql
@@ -31,6 +35,42 @@ namespace VALRELIO.Runtime.NamedSql
         public static T GetStrongTypedSqlStatement<T>(string dataSourceName)
         {
             return (T)new StatementProxy(typeof(T), dataSourceName).GetTransparentProxy();
+        }
+
+        /// <summary>
+        /// 运行命名语句 statementName（Namespace.Id），参数是 parameters 实体的值；结果的第一行按实体属性的列
+        /// 转为实体，没有行时返回 null。
+        /// </summary>
+        public static TEntity SelectEntity<TEntity>(string dataSourceName, string entityName, string statementName, IEntity parameters) where TEntity : IEntity
+        {
+            var bound = new Dictionary<string, object>();
+            string gsql = BuildGSql(statementName, ((AbstractEntity)parameters).Values, bound);
+            IEntityInfo info = MetadataHelper.Instance.GetEntityInfo(entityName);
+            using (GSqlCommand command = ConnectionHelper.CreateCommand(dataSourceName, gsql))
+            {
+                foreach (var p in bound)
+                {
+                    command.Parameters.AddWithValue(p.Key, p.Value);
+                }
+                using (DbDataReader reader = command.ExecuteReader())
+                {
+                    if (!reader.Read())
+                    {
+                        return default(TEntity);
+                    }
+                    AbstractEntity entity = EntityFactory.CreateEntity(entityName);
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        var property = info.GetAllProperties().OfType<IPropertyExpression>().Cast<IPropertyInfo>()
+                            .FirstOrDefault(p => string.Equals(((IPropertyExpression)p).CompileDataFieldExpression(null)[0], reader.GetName(i), StringComparison.OrdinalIgnoreCase));
+                        if (property != null)
+                        {
+                            entity.SetLoaded(property.Name, EntityService.GSqlContext.FromDbValue(reader[i], property.DataType));
+                        }
+                    }
+                    return (TEntity)(object)entity;
+                }
+            }
         }
 
         private static Dictionary<string, XmlElement> LoadStatements()
@@ -170,7 +210,7 @@ namespace VALRELIO.Runtime.NamedSql
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 string name = reader.GetName(i);
-                PropertyInfo property = type.GetProperty(name, flags);
+                System.Reflection.PropertyInfo property = type.GetProperty(name, flags);
                 if (property != null && property.CanWrite)
                 {
                     property.SetValue(result, FromDbValue(reader[i], property.PropertyType), null);

@@ -2,20 +2,14 @@ using System.Collections;
 using System.Collections.Generic;
 using VALRELIO.Runtime.Biz.Event;
 using VALRELIO.Runtime.Biz.Event.Engine;
-using VALRELIO.Runtime.Biz.Service.EntityService;
 using VALRELIO.Runtime.Core.Transactions;
-using VALRELIO.Runtime.Data.Database;
-using VALRELIO.Runtime.Data.GSql.Mapping;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
-using VALRELIO.Runtime.DataObject.Entity.Common;
 using VALRELIO.Runtime.EntityService.Conditions;
 using VALRELIO.Runtime.EntityService.Query;
 using VALRELIO.Runtime.GSql;
 using VALRELIO.Runtime.Metadata.Model.Entity;
-using VALRELIO.Runtime.Metadata.Model.GSql;
-using VALRELIO.Runtime.NamedSql.Execution;
-using ConditionExpressionHelper = VALRELIO.Runtime.Biz.Query.ConditionExpressionHelper;
+using VALRELIO.Runtime.NamedSql;
 
 namespace VALRELIO.Runtime.Biz.Service
 {
@@ -29,6 +23,7 @@ namespace VALRELIO.Runtime.Biz.Service
 
         public NamedSqlEntityService(string metadataName)
         {
+            _metadataName = metadataName;
         }
 
         protected internal override string GetMetadataName()
@@ -75,7 +70,7 @@ namespace VALRELIO.Runtime.Biz.Service
             // The Before event is published before the call and the After event after it. Both
             // events get the same dictionary instance.
             Publish("BeforeQuery", "InvokeNamedSql", EventType.Before, dict);
-            TEntity t = InvokeNamedSql(sqlId, parameters);
+            TEntity t = NamedSqlUtils.SelectEntity<TEntity>(_dataSourceName, _metadataName, sqlId, parameters);
             // The After event is not published if the call throws.
             Publish("AfterQuery", "InvokeNamedSql", EventType.After, dict);
             return t;

@@ -93,6 +93,14 @@ namespace VALRELIO.Runtime.DataObject.Entity
         }
 
         /// <summary>
+        /// 实体持有的全部值。
+        /// </summary>
+        internal IDictionary<string, object> Values
+        {
+            get { return _values; }
+        }
+
+        /// <summary>
         /// 实体是否有该属性的值（读取的或设置的）。
         /// </summary>
         internal bool HasValue(string propertyName)

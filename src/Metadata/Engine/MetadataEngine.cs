@@ -19,6 +19,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
             {
                 { "entity", (engine, e) => new PersistentEntityInfo(engine, e) },
                 { "queryEntity", (engine, e) => new QueryEntityInfo(engine, e) },
+                { "namedSqlEntity", (engine, e) => new NamedSqlEntityInfo(engine, e) },
                 { "bizForm", (engine, e) => new BizFormInfo(engine, e) },
                 { "service", (engine, e) => new ServiceInfo(engine, e) },
             };

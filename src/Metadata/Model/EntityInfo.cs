@@ -111,6 +111,17 @@ namespace VALRELIO.Runtime.Metadata.Model
     }
 
     /// <summary>
+    /// namedSqlEntity 元素：由命名语句读出的实体，属性的列是语句结果的列。
+    /// </summary>
+    public class NamedSqlEntityInfo : EntityInfo
+    {
+        public NamedSqlEntityInfo(IMetadataEngine engine, XmlElement element)
+            : base(engine, element, RootObjectType.NamedSqlEntity)
+        {
+        }
+    }
+
+    /// <summary>
     /// 模型文件中的属性，对应一列（多语言属性每种语言一列：列名_语言）。
     /// </summary>
     public abstract class PropertyInfo : IPropertyInfo, IPropertyExpression
@@ -131,7 +142,7 @@ namespace VALRELIO.Runtime.Metadata.Model
             {
                 return new LinkPropertyInfo(element);
             }
-            return objectType == RootObjectType.QueryEntity ? (PropertyInfo)new QueryPropertyInfo(element) : new PersistentPropertyInfo(element);
+            return objectType == RootObjectType.BusinessQueryDataService ? (PropertyInfo)new PersistentPropertyInfo(element) : new QueryPropertyInfo(element);
         }
 
         public string Name { get; private set; }

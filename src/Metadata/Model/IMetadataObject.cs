@@ -14,6 +14,7 @@ namespace VALRELIO.Runtime.Metadata.Model
     public enum RootObjectType
     {
         QueryEntity,
+        NamedSqlEntity,
         BizForm,
         BusinessFacadeService,
         BusinessQueryDataService

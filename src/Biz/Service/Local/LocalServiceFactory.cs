@@ -203,6 +203,9 @@ namespace VALRELIO.Runtime.Biz.Service.Local
                         throw new VALRELIOServiceException("000002$NOT_FOUND_SERVICE", metadataName);
                     }
                     break;
+                case RootObjectType.NamedSqlEntity:
+                    serviceTarget = Activator.CreateInstance(typeof(NamedSqlEntityService<>).MakeGenericType(EntityFactory.GetRuntimeClass(metadataName)), metadataName);
+                    break;
             }
 
             // Also catches metadata kinds the switch does not handle and loaders that returned

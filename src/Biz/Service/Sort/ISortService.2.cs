@@ -16,4 +16,12 @@ namespace VALRELIO.Runtime.Biz.Service.Sort
         [Transaction(TransactionType.RequiredNew)]
         int Move(TKey id, TKey targetId);
     }
+
+    /// <summary>
+    /// long 主键的可排序实体服务。
+    /// </summary>
+    public interface ISortService<TEntity> : ISortService<long, TEntity>
+        where TEntity : SortEntity
+    {
+    }
 }

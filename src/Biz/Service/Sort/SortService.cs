@@ -14,7 +14,7 @@ namespace VALRELIO.Runtime.Biz.Service.Sort
     /// <summary>
     /// 排序
     /// </summary>
-    public class SortService<TKey, TEntity> : BaseEntityService<TKey, TEntity>, ISortService<TKey, TEntity> where TEntity : SortEntity
+    public class SortService<TKey, TEntity> : BaseEntityService<TKey, TEntity>, ISortService, ISortService<TKey, TEntity> where TEntity : SortEntity
     {
         /// <summary>
         /// 构造排序服务

@@ -4,10 +4,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
     using VALRELIO.Runtime.Common.Logging;
     using VALRELIO.Runtime.DataObject;
     using VALRELIO.Runtime.DataObject.Entity;
-    using VALRELIO.Runtime.DataObject.Extensions;
     using VALRELIO.Runtime.EntityService;
     using VALRELIO.Runtime.EntityService.Query;
-    using VALRELIO.Runtime.GSql.Statement;
     using VALRELIO.Runtime.Metadata.Model.Entity;
     using VALRELIO.Runtime.NamedSql;
     using System;
@@ -435,6 +433,61 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             Filter filter = GetIdFilter(id);
             var result = QueryNodes(filter);
             return result != null ? (result.Count != 0 ? result[0] : default(T)) : default(T);
+        }
+
+        /// <summary>
+        /// 插入树形节点：PID 为 0 或空时是顶级节点。编码在同一父节点下不能重复，也不能含分隔符；
+        /// 全编码、层级（顶级为 1）、全名称、全 ID 由父节点得出，排在父节点的最后一个子节点之后，
+        /// 新节点是叶子节点，父节点不再是叶子节点。
+        /// </summary>
+        /// <param name="entity">树形节点实体</param>
+        /// <param name="filter">搜索条件</param>
+        /// <returns>新节点的 ID</returns>
+        public long InsertNode(T entity, Filter filter)
+        {
+            PropertyExist(IDProperty, NameProperty, CodeProperty, IsLeafProperty, FullCodeProperty, LevelProperty, OrderNoProperty, PIDProperty);
+            ValidatorProperty("IGTPEntity", entity);
+            string code = entity.GetString(CodeProperty);
+            ValidatorProperty(CodeProperty, code);
+            if (code.Contains(this.Splitter))
+            {
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.INSERT_ENTITY_CODE_ERROR, code, this.Splitter);
+            }
+            long pid = entity.Get(PIDProperty) == null ? 0 : entity.GetLong(PIDProperty);
+            T parent = default(T);
+            if (pid != 0)
+            {
+                parent = TryGetTreeNode(pid);
+                if (parent == null)
+                {
+                    throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.TREE_PARENT_ENTITY_NOT_FOUND_BY_ID, pid);
+                }
+            }
+            ITreeDataService treeDataService = NamedSqlUtils.GetStrongTypedSqlStatement<ITreeDataService>(_dataSourceName);
+            ValidatorCodeRepeat(treeDataService, pid, code, filter);
+
+            entity.Set(PIDProperty, pid);
+            entity.SetString(FullCodeProperty, parent == null ? code : parent.GetString(FullCodeProperty) + this.Splitter + code);
+            entity.Set(LevelProperty, parent == null ? 1 : parent.GetInteger(LevelProperty) + 1);
+            entity.Set(OrderNoProperty, GetMaxOrderByPid(treeDataService, pid, filter) + 1);
+            entity.Set(IsLeafProperty, true);
+            if (_haveFullName)
+            {
+                string name = entity.GetString(NameProperty);
+                entity.SetString(FullNameProperty, parent == null ? name : parent.GetString(FullNameProperty) + this.Splitter + name);
+            }
+            EntityServiceUtils.InsertEntity(_dataSourceName, entity);
+            long id = entity.GetLong(IDProperty);
+            if (_haveFullID)
+            {
+                entity.SetString(FullIDProperty, parent == null ? id.ToString() : parent.GetString(FullIDProperty) + this.Splitter + id);
+                EntityServiceUtils.SaveEntityChanges(_dataSourceName, entity);
+            }
+            if (parent != null && parent.GetBoolean(IsLeafProperty))
+            {
+                UpdateIsleaf(treeDataService, pid, false, filter);
+            }
+            return id;
         }
 
         /// <summary>

@@ -1,20 +1,15 @@
 using System.Collections;
 using System.Collections.Generic;
-
-using VALRELIO.Runtime.Common.DependencyInjection;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Common.Exception;
 
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
-using VALRELIO.Runtime.DataObject.ORM;
 
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 
 using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Biz.Event;
-using VALRELIO.Runtime.Biz.Transaction;
 using VALRELIO.Runtime.Biz.Event.Engine;
 
 namespace VALRELIO.Runtime.Biz.Service.Tree
@@ -22,7 +17,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
     /// <summary>
     /// 树形实体服务
     /// </summary>
-    public class TreeService<TEntity> : BaseEntityService<long,TEntity>, ITreeService<TEntity> where TEntity : BaseTree
+    public class TreeService<TEntity> : BaseEntityService<long,TEntity>, ITreeService, ITreeService<TEntity> where TEntity : BaseTree
     {
         private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<TreeService<TEntity>>();
 
@@ -264,6 +259,46 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         {
             // The count returned by the typed DeleteNode is passed through unchanged.
             return ((ITreeService<TEntity>)this).DeleteNode(fullCode);
+        }
+
+        long ITreeService.InsertNode(BaseTree node)
+        {
+            return ((ITreeService<TEntity>)this).InsertNode((TEntity)node);
+        }
+
+        long ITreeService.InsertNodeByFilter(BaseTree node, Filter filter)
+        {
+            return ((ITreeService<TEntity>)this).InsertNodeByFilter((TEntity)node, filter);
+        }
+
+        long ITreeService.UpdateNode(BaseTree node)
+        {
+            return ((ITreeService<TEntity>)this).UpdateNode((TEntity)node);
+        }
+
+        long ITreeService.UpdateNodeByFilter(BaseTree node, Filter filter)
+        {
+            return ((ITreeService<TEntity>)this).UpdateNodeByFilter((TEntity)node, filter);
+        }
+
+        long ITreeService.SaveNode(BaseTree node)
+        {
+            return ((ITreeService<TEntity>)this).SaveNode((TEntity)node);
+        }
+
+        long ITreeService.SaveNodeByFilter(BaseTree node, Filter filter)
+        {
+            return ((ITreeService<TEntity>)this).SaveNodeByFilter((TEntity)node, filter);
+        }
+
+        long ITreeService.SaveChanges(BaseTree entity)
+        {
+            return ((IBaseEntityService<long, TEntity>)this).SaveChanges((TEntity)entity);
+        }
+
+        void ITreeService.UpdateEntity(BaseTree entity)
+        {
+            ((IBaseEntityService<long, TEntity>)this).UpdateEntity((TEntity)entity);
         }
         #endregion
 
