@@ -98,7 +98,8 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal(typeof(IOrderService), ServiceFactory.GetServiceRuntimeType(OrderName));
             Assert.Equal("default", ServiceFactory.GetServiceDataSourceName(OrderName));
             Assert.Equal("archive", ServiceFactory.GetServiceDataSourceName("VALRELIO.Runtime.Tests.ArchivedOrder"));
-            Assert.Throws<VALRELIOServiceException>(() => ServiceFactory.GetService(typeof(Order)));
+            Assert.IsAssignableFrom<IOrderService>(ServiceFactory.GetService(typeof(Order)));
+            Assert.Throws<VALRELIOServiceException>(() => ServiceFactory.GetService(typeof(ITestStatements)));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Threading;
 using VALRELIO.Runtime.Biz.Event;
 using VALRELIO.Runtime.Config;
 using VALRELIO.Runtime.Core;
+using VALRELIO.Runtime.Core.Loaders;
 using VALRELIO.Runtime.Core.Databases;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.DataService;
@@ -70,6 +71,7 @@ namespace VALRELIO.Runtime.Tests
         }
     }
 
+    [Business("VALRELIO.Runtime.Tests.Order")]
     public class Order : SimpleEntity
     {
         public Order() : base(typeof(Order).FullName) { }

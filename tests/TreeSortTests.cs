@@ -13,6 +13,7 @@ using Xunit;
 
 namespace VALRELIO.Runtime.Tests
 {
+    [Business("VALRELIO.Runtime.Tests.Region")]
     public class Region : BaseTree
     {
         public Region() : base(typeof(Region).FullName) { }

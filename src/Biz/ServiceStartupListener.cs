@@ -1,13 +1,11 @@
 using VALRELIO.Runtime.Config;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.EntityService.Logging;
-#if SCRIPT_ENGINE
 using VALRELIO.Runtime.Biz.Scripts;
 using VALRELIO.Runtime.Biz.Scripts.Wrappers;
 using VALRELIO.Runtime.Scripts;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Scripts.Functions;
-#endif
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Config.Runtime;
 using VALRELIO.Runtime.Common;
@@ -30,7 +28,6 @@ namespace VALRELIO.Runtime.Biz
 
         private void InitConfig(VALRELIOConfiguration config)
         {
-#if SCRIPT_ENGINE
             //初始化脚本引擎
             ScriptEngineManager scriptManager = ScriptEngineManager.Manager;
             // Script engine setup runs before the config null check, so scripts are configured
@@ -50,7 +47,6 @@ namespace VALRELIO.Runtime.Biz
             // Runs after the resolver, parameter hook and function-registration delegate are set,
             // so the script config is initialised with them in place.
             ScriptEngineManager.InitScriptConfig();
-#endif
 
             //传入参数为空则抛出异常，
             if (null == config)
@@ -90,11 +86,9 @@ namespace VALRELIO.Runtime.Biz
 
         public override void OnStop(Core.RuntimeEventArgs e)
         {
-#if SCRIPT_ENGINE
             ScriptEngineManager scriptManager = ScriptEngineManager.Manager;
             // Clears the shared script engine manager that InitConfig configured on start.
             scriptManager.Clear();
-#endif
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using VALRELIO.Runtime.Core.Loaders;
 using VALRELIO.Runtime.Metadata.Engine;
 using VALRELIO.Runtime.Metadata.Model.Entity;
 
@@ -22,11 +23,12 @@ namespace VALRELIO.Runtime.DataObject
         }
 
         /// <summary>
-        /// 实体类的元数据：元数据名是类的全名。
+        /// 实体类（或其包装类）的元数据：元数据名是类上 [Business] 的名称，没有时是类的全名。
         /// </summary>
         public IEntityInfo GetEntityInfo(Type entityType)
         {
-            return GetEntityInfo(entityType.FullName);
+            var business = (BusinessAttribute)Attribute.GetCustomAttribute(entityType, typeof(BusinessAttribute));
+            return GetEntityInfo(business == null ? entityType.FullName : business.MetadataName);
         }
 
         public IPersistentEntityInfo GetPersistentEntityInfo(string entityName)

@@ -86,12 +86,4 @@ namespace VALRELIO.Runtime.DataObject
             return string.Join(",", this);
         }
     }
-
-    /// <summary>
-    /// 多语言文本：每种语言（语言键，如 "zh"）一个值，每种语言保存在一列中（列名_语言键）。
-    /// </summary>
-    [Serializable]
-    public class MultilingualString : Dictionary<string, string>
-    {
-    }
 }

@@ -85,7 +85,7 @@ namespace VALRELIO.Runtime.EntityService
                 {
                     for (int i = 0; i < lobs.Length; i++)
                     {
-                        ((AbstractEntity)entity).SetLoaded(lobs[i], GSqlContext.FromDbValue(reader[i], info[lobs[i]].DataType));
+                        ((VALRELIOEntity)entity).SetLoaded(lobs[i], GSqlContext.FromDbValue(reader[i], info[lobs[i]].DataType));
                     }
                 }
             }
@@ -184,21 +184,21 @@ namespace VALRELIO.Runtime.EntityService
             var info = MetadataHelper.Instance.GetPersistentEntityInfo(entity.GetTypeName());
             var key = info.EntityKey;
             if (key != null && (key.DataType.BasicType == BasicDataType.Long || key.DataType.BasicType == BasicDataType.Int)
-                && Convert.ToInt64(entity.Get(key.PropertyName) ?? 0L) == 0)
+                && Convert.ToInt64(entity[key.PropertyName] ?? 0L) == 0)
             {
                 long id = GSqlDataAccess.GetNextSequence(info.Table.DbTableName, dataSourceName);
-                entity.Set(key.PropertyName, Convert.ChangeType(id, key.DataType.BasicRuntimeType));
+                entity[key.PropertyName] = Convert.ChangeType(id, key.DataType.BasicRuntimeType);
             }
             var context = new GSqlContext(info, new Dictionary<string, object>());
             var columns = new List<string>();
             var values = new List<string>();
-            foreach (var p in Persistent(info).Where(p => ((AbstractEntity)entity).HasValue(p.Name)))
+            foreach (var p in Persistent(info).Where(p => ((VALRELIOEntity)entity).HasValue(p.Name)))
             {
-                AddColumnValues(p, entity.Get(p.Name), context, columns, values);
+                AddColumnValues(p, entity[p.Name], context, columns, values);
             }
             string gsql = "INSERT INTO " + info.Table.DbTableName + " (" + string.Join(", ", columns) + ") VALUES (" + string.Join(", ", values) + ")";
             int rows = Execute(dataSourceName, gsql, context.Parameters);
-            ((AbstractEntity)entity).AcceptChanges();
+            ((VALRELIOEntity)entity).AcceptChanges();
             return rows;
         }
 
@@ -207,7 +207,7 @@ namespace VALRELIO.Runtime.EntityService
         /// </summary>
         public static int UpdateEntity(string dataSourceName, IEntity entity, params string[] ignoreProperties)
         {
-            return Update(dataSourceName, entity, p => ((AbstractEntity)entity).HasValue(p) && !ignoreProperties.Contains(p));
+            return Update(dataSourceName, entity, p => ((VALRELIOEntity)entity).HasValue(p) && !ignoreProperties.Contains(p));
         }
 
         /// <summary>
@@ -236,16 +236,16 @@ namespace VALRELIO.Runtime.EntityService
             var values = new List<string>();
             foreach (var p in Persistent(info).Where(p => p.Name != keyName && selects(p.Name)))
             {
-                AddColumnValues(p, entity.Get(p.Name), context, columns, values);
+                AddColumnValues(p, entity[p.Name], context, columns, values);
             }
             int rows = 0;
             if (columns.Count > 0)
             {
                 string sets = string.Join(", ", columns.Select((c, i) => c + " = " + values[i]));
-                string gsql = "UPDATE " + info.Table.DbTableName + " SET " + sets + " WHERE " + Condition.Equal(keyName, entity.Get(keyName)).ToGSql(context);
+                string gsql = "UPDATE " + info.Table.DbTableName + " SET " + sets + " WHERE " + Condition.Equal(keyName, entity[keyName]).ToGSql(context);
                 rows = Execute(dataSourceName, gsql, context.Parameters);
             }
-            ((AbstractEntity)entity).AcceptChanges();
+            ((VALRELIOEntity)entity).AcceptChanges();
             return rows;
         }
 
@@ -264,22 +264,16 @@ namespace VALRELIO.Runtime.EntityService
         private static IEnumerable<string> Columns(IPropertyInfo property)
         {
             var expression = (IPropertyExpression)property;
-            if (IsMultilingual(property))
+            if (property.IsMultilingual)
             {
                 return SystemInfo.Instance.SupportedCultures.Select(c => expression.CompileDataFieldExpression(c.Name)[0]);
             }
             return expression.CompileDataFieldExpression(null);
         }
 
-        private static bool IsMultilingual(IPropertyInfo property)
-        {
-            return (property is IPersistentPropertyInfo && ((IPersistentPropertyInfo)property).IsMultilingual)
-                || (property is IQueryPropertyInfo && ((IQueryPropertyInfo)property).IsMultilingual);
-        }
-
         private static void AddColumnValues(IPropertyInfo property, object value, GSqlContext context, List<string> columns, List<string> values)
         {
-            if (IsMultilingual(property))
+            if (property.IsMultilingual)
             {
                 foreach (var text in (MultilingualString)value ?? new MultilingualString())
                 {
@@ -294,7 +288,7 @@ namespace VALRELIO.Runtime.EntityService
 
         private static object ReadValue(DbDataReader reader, ref int column, IPropertyInfo property)
         {
-            if (IsMultilingual(property))
+            if (property.IsMultilingual)
             {
                 var text = new MultilingualString();
                 foreach (var culture in SystemInfo.Instance.SupportedCultures)

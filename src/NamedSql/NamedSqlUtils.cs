@@ -44,7 +44,7 @@ namespace VALRELIO.Runtime.NamedSql
         public static TEntity SelectEntity<TEntity>(string dataSourceName, string entityName, string statementName, IEntity parameters) where TEntity : IEntity
         {
             var bound = new Dictionary<string, object>();
-            string gsql = BuildGSql(statementName, ((AbstractEntity)parameters).Values, bound);
+            string gsql = BuildGSql(statementName, ((VALRELIOEntity)parameters).Values, bound);
             IEntityInfo info = MetadataHelper.Instance.GetEntityInfo(entityName);
             using (GSqlCommand command = ConnectionHelper.CreateCommand(dataSourceName, gsql))
             {

@@ -8,7 +8,6 @@ using VALRELIO.Runtime.Biz.Scripts.Wrappers;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.DataObject.Entity.Collections;
 using VALRELIO.Runtime.DataObject.Entity;
-using VALRELIO.Runtime.DataObject.Csla;
 
 using VALRELIO.Runtime.DataObject.Enums;
 using VALRELIO.Runtime.Metadata.Model.Entity;

@@ -1,11 +1,6 @@
 using System;
-using VALRELIO.Runtime.Core.Data;
-using VALRELIO.Runtime.Core.Resources;
-using VALRELIO.Runtime.Core.Security;
-using VALRELIO.Runtime.Core.Service;
 using VALRELIO.Runtime.DataObject.Entity.Collections;
 using VALRELIO.Runtime.Scripts;
-using VALRELIO.Runtime.Security;
 
 namespace VALRELIO.Runtime.Biz.Scripts
 {

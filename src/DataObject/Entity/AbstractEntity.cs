@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace VALRELIO.Runtime.DataObject.Entity
 {
@@ -7,13 +9,13 @@ namespace VALRELIO.Runtime.DataObject.Entity
     /// 实体的基类：按属性名保存值，记录改变的属性。
     /// </summary>
     [Serializable]
-    public abstract class AbstractEntity : IBaseEntity
+    public abstract class VALRELIOEntity : IBaseEntity, IAccessor
     {
         private readonly string _typeName;
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         private readonly HashSet<string> _changed = new HashSet<string>();
 
-        protected AbstractEntity(string typeName)
+        protected VALRELIOEntity(string typeName)
         {
             _typeName = typeName;
         }
@@ -77,6 +79,31 @@ namespace VALRELIO.Runtime.DataObject.Entity
             return Convert.ToBoolean(Get(propertyName));
         }
 
+        public IList GetList(string propertyName)
+        {
+            return (IList)Get(propertyName);
+        }
+
+        public string[] GetProperties()
+        {
+            return _values.Keys.ToArray();
+        }
+
+        public bool IsNull(string propertyName)
+        {
+            return Get(propertyName) == null;
+        }
+
+        public void SetNull(string propertyName)
+        {
+            Set(propertyName, null);
+        }
+
+        public Dictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object>(_values);
+        }
+
         public MultilingualString GetMultilingualString(string propertyName)
         {
             return (MultilingualString)Get(propertyName);
@@ -123,6 +150,18 @@ namespace VALRELIO.Runtime.DataObject.Entity
         internal void AcceptChanges()
         {
             _changed.Clear();
+        }
+    }
+
+    /// <summary>
+    /// 实体类的基类。
+    /// </summary>
+    [Serializable]
+    public abstract class AbstractEntity : VALRELIOEntity
+    {
+        protected AbstractEntity(string typeName)
+            : base(typeName)
+        {
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 
 namespace VALRELIO.Runtime.DataObject.Entity
@@ -14,8 +15,42 @@ namespace VALRELIO.Runtime.DataObject.Entity
         /// </summary>
         string GetTypeName();
 
+        /// <summary>
+        /// 主键，没有主键值时为 null。
+        /// </summary>
         IEntityKey GetEntityKey();
 
+        IList GetList(string propertyName);
+
+        MultilingualString GetMultilingualString(string propertyName);
+
+        void SetMultilingualString(string propertyName, MultilingualString value);
+
+        /// <summary>
+        /// 实体持有值的属性名。
+        /// </summary>
+        string[] GetProperties();
+
+        bool IsNull(string propertyName);
+
+        Dictionary<string, object> ToDictionary();
+    }
+
+    /// <summary>
+    /// 按属性名读写值。
+    /// </summary>
+    public interface IAccessor
+    {
+        object this[string propertyName] { get; set; }
+
+        void SetNull(string propertyName);
+    }
+
+    /// <summary>
+    /// 持久化的实体：类型化的读写和改变的属性。
+    /// </summary>
+    public interface IBaseEntity : IEntity
+    {
         object Get(string propertyName);
 
         void Set(string propertyName, object value);
@@ -30,21 +65,10 @@ namespace VALRELIO.Runtime.DataObject.Entity
 
         bool GetBoolean(string propertyName);
 
-        MultilingualString GetMultilingualString(string propertyName);
-
-        void SetMultilingualString(string propertyName, MultilingualString value);
-
         /// <summary>
         /// 自读取或上次保存以来改变的属性。
         /// </summary>
         ChangeSummary GetChangeSummary();
-    }
-
-    /// <summary>
-    /// 持久化的实体。
-    /// </summary>
-    public interface IBaseEntity : IEntity
-    {
     }
 
     /// <summary>
@@ -58,5 +82,13 @@ namespace VALRELIO.Runtime.DataObject.Entity
         }
 
         public IList<string> ChangedProperties { get; private set; }
+    }
+
+    /// <summary>
+    /// 多语言文本：每种语言（语言键，如 "zh"）一个值，每种语言保存在一列中（列名_语言键）。
+    /// </summary>
+    [System.Serializable]
+    public class MultilingualString : Dictionary<string, string>
+    {
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VALRELIO.Runtime.DataObject;
 
 namespace VALRELIO.Runtime.DataObject.Enums
 {
@@ -50,6 +51,35 @@ namespace VALRELIO.Runtime.DataObject.Enums
         public override string ToString()
         {
             return string.Join(",", this.Select(e => e.Value));
+        }
+    }
+
+    /// <summary>
+    /// 给定枚举类型的平台枚举值列表。
+    /// </summary>
+    [Serializable]
+    public class VALRELIOEnumList<T> : VALRELIOEnumList
+    {
+    }
+
+    /// <summary>
+    /// 由枚举类型名和文本得到平台枚举值。
+    /// </summary>
+    public static class EnumFactory
+    {
+        public static VALRELIOEnum Parse(string typeName, string value)
+        {
+            return new VALRELIOEnum(typeName, value);
+        }
+
+        /// <summary>
+        /// 以逗号分隔的值。
+        /// </summary>
+        public static VALRELIOEnumList ParseList(string typeName, string values)
+        {
+            var list = new VALRELIOEnumList();
+            list.AddRange(StringList.ValueOf(values).Select(v => Parse(typeName, v)));
+            return list;
         }
     }
 }

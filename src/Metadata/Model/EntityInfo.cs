@@ -14,7 +14,7 @@ namespace VALRELIO.Runtime.Metadata.Model
     /// </summary>
     public abstract class EntityInfo : RootMetadataObject, IEntityInfo, IEntityKeyInfo
     {
-        private readonly List<PropertyInfo> _properties;
+        private readonly List<EntityPropertyInfo> _properties;
         private readonly string _keyName;
 
         protected EntityInfo(IMetadataEngine engine, XmlElement element, RootObjectType objectType)
@@ -22,7 +22,7 @@ namespace VALRELIO.Runtime.Metadata.Model
         {
             _keyName = element.GetAttribute("key");
             ExtData = new ExtData(element.GetAttribute("ext"));
-            _properties = element.SelectNodes("property").Cast<XmlElement>().Select(e => PropertyInfo.Create(e, objectType)).ToList();
+            _properties = element.SelectNodes("property").Cast<XmlElement>().Select(e => EntityPropertyInfo.Create(e, objectType)).ToList();
         }
 
         public IEntityKeyInfo EntityKey
@@ -124,9 +124,9 @@ namespace VALRELIO.Runtime.Metadata.Model
     /// <summary>
     /// 模型文件中的属性，对应一列（多语言属性每种语言一列：列名_语言）。
     /// </summary>
-    public abstract class PropertyInfo : IPropertyInfo, IPropertyExpression
+    public abstract class EntityPropertyInfo : IPropertyInfo, IPropertyExpression
     {
-        protected PropertyInfo(XmlElement element)
+        protected EntityPropertyInfo(XmlElement element)
         {
             Name = element.GetAttribute("name");
             DataType = new DataType((BasicDataType)Enum.Parse(typeof(BasicDataType), element.GetAttribute("type")),
@@ -136,13 +136,13 @@ namespace VALRELIO.Runtime.Metadata.Model
             ExtData = new ExtData(element.GetAttribute("ext"));
         }
 
-        internal static PropertyInfo Create(XmlElement element, RootObjectType objectType)
+        internal static EntityPropertyInfo Create(XmlElement element, RootObjectType objectType)
         {
             if (element.HasAttribute("link"))
             {
                 return new LinkPropertyInfo(element);
             }
-            return objectType == RootObjectType.BusinessQueryDataService ? (PropertyInfo)new PersistentPropertyInfo(element) : new QueryPropertyInfo(element);
+            return objectType == RootObjectType.BusinessQueryDataService ? (EntityPropertyInfo)new PersistentPropertyInfo(element) : new QueryPropertyInfo(element);
         }
 
         public string Name { get; private set; }
@@ -161,12 +161,12 @@ namespace VALRELIO.Runtime.Metadata.Model
         }
     }
 
-    public class PersistentPropertyInfo : PropertyInfo, IPersistentPropertyInfo
+    public class PersistentPropertyInfo : EntityPropertyInfo, IPersistentPropertyInfo
     {
         public PersistentPropertyInfo(XmlElement element) : base(element) {}
     }
 
-    public class QueryPropertyInfo : PropertyInfo, IQueryPropertyInfo
+    public class QueryPropertyInfo : EntityPropertyInfo, IQueryPropertyInfo
     {
         public QueryPropertyInfo(XmlElement element) : base(element) {}
     }
@@ -174,7 +174,7 @@ namespace VALRELIO.Runtime.Metadata.Model
     /// <summary>
     /// 关联属性：值是 link 属性指定的实体的主键，保存在 column 列中。
     /// </summary>
-    public class LinkPropertyInfo : PropertyInfo, ILinkPropertyInfo, IRelationInfo
+    public class LinkPropertyInfo : EntityPropertyInfo, ILinkPropertyInfo, IRelationInfo
     {
         public LinkPropertyInfo(XmlElement element)
             : base(element)

@@ -3,19 +3,6 @@ using System.Collections.Generic;
 namespace VALRELIO.Runtime.Metadata.Model
 {
     /// <summary>
-    /// 实体的属性。
-    /// </summary>
-    public interface IPropertyInfo : IMetadataObject
-    {
-        DataType DataType { get; }
-
-        /// <summary>
-        /// 属性的扩展数据（模型文件中 ext 属性，形如 "key:value;key2:value2"）。
-        /// </summary>
-        ExtData ExtData { get; }
-    }
-
-    /// <summary>
     /// 有对应数据列的属性：可以编译为列表达式。
     /// </summary>
     public interface IPropertyExpression

@@ -436,14 +436,34 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         }
 
         /// <summary>
-        /// 插入树形节点：PID 为 0 或空时是顶级节点。编码在同一父节点下不能重复，也不能含分隔符；
-        /// 全编码、层级（顶级为 1）、全名称、全 ID 由父节点得出，排在父节点的最后一个子节点之后，
-        /// 新节点是叶子节点，父节点不再是叶子节点。
+        /// 插入树形节点：PID 为 0 或空时是顶级节点，父节点由 PID 找出，排在父节点的最后一个子节点之后。
         /// </summary>
         /// <param name="entity">树形节点实体</param>
         /// <param name="filter">搜索条件</param>
         /// <returns>新节点的 ID</returns>
         public long InsertNode(T entity, Filter filter)
+        {
+            PropertyExist(PIDProperty);
+            long pid = entity.Get(PIDProperty) == null ? 0 : entity.GetLong(PIDProperty);
+            T parent = pid == 0 ? entity : TryGetTreeNode(pid);
+            if (parent == null)
+            {
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.TREE_PARENT_ENTITY_NOT_FOUND_BY_ID, pid);
+            }
+            return InsertNode(entity, parent, true, filter);
+        }
+
+        /// <summary>
+        /// 在父节点下插入树形节点；父节点是节点自己时插入顶级节点。编码在同一父节点下不能重复，也不能含分隔符；
+        /// 全编码、层级（顶级为 1）、全名称、全 ID 由父节点得出；autoOrderNo 为 true 时排在最后一个子节点之后，
+        /// 否则用节点自己的顺序号。新节点是叶子节点，父节点不再是叶子节点。
+        /// </summary>
+        /// <param name="entity">树形节点实体</param>
+        /// <param name="parentEntity">父节点</param>
+        /// <param name="autoOrderNo">是否自动取顺序号</param>
+        /// <param name="filter">搜索条件</param>
+        /// <returns>新节点的 ID</returns>
+        public long InsertNode(T entity, T parentEntity, bool autoOrderNo, Filter filter)
         {
             PropertyExist(IDProperty, NameProperty, CodeProperty, IsLeafProperty, FullCodeProperty, LevelProperty, OrderNoProperty, PIDProperty);
             ValidatorProperty("IGTPEntity", entity);
@@ -453,23 +473,18 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             {
                 throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.INSERT_ENTITY_CODE_ERROR, code, this.Splitter);
             }
-            long pid = entity.Get(PIDProperty) == null ? 0 : entity.GetLong(PIDProperty);
-            T parent = default(T);
-            if (pid != 0)
-            {
-                parent = TryGetTreeNode(pid);
-                if (parent == null)
-                {
-                    throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.TREE_PARENT_ENTITY_NOT_FOUND_BY_ID, pid);
-                }
-            }
+            T parent = ReferenceEquals(parentEntity, entity) ? default(T) : parentEntity;
+            long pid = parent == null ? 0 : parent.GetLong(IDProperty);
             ITreeDataService treeDataService = NamedSqlUtils.GetStrongTypedSqlStatement<ITreeDataService>(_dataSourceName);
             ValidatorCodeRepeat(treeDataService, pid, code, filter);
 
             entity.Set(PIDProperty, pid);
             entity.SetString(FullCodeProperty, parent == null ? code : parent.GetString(FullCodeProperty) + this.Splitter + code);
             entity.Set(LevelProperty, parent == null ? 1 : parent.GetInteger(LevelProperty) + 1);
-            entity.Set(OrderNoProperty, GetMaxOrderByPid(treeDataService, pid, filter) + 1);
+            if (autoOrderNo)
+            {
+                entity.Set(OrderNoProperty, GetMaxOrderByPid(treeDataService, pid, filter) + 1);
+            }
             entity.Set(IsLeafProperty, true);
             if (_haveFullName)
             {

@@ -21,11 +21,6 @@ namespace VALRELIO.Runtime.Metadata.Model.Entity
     public interface IPersistentPropertyInfo : IPropertyInfo
     {
         string ColumnName { get; }
-
-        /// <summary>
-        /// 多语言属性每种语言一列：列名_语言。
-        /// </summary>
-        bool IsMultilingual { get; }
     }
 
     /// <summary>

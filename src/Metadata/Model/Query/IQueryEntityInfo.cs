@@ -21,7 +21,5 @@ namespace VALRELIO.Runtime.Metadata.Model.Query
     public interface IQueryPropertyInfo : IPropertyInfo
     {
         string ColumnName { get; }
-
-        bool IsMultilingual { get; }
     }
 }

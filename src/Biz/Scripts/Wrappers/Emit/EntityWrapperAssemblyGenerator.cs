@@ -2,7 +2,6 @@ using System.Reflection.Emit;
 using VALRELIO.Runtime.Core.Emit;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.DataObject;
-using VALRELIO.Runtime.DataObject.Core;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Metadata.Model.Entity;
