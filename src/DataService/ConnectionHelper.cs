@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using VALRELIO.Runtime.Core.Databases;
 using VALRELIO.Runtime.Core.Transactions;
 using VALRELIO.Runtime.GSql.Client.ADO;
@@ -32,6 +33,19 @@ namespace VALRELIO.Runtime.DataService
                 return new GSqlCommand(gsql, OpenConnection(dataSourceName)) { OwnsConnection = true };
             }
             return new GSqlCommand(gsql, (GSqlConnection)transaction.Connection) { Transaction = transaction };
+        }
+
+        /// <summary>
+        /// 同 CreateCommand(dataSourceName, gsql)，并绑定参数（名称不带 :）。
+        /// </summary>
+        public static GSqlCommand CreateCommand(string dataSourceName, string gsql, IDictionary<string, object> parameters)
+        {
+            GSqlCommand command = CreateCommand(dataSourceName, gsql);
+            foreach (var p in parameters)
+            {
+                command.Parameters.AddWithValue(p.Key, p.Value);
+            }
+            return command;
         }
     }
 }

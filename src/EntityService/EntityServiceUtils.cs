@@ -78,7 +78,7 @@ namespace VALRELIO.Runtime.EntityService
             query.AddCondition(Condition.Equal(info.EntityKey.PropertyName, entity.GetEntityKey().Value));
             var context = new GSqlContext(info, new Dictionary<string, object>());
             var columns = lobs.Select(name => context.Column(name)).ToList();
-            using (var command = Command(dataSourceName, "SELECT " + string.Join(", ", columns) + " FROM " + Source(query) + Where(query, context), context.Parameters))
+            using (var command = ConnectionHelper.CreateCommand(dataSourceName, "SELECT " + string.Join(", ", columns) + " FROM " + Source(query) + Where(query, context), context.Parameters))
             using (DbDataReader reader = command.ExecuteReader())
             {
                 if (reader.Read())
@@ -117,7 +117,7 @@ namespace VALRELIO.Runtime.EntityService
             }
 
             var result = new List<T>();
-            using (var command = Command(dataSourceName, gsql.ToString(), context.Parameters))
+            using (var command = ConnectionHelper.CreateCommand(dataSourceName, gsql.ToString(), context.Parameters))
             using (DbDataReader reader = command.ExecuteReader())
             {
                 while (reader.Read())
@@ -305,19 +305,9 @@ namespace VALRELIO.Runtime.EntityService
 
         #region 执行
 
-        private static GSqlCommand Command(string dataSourceName, string gsql, Dictionary<string, object> parameters)
-        {
-            GSqlCommand command = ConnectionHelper.CreateCommand(dataSourceName, gsql);
-            foreach (var p in parameters)
-            {
-                command.Parameters.AddWithValue(p.Key, p.Value);
-            }
-            return command;
-        }
-
         private static int Execute(string dataSourceName, string gsql, Dictionary<string, object> parameters)
         {
-            using (var command = Command(dataSourceName, gsql, parameters))
+            using (var command = ConnectionHelper.CreateCommand(dataSourceName, gsql, parameters))
             {
                 return command.ExecuteNonQuery();
             }
@@ -325,7 +315,7 @@ namespace VALRELIO.Runtime.EntityService
 
         private static object Scalar(string dataSourceName, string gsql, Dictionary<string, object> parameters)
         {
-            using (var command = Command(dataSourceName, gsql, parameters))
+            using (var command = ConnectionHelper.CreateCommand(dataSourceName, gsql, parameters))
             {
                 return command.ExecuteScalar();
             }

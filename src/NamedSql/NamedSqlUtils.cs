@@ -46,12 +46,8 @@ namespace VALRELIO.Runtime.NamedSql
             var bound = new Dictionary<string, object>();
             string gsql = BuildGSql(statementName, ((VALRELIOEntity)parameters).Values, bound);
             IEntityInfo info = MetadataHelper.Instance.GetEntityInfo(entityName);
-            using (GSqlCommand command = ConnectionHelper.CreateCommand(dataSourceName, gsql))
+            using (GSqlCommand command = ConnectionHelper.CreateCommand(dataSourceName, gsql, bound))
             {
-                foreach (var p in bound)
-                {
-                    command.Parameters.AddWithValue(p.Key, p.Value);
-                }
                 using (DbDataReader reader = command.ExecuteReader())
                 {
                     if (!reader.Read())
@@ -273,12 +269,8 @@ namespace VALRELIO.Runtime.NamedSql
 
                 var bound = new Dictionary<string, object>();
                 string gsql = BuildGSql(mapper.Namespace + "." + statement.Id, values, bound);
-                using (GSqlCommand command = ConnectionHelper.CreateCommand(_dataSourceName, gsql))
+                using (GSqlCommand command = ConnectionHelper.CreateCommand(_dataSourceName, gsql, bound))
                 {
-                    foreach (var p in bound)
-                    {
-                        command.Parameters.AddWithValue(p.Key, p.Value);
-                    }
                     Type returnType = method.ReturnType;
                     if (statement is SelectOneAttribute || statement is SelectListAttribute)
                     {
