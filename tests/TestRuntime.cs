@@ -26,6 +26,8 @@ namespace VALRELIO.Runtime.Tests
             foreach (var dataSource in config.DataSources)
             {
                 File.Delete(dataSource.FileName);
+                File.Delete(dataSource.FileName + "-wal");
+                File.Delete(dataSource.FileName + "-shm");
             }
             VALRELIODbProviderFactory.CreateMissingDatabases(config);
             new RuntimeListenerManager(config).Start();

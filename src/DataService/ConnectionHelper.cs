@@ -5,13 +5,13 @@ using VALRELIO.Runtime.GSql.Client.ADO;
 namespace VALRELIO.Runtime.DataService
 {
     /// <summary>
-    /// 数据源的 GSQL 连接。
+    /// 数据源的 GSQL 连接。数据库使用 WAL 日志：读与写互不阻塞，只有写入之间相互等待。
     /// </summary>
     public static class ConnectionHelper
     {
         public static string GetGSqlConnectionString(string dataSourceName)
         {
-            return "Data Source=" + VALRELIODbProviderFactory.GetDbProvider(dataSourceName).FileName;
+            return "Data Source=" + VALRELIODbProviderFactory.GetDbProvider(dataSourceName).FileName + ";Journal Mode=WAL";
         }
 
         public static GSqlConnection OpenConnection(string dataSourceName)

@@ -35,7 +35,7 @@ namespace VALRELIO.Runtime.Core.Databases
             {
                 logger.WriteSystemLog(LogLevel.Info, "创建数据库: " + dataSource.FileName);
                 Directory.CreateDirectory(Path.GetDirectoryName(dataSource.FileName));
-                using (var connection = new GSqlConnection("Data Source=" + dataSource.FileName))
+                using (var connection = new GSqlConnection("Data Source=" + dataSource.FileName + ";Journal Mode=WAL"))
                 {
                     connection.Open();
                     foreach (string script in scripts)

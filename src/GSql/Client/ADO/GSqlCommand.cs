@@ -14,6 +14,12 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
         private static readonly Regex _top = new Regex(@"^(\s*SELECT\s+(?:DISTINCT\s+)?)TOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
         private readonly GSqlParameterCollection _parameters = new GSqlParameterCollection();
 
+        /// <summary>
+        /// 最后一个读取器的 SQLite 命令，随本命令释放。留给终结器的语句由终结器线程在 Mono.Data.Sqlite 的全局锁下
+        /// 释放，它要等待语句所在的连接，而这个连接可能正在等待别的线程的写锁。
+        /// </summary>
+        private SqliteCommand _readerCommand;
+
         public GSqlCommand()
         {
         }
@@ -84,7 +90,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
             inner.CommandTimeout = CommandTimeout;
             if (Transaction != null)
             {
-                inner.Transaction = Transaction.Inner;
+                inner.Transaction = Transaction.For(inner.CommandText);
             }
             foreach (GSqlParameter p in _parameters)
             {
@@ -122,7 +128,12 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            return CreateInner().ExecuteReader(behavior);
+            if (_readerCommand != null)
+            {
+                _readerCommand.Dispose();
+            }
+            _readerCommand = CreateInner();
+            return _readerCommand.ExecuteReader(behavior);
         }
 
         public override void Prepare()
@@ -136,6 +147,10 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && _readerCommand != null)
+            {
+                _readerCommand.Dispose();
+            }
             if (disposing && OwnsConnection && Connection != null)
             {
                 Connection.Dispose();

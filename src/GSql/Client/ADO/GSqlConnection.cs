@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace VALRELIO.Runtime.GSql.Client.ADO
@@ -73,7 +74,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return new GSqlTransaction(this, _inner.BeginTransaction());
+            return new GSqlTransaction(this);
         }
 
         public new GSqlCommand CreateCommand()
@@ -97,19 +98,36 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
     }
 
     /// <summary>
-    /// GSQL 连接上的事务。
+    /// GSQL 连接上的事务。与 SQL Server 的 READ COMMITTED 一样，查询不持锁：第一条写语句之前的查询在 SQLite
+    /// 事务之外运行；第一条写语句开始 SQLite 事务（BEGIN IMMEDIATE），此后写锁一直保持到提交或回滚。
+    /// 这样一个线程在自己的事务里只读过数据时，另一个连接（如调度器的作业存储）仍可以写入。
     /// </summary>
     public class GSqlTransaction : DbTransaction
     {
+        private static readonly Regex _query = new Regex(@"^\s*SELECT\b", RegexOptions.IgnoreCase);
         private readonly GSqlConnection _connection;
 
-        internal GSqlTransaction(GSqlConnection connection, SqliteTransaction inner)
+        internal GSqlTransaction(GSqlConnection connection)
         {
             _connection = connection;
-            Inner = inner;
         }
 
+        /// <summary>
+        /// 还没有写语句时为 null。
+        /// </summary>
         internal SqliteTransaction Inner { get; private set; }
+
+        /// <summary>
+        /// 语句要在其中运行的 SQLite 事务：写语句需要时开始它；事务开始之前的查询得到 null。
+        /// </summary>
+        internal SqliteTransaction For(string sql)
+        {
+            if (Inner == null && !_query.IsMatch(sql))
+            {
+                Inner = _connection.Inner.BeginTransaction();
+            }
+            return Inner;
+        }
 
         protected override DbConnection DbConnection
         {
@@ -118,22 +136,28 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         public override IsolationLevel IsolationLevel
         {
-            get { return Inner.IsolationLevel; }
+            get { return IsolationLevel.ReadCommitted; }
         }
 
         public override void Commit()
         {
-            Inner.Commit();
+            if (Inner != null)
+            {
+                Inner.Commit();
+            }
         }
 
         public override void Rollback()
         {
-            Inner.Rollback();
+            if (Inner != null)
+            {
+                Inner.Rollback();
+            }
         }
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && Inner != null)
             {
                 Inner.Dispose();
             }
