@@ -18,6 +18,11 @@ namespace VALRELIO.Runtime.Common
             return dateTime.ToUniversalTime();
         }
 
+        public static DateTimeOffset ConvertToUtcTime(DateTimeOffset dateTime)
+        {
+            return dateTime.ToUniversalTime();
+        }
+
         public static DateTime ConvertToLocalTime(DateTimeOffset dateTime)
         {
             return dateTime.LocalDateTime;

@@ -198,6 +198,7 @@ namespace VALRELIO.Runtime.NamedSql
 
         /// <summary>
         /// 一行转为结果类型：值类型取第一列；对象的字段或属性按名称（不分大小写）取列。
+        /// 没有无参构造函数的类型不运行构造函数，只由各列赋值。
         /// </summary>
         private static object ReadRow(DbDataReader reader, Type type)
         {
@@ -205,8 +206,10 @@ namespace VALRELIO.Runtime.NamedSql
             {
                 return FromDbValue(reader[0], type);
             }
-            object result = Activator.CreateInstance(type, true);
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase;
+            object result = type.GetConstructor(flags, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 string name = reader.GetName(i);

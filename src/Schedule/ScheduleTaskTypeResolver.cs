@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using VALRELIO.Runtime.Biz.Schedule;
 using VALRELIO.Runtime.Schedule.Data;
 using VALRELIO.Runtime.Common;
 using System.Security.Cryptography;

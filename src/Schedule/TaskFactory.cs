@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Exceptions;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Schedule.Data;
 

@@ -5,8 +5,6 @@ using System.Net;
 using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Biz.Service;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Exceptions;
-using VALRELIO.Runtime.Common.NamedSql;
 using VALRELIO.Runtime.Core.Transactions;
 using VALRELIO.Runtime.DataService;
 using VALRELIO.Runtime.NamedSql;

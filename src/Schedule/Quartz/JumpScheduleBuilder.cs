@@ -3,7 +3,6 @@ using Quartz;
 using Quartz.Impl.Triggers;
 using Quartz.Spi;
 using VALRELIO.Runtime.Schedule.Triggers;
-using VALRELIO.Runtime.Biz.Schedule.Triggers;
 
 namespace VALRELIO.Runtime.Schedule.Quartz
 {

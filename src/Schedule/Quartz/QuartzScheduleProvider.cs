@@ -84,14 +84,14 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                 // less leaves Quartz's own thread count in place.
                 NameValueCollection scheduleParams = CreateScheduleParameters(taskConfig.ThreadCount);
                 ISchedulerFactory schedulerFactory = new StdSchedulerFactory(scheduleParams);
-                var scheduler = schedulerFactory.GetScheduler();
+                var scheduler = schedulerFactory.GetScheduler().GetAwaiter().GetResult();
 
                 // Listeners are registered before Start so they also see the first triggers that
                 // fire after startup.
                 scheduler.ListenerManager.AddSchedulerListener(new QuartzSchedulerListener(scheduler));
                 scheduler.ListenerManager.AddJobListener(new QuartzJobListener());
 
-                scheduler.Start();
+                scheduler.Start().Wait();
 
                 //初始化全局变量
                 _scheduler = scheduler;
@@ -120,7 +120,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
             if (_scheduler != null) {
                 // The field is cleared only after Shutdown returns; calling Stop twice is harmless
                 // because the second call finds null.
-                _scheduler.Shutdown();
+                _scheduler.Shutdown().Wait();
 
                 _scheduler = null;
             }
@@ -143,7 +143,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
             //根据任务创建触发器
             TriggerBuilder[] triggerBuilders = TriggerBuilderFactory.CreateTriggerBuilders(triggerNamePrefix, task.TriggerInfo);
             //添加任务信息。
-            _scheduler.AddJob(jobDetail, true);
+            _scheduler.AddJob(jobDetail, true).Wait();
 
             // Far-future sentinel; the earliest first run among all scheduled triggers replaces
             // it.
@@ -169,7 +169,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                         ((IMutableTrigger)(IOperableTrigger)trigger).StartTimeUtc = nextFireTime.Value;
                     }
                     
-                    var firstRunTime = _scheduler.ScheduleJob(trigger);
+                    var firstRunTime = _scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
                     // Keeps the earliest first run across triggers; for example, runs at 09:00 and
                     // 08:30 give 08:30.
                     if (scheduleTime > firstRunTime) {
@@ -204,7 +204,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
         /// </summary>
         /// <param name="taskId"></param>
         public void DeleteJob(String taskId) {
-            _scheduler.DeleteJob(JobKey.Create(taskId));
+            _scheduler.DeleteJob(JobKey.Create(taskId)).Wait();
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
         /// </summary>
         /// <param name="taskId"></param>
         public void PauseJob(String taskId) {
-            _scheduler.PauseJob(JobKey.Create(taskId));
+            _scheduler.PauseJob(JobKey.Create(taskId)).Wait();
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
         /// </summary>
         /// <param name="taskId"></param>
         public void ResumeJob(String taskId) {
-            _scheduler.ResumeJob(JobKey.Create(taskId));
+            _scheduler.ResumeJob(JobKey.Create(taskId)).Wait();
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
         public DateTime UpdateJob(TaskInfo task) {
             // Update is delete then recreate, so the job keeps its id but loses its paused state
             // and its stored job data.
-            _scheduler.DeleteJob(JobKey.Create(task.TaskId));
+            _scheduler.DeleteJob(JobKey.Create(task.TaskId)).Wait();
             return CreateAndScheduleJob(task);
         }
 
@@ -301,6 +301,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
             // With useProperties false the job data map may hold arbitrary objects, such as the
             // task template stored by CreateJobDetail, rather than only strings.
             props["quartz.jobStore.useProperties"] = "false";
+            props["quartz.serializer.type"] = "binary";
             props["quartz.jobStore.dataSource"] = "default";
             props["quartz.jobStore.tablePrefix"] = "QRTZ_";
             // Clustered mode coordinates the nodes through the database lock rows selected by the

@@ -1,7 +1,5 @@
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.DataService.BizData;
-using VALRELIO.Runtime.Metadata.Biz;
 using VALRELIO.Runtime.Schedule.Data;
 using Quartz;
 

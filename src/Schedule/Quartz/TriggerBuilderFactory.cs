@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using VALRELIO.Runtime.Biz.Schedule.Triggers;
 using Quartz;
 using VALRELIO.Runtime.Schedule.Triggers;
 using VALRELIO.Runtime.Common;
