@@ -16,7 +16,8 @@ namespace VALRELIO.Runtime.Tests
 {
     /// <summary>
     /// The test configuration (data/test.config.xml) on a new database with the test tables
-    /// (data/schema.sql), and the runtime started from it once for all tests, as the start does.
+    /// (data/schema.sql), and the runtime started from it once for all tests, as the start does, and
+    /// stopped when the tests end.
     /// </summary>
     public static class TestRuntime
     {
@@ -30,7 +31,10 @@ namespace VALRELIO.Runtime.Tests
                 File.Delete(dataSource.FileName + "-shm");
             }
             VALRELIODbProviderFactory.CreateMissingDatabases(config);
-            new RuntimeListenerManager(config).Start();
+            var runtime = new RuntimeListenerManager(config);
+            runtime.Start();
+            // The scheduler's threads stop before the test domain is unloaded.
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => runtime.Stop();
             Execute(File.ReadAllText(config.ResolvePath("schema.sql")));
             return config;
         });
