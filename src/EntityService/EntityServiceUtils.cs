@@ -96,8 +96,7 @@ namespace VALRELIO.Runtime.EntityService
             IEntityInfo info = query.Entity;
             var context = new GSqlContext(info, new Dictionary<string, object>());
             string keyName = info.EntityKey == null ? null : info.EntityKey.PropertyName;
-            var properties = info.GetAllProperties()
-                .Where(p => p is IPropertyExpression)
+            var properties = Persistent(info)
                 .Where(p => lookup == null ? p.DataType.BasicType != BasicDataType.Text : lookup.Selects(p.Name, p.Name == keyName, p.DataType.BasicType == BasicDataType.Text))
                 .ToList();
             var columns = new List<string>();

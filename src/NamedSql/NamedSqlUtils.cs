@@ -57,8 +57,8 @@ namespace VALRELIO.Runtime.NamedSql
                     AbstractEntity entity = EntityFactory.CreateEntity(entityName);
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        var property = info.GetAllProperties().OfType<IPropertyExpression>().Cast<IPropertyInfo>()
-                            .FirstOrDefault(p => string.Equals(((IPropertyExpression)p).CompileDataFieldExpression(null)[0], reader.GetName(i), StringComparison.OrdinalIgnoreCase));
+                        var property = info.GetAllProperties().FirstOrDefault(p => p is IPropertyExpression
+                            && string.Equals(((IPropertyExpression)p).CompileDataFieldExpression(null)[0], reader.GetName(i), StringComparison.OrdinalIgnoreCase));
                         if (property != null)
                         {
                             entity.SetLoaded(property.Name, EntityService.GSqlContext.FromDbValue(reader[i], property.DataType));

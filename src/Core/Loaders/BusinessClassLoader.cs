@@ -14,6 +14,7 @@ namespace VALRELIO.Runtime.Core.Loaders
     {
         private static readonly List<BusinessClassLoader> _loaders = new List<BusinessClassLoader> { new BusinessClassLoader() };
         private static readonly ConcurrentDictionary<string, Type> _interfaces = new ConcurrentDictionary<string, Type>();
+        private static readonly ConcurrentDictionary<Type, Type> _serviceTypes = new ConcurrentDictionary<Type, Type>();
 
         /// <summary>
         /// 把加载器放在加载器链的给定位置。
@@ -59,8 +60,8 @@ namespace VALRELIO.Runtime.Core.Loaders
 
         protected virtual object GetServiceInternal(Type serviceInterfaceType)
         {
-            Type serviceType = LoadedTypes().FirstOrDefault(t => RuntimeResolver.Predicate(t)
-                && serviceInterfaceType.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null);
+            Type serviceType = _serviceTypes.GetOrAdd(serviceInterfaceType, intf => LoadedTypes().FirstOrDefault(t => RuntimeResolver.Predicate(t)
+                && intf.IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null));
             return serviceType == null ? null : Activator.CreateInstance(serviceType);
         }
 
