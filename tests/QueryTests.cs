@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Core.Transactions;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
+using VALRELIO.Runtime.DataService;
 using VALRELIO.Runtime.EntityService;
 using VALRELIO.Runtime.EntityService.Query;
 using VALRELIO.Runtime.Metadata.Engine;
@@ -268,6 +270,56 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal(3, Count(null));
 
             Assert.Throws<InvalidOperationException>(() => new DefaultTransactionScope(PropagationOption.Mandatory));
+        }
+
+        /// <summary>
+        /// A caller may dispose a reader but not its command, as the scheduler's job store does. Were that
+        /// command's statement left to the finalizer while its connection waits for the write lock, the lock
+        /// holder would wait for the finalizer until the waiter timed out.
+        /// </summary>
+        [Fact]
+        public void CommandLeftUndisposedDoesNotStallTheWriteLockHolder()
+        {
+            var held = new ManualResetEventSlim();
+            Exception waiterError = null;
+            var holder = new Thread(() =>
+            {
+                using (new DefaultTransactionScope())
+                {
+                    TestRuntime.Execute("DELETE FROM T_ORDER WHERE ID = 99");
+                    held.Set();
+                    Thread.Sleep(1000);
+                    TestRuntime.Execute("DELETE FROM T_ORDER WHERE ID = 99");
+                }
+            });
+            var waiter = new Thread(() =>
+            {
+                held.Wait();
+                try
+                {
+                    using (new DefaultTransactionScope())
+                    {
+                        ReadWithoutDisposingTheCommand();
+                        TestRuntime.Execute("DELETE FROM T_ORDER WHERE ID = 99");
+                    }
+                }
+                catch (Exception e)
+                {
+                    waiterError = e;
+                }
+            });
+            holder.Start();
+            waiter.Start();
+            Thread.Sleep(500);
+            GC.Collect();
+            Assert.True(holder.Join(10000));
+            waiter.Join();
+            Assert.Null(waiterError);
+        }
+
+        private static void ReadWithoutDisposingTheCommand()
+        {
+            ConnectionHelper.CreateCommand(DS, "SELECT ID FROM T_ORDER").ExecuteReader().Dispose();
         }
 
         [Fact]

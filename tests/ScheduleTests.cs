@@ -191,7 +191,7 @@ namespace VALRELIO.Runtime.Tests
             ScheduleManager.CreateTask(parallel);
             ScheduleManager.CreateTask(serial);
 
-            Assert.True(WaitFor(() => SlowTask.MaxRunning("parallel") > 1));
+            Assert.True(WaitFor(() => SlowTask.MaxRunning("parallel") > 1 && SlowTask.MaxRunning("serial") > 0));
             Assert.Equal(1, SlowTask.MaxRunning("serial"));
             ScheduleManager.DeleteTask(parallel.TaskId, true);
             ScheduleManager.DeleteTask(serial.TaskId, true);

@@ -15,8 +15,9 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
         private readonly GSqlParameterCollection _parameters = new GSqlParameterCollection();
 
         /// <summary>
-        /// 最后一个读取器的 SQLite 命令，随本命令释放。留给终结器的语句由终结器线程在 Mono.Data.Sqlite 的全局锁下
-        /// 释放，它要等待语句所在的连接，而这个连接可能正在等待别的线程的写锁。
+        /// 最后一个读取器的 SQLite 命令，随本命令释放，本命令没有释放时随连接关闭释放（GSqlConnection.ReaderCommands）。
+        /// 留给终结器的语句由终结器线程在 Mono.Data.Sqlite 的全局锁下释放，它要等待语句所在的连接，而这个连接可能
+        /// 正在等待别的线程的写锁，持有写锁的线程释放命令时又要等待这个全局锁。
         /// </summary>
         private SqliteCommand _readerCommand;
 
@@ -128,12 +129,20 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
+            ReleaseReaderCommand();
+            _readerCommand = CreateInner();
+            Connection.ReaderCommands.Add(_readerCommand);
+            return _readerCommand.ExecuteReader(behavior);
+        }
+
+        private void ReleaseReaderCommand()
+        {
             if (_readerCommand != null)
             {
+                Connection.ReaderCommands.Remove(_readerCommand);
                 _readerCommand.Dispose();
+                _readerCommand = null;
             }
-            _readerCommand = CreateInner();
-            return _readerCommand.ExecuteReader(behavior);
         }
 
         public override void Prepare()
@@ -147,9 +156,9 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && _readerCommand != null)
+            if (disposing)
             {
-                _readerCommand.Dispose();
+                ReleaseReaderCommand();
             }
             if (disposing && OwnsConnection && Connection != null)
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text.RegularExpressions;
@@ -11,6 +12,11 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
     public class GSqlConnection : DbConnection
     {
         private readonly SqliteConnection _inner = new SqliteConnection();
+
+        /// <summary>
+        /// 连接上还没有随其 GSqlCommand 释放的读取器命令（调用者可能不释放命令），在连接关闭时释放。
+        /// </summary>
+        internal readonly List<SqliteCommand> ReaderCommands = new List<SqliteCommand>();
 
         public GSqlConnection()
         {
@@ -69,6 +75,8 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
         public override void Close()
         {
+            ReaderCommands.ForEach(command => command.Dispose());
+            ReaderCommands.Clear();
             _inner.Close();
         }
 
@@ -91,6 +99,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
         {
             if (disposing)
             {
+                Close();
                 _inner.Dispose();
             }
             base.Dispose(disposing);
