@@ -41,6 +41,16 @@ namespace VALRELIO.Runtime.Tests
         }
 
         [Fact]
+        public void RefreshReplacesConfiguredSubscribersAndKeepsOthers()
+        {
+            EventEngine.Subscribe("coded", "Test.Coded@Save", new RecordingSubscriber());
+            new EventStartupListener().OnRefresh(new RuntimeEventArgs(TestRuntime.Config));
+
+            Assert.Equal(2, EventEngine.GetSubscribes("configured").Count);
+            Assert.Single(EventEngine.GetSubscribes("coded"));
+        }
+
+        [Fact]
         public void NullConfigurationThrows()
         {
             Assert.Throws<VALRELIOConfigurationException>(() => new EventStartupListener().OnStart(new RuntimeEventArgs(null)));

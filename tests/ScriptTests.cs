@@ -60,6 +60,20 @@ namespace VALRELIO.Runtime.Tests
         }
 
         [Fact]
+        public void ScriptDatesAreLocalTime()
+        {
+            var order = NewOrder("d-1", 1m);
+            order["Created"] = new DateTime(2024, 5, 1, 7, 30, 0);
+            Assert.Equal(7.0, Run("HourOf(order.Created)", "order", order));
+            Assert.Equal(1.0, Run("DayOf(order.Created)", "order", order));
+            Assert.Equal(new DateTime(2024, 2, 29, 7, 30, 0), Run("IncMonth(d, 1)", "d", new DateTime(2024, 1, 31, 7, 30, 0)));
+
+            Run("order.Created = IncDay(order.Created, 1)", "order", order);
+            var orders = ServiceFactory.GetService<IOrderService>();
+            Assert.Equal(new DateTime(2024, 5, 2, 7, 30, 0), orders.GetEntity(orders.InsertEntity(order))["Created"]);
+        }
+
+        [Fact]
         public void WrappedListsFilterAndSumWithTheirItemsInScope()
         {
             var orders = new EntityListWrapper(new List<Order> { NewOrder("A", 5m), NewOrder("B", 15m), NewOrder("C", 25m) });
@@ -78,6 +92,7 @@ namespace VALRELIO.Runtime.Tests
 
             listener.OnStart(new RuntimeEventArgs(TestRuntime.Config));
             Assert.Equal(1.0, Run("IfNull(null, 1)"));
+            Assert.Single(ScriptFunctionInfoUtils.GetScriptFunctions("test", "Com.Braletor.Valrelio.TestEntity", "Key"));
             var week = (PartialFilter)Run("filterEngine.CurrentWeek()");
             TestRuntime.Execute("INSERT INTO T_ORDER (ID, CODE, CREATED) VALUES (1, 'now', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "')");
             TestRuntime.Execute("INSERT INTO T_ORDER (ID, CODE, CREATED) VALUES (2, 'old', '2000-01-01 00:00:00')");
@@ -90,7 +105,7 @@ namespace VALRELIO.Runtime.Tests
         {
             var functions = ScriptFunctionInfoUtils.GetScriptFunctions("test", "Com.Braletor.Valrelio.TestEntity", "Key");
             var info = functions.First();
-            Assert.Equal(new[] { "GetChild" }, functions.Select(f => f.FunctionName).Distinct());
+            Assert.Equal(new[] { "GetChild" }, functions.Select(f => f.FunctionName));
             Assert.True(info.IsFilter);
             Assert.Equal(new[] { "deptIds" }, info.Parameters);
             Assert.Empty(ScriptFunctionInfoUtils.GetScriptFunctions("other", "Com.Braletor.Valrelio.TestEntity", "Key"));

@@ -100,6 +100,8 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal("archive", ServiceFactory.GetServiceDataSourceName("VALRELIO.Runtime.Tests.ArchivedOrder"));
             Assert.IsAssignableFrom<IOrderService>(ServiceFactory.GetService(typeof(Order)));
             Assert.Throws<VALRELIOServiceException>(() => ServiceFactory.GetService(typeof(ITestStatements)));
+            Assert.Equal("000006$NOT_FOUND_SERVICE_INTERFACE_RUNTIME_CLASS",
+                Assert.Throws<VALRELIOServiceException>(() => ServiceFactory.GetService("VALRELIO.Runtime.Tests.Customer")).ErrorCode);
         }
 
         [Fact]

@@ -89,6 +89,7 @@ namespace VALRELIO.Runtime.Biz
             ScriptEngineManager scriptManager = ScriptEngineManager.Manager;
             // Clears the shared script engine manager that InitConfig configured on start.
             scriptManager.Clear();
+            ScriptFunctionInfoUtils.Clear();
         }
     }
 }

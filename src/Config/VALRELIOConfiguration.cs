@@ -31,6 +31,7 @@ namespace VALRELIO.Runtime.Config
             SupportedCultures = (Attribute("cultures", "supported") ?? CurrentCulture).Split(',').Select(c => c.Trim()).ToList();
             string level = Attribute("logging", "level");
             LogLevel = level == null ? LogLevel.Info : (LogLevel)Enum.Parse(typeof(LogLevel), level, true);
+            VALRELIOLogManager.Level = LogLevel;
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace VALRELIO.Runtime.Scripts
             {
                 engine.SetValue(parameter.Key, JsValue.FromObject(engine, _manager.PrepareParameter(parameter.Value)));
             }
-            return engine.Evaluate(script).ToObject();
+            return ToClr(engine.Evaluate(script), typeof(object));
         }
 
         private ObjectInstance Wrap(Engine engine, object target, Type type)
@@ -88,11 +88,15 @@ namespace VALRELIO.Runtime.Scripts
         }
 
         /// <summary>
-        /// 脚本的值转为给定类型的值。
+        /// 脚本的值转为给定类型的值；日期为本地时间。
         /// </summary>
         internal static object ToClr(JsValue value, Type type)
         {
             object result = value.ToObject();
+            if (result is DateTime)
+            {
+                result = ((DateTime)result).ToLocalTime();
+            }
             if (result == null || type.IsInstanceOfType(result))
             {
                 return result == null && type.IsValueType ? Activator.CreateInstance(type) : result;

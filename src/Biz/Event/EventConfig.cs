@@ -166,7 +166,10 @@ namespace VALRELIO.Runtime.Biz.Event
 
         private void Filter(EventConfigSection eventConfig)
         {
-
+            foreach (EventGroup eg in eventConfig.EventGroups)
+            {
+                EventEngine.Unsubscribe(eg.Key);
+            }
         }
     }
 }

@@ -37,6 +37,14 @@ namespace VALRELIO.Runtime.Biz.Scripts
 		}
 
 		/// <summary>
+		/// 丢弃已列出的函数说明。
+		/// </summary>
+		internal static void Clear()
+		{
+			CacheFactory.GetInstance(SCRIPT_FUNCTION_CACHE).Set(SCRIPT_FUNCTION_CACHE_KEY, null);
+		}
+
+		/// <summary>
 		/// 根据目录名称，元数据名称，所在元数据属性名获取过滤引擎信息
 		/// </summary>
 		/// <param name="catalogName">目录名称</param>

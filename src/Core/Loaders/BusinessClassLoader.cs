@@ -36,11 +36,11 @@ namespace VALRELIO.Runtime.Core.Loaders
         }
 
         /// <summary>
-        /// 实现服务接口的服务实例，没有时返回 null。
+        /// 实现服务接口的服务实例，没有时（接口为 null 时也）返回 null。
         /// </summary>
         public static object GetService(Type serviceInterfaceType)
         {
-            return Loaders().Select(l => l.GetServiceInternal(serviceInterfaceType)).FirstOrDefault(s => s != null);
+            return serviceInterfaceType == null ? null : Loaders().Select(l => l.GetServiceInternal(serviceInterfaceType)).FirstOrDefault(s => s != null);
         }
 
         private static BusinessClassLoader[] Loaders()
