@@ -365,6 +365,22 @@ namespace VALRELIO.Runtime.Tests
             TaskInfo task = NewTask("test.record", trigger, "never");
             Assert.Equal("000001", Assert.Throws<VALRELIOBizException>(() => ScheduleManager.CreateTask(task)).ErrorCode);
             Assert.Null(Info(task));
+
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            trigger = At(TriggerInfo.PeriodFromWeekly(Set(yesterday.DayOfWeek)), yesterday.AddHours(9));
+            trigger.EndTime = yesterday;
+            task = NewTask("test.record", trigger, "ended");
+            Assert.Equal("000001", Assert.Throws<VALRELIOBizException>(() => ScheduleManager.CreateTask(task)).ErrorCode);
+        }
+
+        [Fact]
+        public void PeriodicTriggerKeepsTheSecondsOfItsTimeOfDay()
+        {
+            DateTime t = DateTime.Today.AddDays(1).AddHours(9).AddMinutes(30).AddSeconds(20);
+            TaskInfo task = NewTask("test.record", At(TriggerInfo.PeriodFromDaily(), t), "seconds");
+            ScheduleManager.CreateTask(task);
+            Assert.Equal(t, Info(task).NextFireTime);
+            ScheduleManager.DeleteTask(task.TaskId, true);
         }
 
         [Fact]

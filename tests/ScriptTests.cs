@@ -48,7 +48,7 @@ namespace VALRELIO.Runtime.Tests
             var order = NewOrder("a-1", 12.5m);
 
             Assert.Equal("A-1", Run("IIf(order.Amount > 10, Upper(order.Code), IfNull(null, 'none'))", "order", order));
-            Assert.Equal(-3.0, Run("DaysBetween(order.Created, IncDay(order.Created, 3))", "order", order));
+            Assert.Equal(3.0, Run("DaysBetween(order.Created, IncDay(order.Created, 3))", "order", order));
             Assert.Equal(5.0, Run("MonthOf(order.Created)", "order", order));
             Assert.Equal(1024.0, Run("Power(2, 10) + Round(0.004, 2)"));
             Assert.Equal("壹拾贰元伍角整", Run("RMB(order.Amount)", "order", order));
@@ -57,6 +57,17 @@ namespace VALRELIO.Runtime.Tests
             Run("order.Amount = order.Amount * 2; order.Code = 'b-2'", "order", order);
             Assert.Equal(25m, order["Amount"]);
             Assert.Equal("b-2", order["Code"]);
+        }
+
+        [Fact]
+        public void LibraryCountsForwardRoundsHalvesUpAndWritesExactAmounts()
+        {
+            var a = new DateTime(2024, 1, 31);
+            var b = new DateTime(2024, 2, 1, 6, 0, 0);
+            Assert.Equal(new object[] { 1.25, 30.0, 1.0 }, (object[])Run("[DaysBetween(a, b), HoursBetween(a, b), MonthsBetween(a, b)]", "a", a, "b", b));
+            Assert.Equal(new object[] { 3.0, 0.13, 0.29, 4.35 }, (object[])Run("[Round(2.5, 0), Round(0.125, 2), Trunc(0.29, 2), Trunc(4.35, 2)]"));
+            Assert.Equal(new object[] { "贰角玖分", "壹拾玖元玖角玖分", "壹亿贰仟万元整", "壹亿零壹拾万元整", "壹亿元整" },
+                (object[])Run("[RMB(0.29), RMB(19.99), RMB(120000000), RMB(100100000), RMB(100000000)]"));
         }
 
         [Fact]

@@ -105,6 +105,23 @@ namespace VALRELIO.Runtime.Tests
         }
 
         [Fact]
+        public void ListsHonourPropertiesAndCulturesPagesCountAndRulesMatchWholeNames()
+        {
+            TestRuntime.Execute("INSERT INTO T_ORDER (ID, CODE, AMOUNT, TITLE_zh, TITLE_en) VALUES (1, 'P-1', 1, '苹果', 'Apple'), (2, 'P-2', 2, '梨', 'Pear'), (3, 'P-3', 3, '桃', 'Peach')");
+            var service = ServiceFactory.GetService<IOrderService>();
+            var list = service.GetEntityList(new Criteria().AddProperty("Code").SetFilter(Filter.NotEqual("Title", "Apple", "en")).AddSortsAsc("Code"));
+            Assert.Equal(new[] { "P-2", "P-3" }, list.Select(o => o.GetString("Code")));
+            Assert.Null(list[0]["Amount"]);
+
+            var page = service.GetPagedEntityList(new Criteria(), 3, 0, true);
+            Assert.Equal(new object[] { 1, true, false }, new object[] { page.PageCount, page.IsLastPage, page.IsGreatThanMaxCount });
+            page = service.GetPagedEntityList(new Criteria { MaxResultCount = 2 }, 1, 1, true);
+            Assert.Equal(new object[] { 2, true, true }, new object[] { page.PageCount, page.IsLastPage, page.IsGreatThanMaxCount });
+
+            Assert.Equal("default", ServiceFactory.GetServiceDataSourceName("Demo.VALRELIO.Runtime.Tests.ArchivedOrder"));
+        }
+
+        [Fact]
         public void EntityServiceJobsChangeAndReadRowsAndRaiseTheirEvents()
         {
             var events = new RecordingSubscriber();

@@ -135,6 +135,48 @@ namespace VALRELIO.Runtime.Tests
         }
 
         [Fact]
+        public void TreeRulesForSiblingCodesEventsMatchesSplitterAndLevelName()
+        {
+            long a = Add("A");
+            long b = Add("B", a);
+            Add("C", a);
+            var events = new RecordingSubscriber();
+            EventEngine.Subscribe("tree-query", "VALRELIO.Runtime.Tests.Region@*TreeQuery", events);
+#pragma warning disable 618
+            _regions.QueryNodeByPid(a);
+#pragma warning restore 618
+            EventEngine.Unsubscribe("tree-query");
+            Assert.Equal(new[] { "QueryNodeByPid", "QueryNodeByPid" }, events.Received.Select(e => e.MethodName));
+
+            var node = _regions.GetNodeById(b);
+            node["Code"] = "B";
+            _regions.SaveNode(node);
+            node["Code"] = "C";
+            Assert.Throws<VALRELIOTreeOperatorException>(() => _regions.SaveNode(node));
+            Assert.Throws<VALRELIOTreeOperatorException>(() => _regions.UpdateNode(node));
+
+            TestRuntime.Execute("DELETE FROM T_REGION");
+            var areas = new TreeOperator("VALRELIO.Runtime.Tests.Area", "default") { Splitter = "/" };
+            long AddArea(string code, long pid)
+            {
+                var area = new SimpleEntity("VALRELIO.Runtime.Tests.Area");
+                area["Code"] = code;
+                area["Name"] = code;
+                area["PID"] = pid;
+                return areas.InsertNode(area, null);
+            }
+            long x = AddArea("X", 0);
+            long y = AddArea("Y", x);
+            long z = AddArea("Z", 0);
+            Assert.True(areas.MoveNode(y, z, 0, null));
+            Assert.Equal("Z/Y", areas.GetTreeNode(y)["FullCode"]);
+            Assert.Equal(new[] { y }, areas.QueryNodes("Z", 1, null).Cast<IBaseEntity>().Select(n => n.GetLong("ID")));
+            Assert.Equal(new[] { y, z }, areas.QueryNodeWithAllChild(Filter.Equal("Code", "Z")).Cast<IBaseEntity>().Select(n => n.GetLong("ID")).OrderBy(id => id));
+            Assert.Empty(areas.QueryNodeWithAllChild(Filter.Equal("Code", "none")));
+            Assert.ThrowsAny<Exception>(() => areas.MoveNode(z, y, 0, null));
+        }
+
+        [Fact]
         public void SortMovesUpAndDownThroughBothInterfaces()
         {
             for (int i = 1; i <= 4; i++)

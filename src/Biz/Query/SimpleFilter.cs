@@ -74,8 +74,8 @@ namespace VALRELIO.Runtime.Biz.Query
 		  switch (this._operator)
 		  {
 			 case OperatorType.Equal://等于
-				// Only Equal, Like, NotLike and the null checks pass the culture key; the range
-				// and NotEqual operators ignore it.
+				// Only Equal, NotEqual, Like, NotLike and the null checks pass the culture key; the
+				// range operators ignore it.
 				condition = VALRELIO.Runtime.EntityService.Conditions.Condition.Equal(_propertyName, realValue, _cultureKey) ;
 				break;
 			case OperatorType.GreatEqual:  
@@ -97,9 +97,9 @@ namespace VALRELIO.Runtime.Biz.Query
 							realValue, _cultureKey, true) ;
 							break;
 			case OperatorType.NotEqual:
-				// NotEqual wraps Equal in Not and drops the culture key.
+				// NotEqual wraps Equal in Not.
 				condition = VALRELIO.Runtime.EntityService.Conditions.Condition.Not(
-						VALRELIO.Runtime.EntityService.Conditions.Condition.Equal(_propertyName, realValue)
+						VALRELIO.Runtime.EntityService.Conditions.Condition.Equal(_propertyName, realValue, _cultureKey)
 						);
 				break;
 			case OperatorType.NotLike:

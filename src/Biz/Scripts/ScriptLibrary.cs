@@ -82,9 +82,9 @@ namespace VALRELIO.Runtime.Biz.Scripts
         [VALRELIO.Runtime.Scripts.Script("DaysBetween")]
         public static double DaysBetween(DateTime startDate, DateTime endDate)
         {
-            // The result is start minus end, so it is negative when startDate is later; the same
+            // The result is end minus start, so it is negative when startDate is later; the same
             // order holds for every *Between method.
-            return (startDate - endDate).TotalDays;
+            return (endDate - startDate).TotalDays;
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace VALRELIO.Runtime.Biz.Scripts
         [VALRELIO.Runtime.Scripts.Script("HoursBetween")]
         public static double HoursBetween(DateTime startDate, DateTime endDate)
         {
-            return (startDate - endDate).TotalHours;
+            return (endDate - startDate).TotalHours;
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace VALRELIO.Runtime.Biz.Scripts
         [Script("MilliSecondsBetween")]
         public static double MilliSecondsBetween(DateTime startDate, DateTime endDate)
         {
-            return (startDate - endDate).TotalMilliseconds;
+            return (endDate - startDate).TotalMilliseconds;
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace VALRELIO.Runtime.Biz.Scripts
         [Script("MinutesBetween")]
         public static double MinutesBetween(DateTime startDate, DateTime endDate)
         {
-            return (startDate - endDate).TotalMinutes;
+            return (endDate - startDate).TotalMinutes;
         }
 
         /// <summary>
@@ -261,8 +261,8 @@ namespace VALRELIO.Runtime.Biz.Scripts
         public static double MonthsBetween(DateTime startDate, DateTime endDate)
         {
             // Counts calendar month boundaries only, ignoring days: Jan 31 to Feb 1 of the same
-            // year gives -1, and Jan 1 to Jan 31 gives 0.
-            return ((startDate.Year - endDate.Year) * 12 + startDate.Month - endDate.Month);
+            // year gives 1, and Jan 1 to Jan 31 gives 0.
+            return ((endDate.Year - startDate.Year) * 12 + endDate.Month - startDate.Month);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace VALRELIO.Runtime.Biz.Scripts
         [Script("SecondsBetween")]
         public static double SecondsBetween(DateTime startDate, DateTime endDate)
         {
-            return (startDate - endDate).TotalSeconds;
+            return (endDate - startDate).TotalSeconds;
         }
 
         /// <summary>
@@ -414,9 +414,8 @@ namespace VALRELIO.Runtime.Biz.Scripts
         [Script("Round")]
         public static double Round(double value, int fraction)
         {
-            // Math.Round defaults to banker's rounding, so Round(2.5, 0) gives 2 and Round(0.125,
-            // 2) gives 0.12.
-            return Math.Round(value, fraction);
+            // Halves round away from zero: Round(2.5, 0) gives 3 and Round(0.125, 2) gives 0.13.
+            return Math.Round(value, fraction, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>
@@ -466,7 +465,7 @@ namespace VALRELIO.Runtime.Biz.Scripts
             double factor = Math.Pow(10, fraction);
             // Truncate moves toward zero, so negative values are cut upward: -3.789 with fraction
             // 2 gives -3.78.
-            return Math.Truncate(value * factor) / factor;
+            return (double)(Math.Truncate((decimal)value * (decimal)factor) / (decimal)factor);
         }
         #endregion
 
@@ -617,7 +616,7 @@ namespace VALRELIO.Runtime.Biz.Scripts
             int total0 = 0;
             number = Math.Round(Math.Abs(number), 2);
             // Example: 1234.56 becomes "123456", six digits, so the units in use are 仟佰拾元角分.
-            suffix = ((long)(number * 100)).ToString();
+            suffix = ((long)Math.Round(number * 100)).ToString();
             numLen = suffix.Length;
             // More than 15 digits of fen cannot be given units, so the fixed overflow text is
             // returned instead.
@@ -669,11 +668,6 @@ namespace VALRELIO.Runtime.Biz.Scripts
                 {
                     prevChar = "";
                     p_units = "";
-                    total0++;
-                }
-                else if (numLen >= 11)
-                {
-                    prevChar = "";
                     total0++;
                 }
                 else

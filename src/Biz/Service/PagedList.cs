@@ -42,9 +42,9 @@ namespace VALRELIO.Runtime.Biz.Service
 			}
 			else
 			{
-				// Integer division plus one: totalCount 25 with pageSize 10 gives 2 + 1 = 3. A
-				// pageSize of 0 throws DivideByZeroException.
-				this.pageCount = totalCount / pageSize + 1;
+				// Rounded up, at least one page: totalCount 20 with pageSize 10 gives 2, 25 gives 3,
+				// 0 gives 1. A pageSize of 0 throws DivideByZeroException.
+				this.pageCount = Math.Max(totalCount - 1, 0) / pageSize + 1;
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace VALRELIO.Runtime.Biz.Service
 			else
 			{
 				// Same page count rule as above, so both constructors agree for the same inputs.
-				this.pageCount = totalCount / pageSize + 1;
+				this.pageCount = Math.Max(totalCount - 1, 0) / pageSize + 1;
 			}
 		}
 

@@ -437,9 +437,7 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             ProjectionLookup lookup;
             IQuery query = CreateQuery(criteria, true, out lookup);
-            // The projection lookup built from criteria.Properties is not passed here, so the full
-            // list ignores property projections, unlike the paged list.
-            IList<TEntity> resultList = (IList<TEntity>)EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query, null);
+            IList<TEntity> resultList = (IList<TEntity>)EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query, lookup);
             // The result is copied into a new List so callers get their own mutable list.
             return new List<TEntity>(resultList);
         }
@@ -459,6 +457,7 @@ namespace VALRELIO.Runtime.Biz.Service
             IQuery query = CreateQuery(criteria, true, out lookup);
             //带不带count
             int count = -1;
+            bool isGreatThanMaxCount = false;
             if (needCount)
             {
                 count = EntityServiceUtils.Count(DataSourceName, query);
@@ -467,16 +466,14 @@ namespace VALRELIO.Runtime.Biz.Service
                 if (query.MaxResultCount > 0 && count > query.MaxResultCount)
                 {
                     count = query.MaxResultCount;
+                    isGreatThanMaxCount = true;
                 }
             }
             //分页大小
             var startIndex = pageIndex * pageSize + ((query is IPlainQuery) ? 1 : 0);
             IList<TEntity> resultList = (IList<TEntity>)EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query,
                                                                                      startIndex, pageSize, lookup);
-            // The last flag is count > MaxResultCount, but count was capped to MaxResultCount
-            // above, so it can only be true when needCount was false and MaxResultCount is below
-            // -1, or when the cap was not hit; with needCount false, count stays -1.
-            return new PagedList<TEntity>(resultList, count, pageSize, pageIndex, (count > query.MaxResultCount));
+            return new PagedList<TEntity>(resultList, count, pageSize, pageIndex, isGreatThanMaxCount);
         }
 
         /// <summary>

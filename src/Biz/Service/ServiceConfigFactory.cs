@@ -81,9 +81,8 @@ namespace VALRELIO.Runtime.Biz.Service
         /// <returns></returns>
         private static bool IsMatch(string serviceName, string pattern)
         {
-            // The regex is not anchored and dots are not escaped, so "Biz.*" also matches inside
-            // longer names and '?' allows zero characters.
-            pattern = pattern.Replace("*", ".*").Replace("?", ".?");
+            // The whole name: '*' any number of characters, '?' exactly one.
+            pattern = "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
             return Regex.IsMatch(serviceName, pattern) ;
         }
 

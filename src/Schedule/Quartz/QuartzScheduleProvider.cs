@@ -162,9 +162,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                     if (trigger.StartTimeUtc < utcNow) {
                         DateTimeOffset? nextFireTime = trigger.GetFireTimeAfter(utcNow);
                         if (!nextFireTime.HasValue) {
-                            // A past trigger with no later fire time is skipped silently and is
-                            // not counted as a failure below.
-                            return;
+                            // A past trigger with no later fire time never fires, and is counted
+                            // as a failure below.
+                            throw new SchedulerException("The trigger will never fire.");
                         }
                         ((IMutableTrigger)(IOperableTrigger)trigger).StartTimeUtc = nextFireTime.Value;
                     }

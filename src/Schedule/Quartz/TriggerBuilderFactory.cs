@@ -59,10 +59,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz
 
                 int hour = timeOfDay.Hour;
                 int minute = timeOfDay.Minute;
-                TimeSpan timeOfDayTimeSpan = new TimeSpan(hour, minute, 0);
+                TimeSpan timeOfDayTimeSpan = new TimeSpan(hour, minute, timeOfDay.Second);
                 // Only the date part of StartTime is kept. For example, StartTime 2.5 days in at
                 // 14:20 with StartTimeOfDay 09:30 gives a start of 09:30 on that same date.
-                // Seconds from the time of day are dropped.
                 DateTime startDt = startTime.Date.Add(timeOfDayTimeSpan);
 
                 DateTimeOffset? endDt = null;

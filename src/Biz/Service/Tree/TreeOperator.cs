@@ -284,7 +284,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                     // Throws if fullCode does not match a node. The level of that node becomes the
                     // base for the relative depth.
                     T node = GetNode(fullCode, null);
-                    int level = node.GetInteger(LEVEL);
+                    int level = node.GetInteger(LevelProperty);
                     queryFilter = GetFilter(fullCode, level + queryLevel, filter);
                 }
             }
@@ -391,16 +391,16 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 GroupFilter groupFilter = new GroupFilter(GroupFilterType.Or);
                 foreach (var item in pathCodes)
                 {
-                    // Each prefix is the full code plus the splitter. For "A" this gives a
-                    // left-like match on "A.", which selects the rows under "A".
+                    // The node itself, and a left-like match on the full code plus the splitter: for
+                    // "A", "A." selects the rows under "A".
+                    groupFilter.AddFilter(Filter.Equal(FullCodeProperty, item));
                     groupFilter.AddFilter(Filter.Like(FullCodeProperty, item + this.Splitter, null, MatchMode.LeftLike));
                 }
 
                 return QueryNodes(string.Empty, -1, groupFilter);
             }
-            // When the filter matched no nodes, there are no prefixes to add, so every node of the
-            // tree is returned unfiltered.
-            return QueryNodes(string.Empty, -1, null);
+            // When the filter matched no nodes, nothing is returned.
+            return new List<T>();
         }
 
 
@@ -541,7 +541,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 }
             }
             // A new code must be unique among the siblings under the current parent. Passing the
-            // node's own id lets the check tolerate exactly one match.
+            // node's own id leaves the node itself out of the check.
             bool flag = entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(CodeProperty));
             if (flag)
             {
@@ -667,16 +667,16 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 // The full-code prefixes are read from the parent rows. For example, moving "A.B"
                 // from parent "A" to parent "C" passes oldCodePrefix "A." and newCodePrefix "C.".
                 string newParentCode = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullCodeProperty);
-                string newCodePrefix = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullCodeProperty) + '.';
-                string oldCodePrefix = oldPid == 0 ? "" : this.GetTreeNode(oldPid).GetString(FullCodeProperty) + '.';
+                string newCodePrefix = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullCodeProperty) + this.Splitter;
+                string oldCodePrefix = oldPid == 0 ? "" : this.GetTreeNode(oldPid).GetString(FullCodeProperty) + this.Splitter;
                 newparams.Add("newParentCode", newParentCode);
                 newparams.Add("newCodePrefix", newCodePrefix);
                 newparams.Add("oldCodePrefix", oldCodePrefix);
 
                 if (_haveFullName)
                 {
-                    string newNamePrefix = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullNameProperty) + '.';
-                    string oldNamePrefix = oldPid == 0 ? "" : this.GetTreeNode(oldPid).GetString(FullNameProperty) + '.';
+                    string newNamePrefix = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullNameProperty) + this.Splitter;
+                    string oldNamePrefix = oldPid == 0 ? "" : this.GetTreeNode(oldPid).GetString(FullNameProperty) + this.Splitter;
                     newparams.Add("newNamePrefix", newNamePrefix);
                     newparams.Add("oldNamePrefix", oldNamePrefix);
                     newparams.Add("_haveFullName", _haveFullName);
@@ -684,15 +684,15 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
 
                 if (_haveFullID)
                 {
-                    string newIDPrefix = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullIDProperty) + '.';
-                    string oldIDPrefix = oldPid == 0 ? "" : this.GetTreeNode(oldPid).GetString(FullIDProperty) + '.';
+                    string newIDPrefix = pid == 0 ? "" : this.GetTreeNode(pid).GetString(FullIDProperty) + this.Splitter;
+                    string oldIDPrefix = oldPid == 0 ? "" : this.GetTreeNode(oldPid).GetString(FullIDProperty) + this.Splitter;
                     newparams.Add("newIDPrefix", newIDPrefix);
                     newparams.Add("oldIDPrefix", oldIDPrefix);
                     newparams.Add("_haveFullID", _haveFullID);
                 }
 
                 newparams.Add("fullcode", fullcode);
-                newparams.Add("splitter", SPLITTER);
+                newparams.Add("splitter", this.Splitter);
                 if (filter != null)
                 {
                     string condition = filter.ToCondition().ToGSQLString(this._entity);
@@ -1200,23 +1200,15 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             IDictionary<string, object> param = new Dictionary<string, object>(_tableParams);
             param.Add("pid", pid);
             param.Add("code", code);
+            param.Add("id", id);
             if (filter != null)
             {
                 string condition = filter.ToCondition().ToGSQLString(this._entity);
                 param.Add("dynamicCondition", condition);
             }
             int count = treeDataService.ValidatorCodeRepair(param);
-            bool falg = false;
-            // Without an id, any existing match is a duplicate. With an id, one match is
-            // tolerated.
-            if (id == -1)
-            {
-                falg = count > 0;
-            }
-            else
-            {
-                falg = count > 1;
-            }
+            // Any match other than the node id itself is a duplicate.
+            bool falg = count > 0;
             if (falg)
             {
                 logger.WriteTraceLog(LogLevel.Error, (m) => { m("同一个父结点下不允许重复code:[{0}],pid:[{1}]", code, pid); });
@@ -1239,6 +1231,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             param.Add("pid", pid);
             param.Add("orderNo", orderNo);
             param.Add("id", id);
+            param.Add("splitter", this.Splitter);
             if (filter != null)
             {
                 string condition = filter.ToCondition().ToGSQLString(this._entity);

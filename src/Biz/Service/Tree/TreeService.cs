@@ -1023,10 +1023,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             objArgs.Add("id", null);
             objArgs.Add("pid", pid);
 
-            // This method publishes under the operation name QueryFromRoot even though it queries
-            // by pid. Handlers keyed on QueryFromRoot also run here and receive pid instead of
-            // queryLevel.
-            EventEngine.Publish(this, "BeforeTreeQuery", "QueryFromRoot", GetMetadataName(), EventType.Before, objArgs);
+            EventEngine.Publish(this, "BeforeTreeQuery", "QueryNodeByPid", GetMetadataName(), EventType.Before, objArgs);
 
             //执行方法
             var result = QueryNodeByPid(pid);
@@ -1039,7 +1036,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             objArgs.Add("id", null);
             objArgs.Add("pid", pid);
 
-            EventEngine.Publish(this, "AfterTreeQuery", "QueryFromRoot", GetMetadataName(), EventType.After, objArgs);
+            EventEngine.Publish(this, "AfterTreeQuery", "QueryNodeByPid", GetMetadataName(), EventType.After, objArgs);
 
             return result;
         }
