@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,9 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using Microsoft.CSharp;
+using Quartz;
+using Quartz.Impl;
+using Quartz.Listener;
 using Quartz.Spi;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Core;
@@ -82,6 +86,21 @@ namespace VALRELIO.Runtime.Tests
         private static TaskInfo Info(TaskInfo task)
         {
             return ScheduleManager.GetTaskInfo(task.TaskId);
+        }
+
+        /// <summary>
+        /// Compiles the source into a task assembly of that name and returns its bytes.
+        /// </summary>
+        private static byte[] CompileTask(string name, string source)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var options = new CompilerParameters(new[] { "System.dll", typeof(ITask).Assembly.Location }, Path.Combine(folder, name + ".dll"));
+            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
+            Assert.Empty(compiled.Errors);
+            byte[] raw = File.ReadAllBytes(options.OutputAssembly);
+            Directory.Delete(folder, true);
+            return raw;
         }
 
         [Fact]
@@ -285,16 +304,10 @@ namespace VALRELIO.Runtime.Tests
         [Fact]
         public void StoredTaskAssemblyIsResolvedSavedAndRunThroughTaskFactory()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var options = new CompilerParameters(new[] { "System.dll", typeof(ITask).Assembly.Location }, Path.Combine(folder, "TaskPlugin.dll"));
-            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+            byte[] raw = CompileTask("TaskPlugin",
                 "[VALRELIO.Runtime.Schedule.ScheduleTaskDescription(\"Echo\", \"plugin.echo\"), VALRELIO.Runtime.Schedule.ScheduleTaskParameter(\"Text\")]\n" +
                 "public class EchoTask : VALRELIO.Runtime.Schedule.ITask {\n" +
                 "  public void Execute(System.Collections.Hashtable args) { System.AppDomain.CurrentDomain.SetData(\"plugin.echo\", args[\"Text\"]); }\n}");
-            Assert.Empty(compiled.Errors);
-            byte[] raw = File.ReadAllBytes(options.OutputAssembly);
-            Directory.Delete(folder, true);
 
             string assemblyId, assemblyName;
             ScheduleTaskTemplate template = ScheduleTaskTypeResolver.ResolveAssembly(raw, out assemblyId, out assemblyName).Single();
@@ -314,6 +327,60 @@ namespace VALRELIO.Runtime.Tests
 
             ScheduleTaskTypeResolver.DeleteAssembly(assemblyId);
             Assert.Null(ScheduleTaskTypeResolver.GetAssembly(assemblyId));
+        }
+
+        [Fact]
+        public void TaskWithoutAliasOrTemplateNameIsRefusedWithItsErrorCode()
+        {
+            Func<string, string, string> resolve = (alias, name) =>
+            {
+                byte[] raw = CompileTask("Unnamed", "[VALRELIO.Runtime.Schedule.ScheduleTaskDescription(\"" + alias + "\", \"" + name + "\")]\n" +
+                    "public class UnnamedTask : VALRELIO.Runtime.Schedule.ITask { public void Execute(System.Collections.Hashtable args) {} }");
+                string assemblyId, assemblyName;
+                return Assert.Throws<VALRELIORuntimeException>(() => ScheduleTaskTypeResolver.ResolveAssembly(raw, out assemblyId, out assemblyName)).ErrorCode;
+            };
+            Assert.Equal("000011", resolve("", "plugin.unnamed"));
+            Assert.Equal("000012", resolve("Unnamed", ""));
+        }
+
+        [Fact]
+        public void TaskPausedOrDeletedAsItsRunStartsKeepsThatStatus()
+        {
+            TaskInfo paused = NewTask("test.record", TriggerInfo.PeriodFromFixedTimSpan(TimeSpan.FromSeconds(1)), "start.paused");
+            TaskInfo deleted = NewTask("test.record", TriggerInfo.PeriodFromFixedTimSpan(TimeSpan.FromSeconds(1)), "start.deleted");
+            var listener = new RunStartListener();
+            listener.TaskIds[paused.TaskId] = listener.TaskIds[deleted.TaskId] = true;
+            IScheduler scheduler = SchedulerRepository.Instance.LookupAll().Single();
+            scheduler.ListenerManager.AddTriggerListener(listener);
+            ScheduleManager.CreateTask(paused);
+            ScheduleManager.CreateTask(deleted);
+
+            Assert.True(listener.Fired.Wait(5000) && listener.Fired.Wait(5000));
+            ScheduleManager.PauseTask(paused.TaskId);
+            ScheduleManager.DeleteTask(deleted.TaskId, false);
+            listener.Go.Release(2);
+            Assert.True(WaitFor(() => Info(paused).TotalExecuteNumber == 1 && Info(deleted).TotalExecuteNumber == 1));
+            scheduler.ListenerManager.RemoveTriggerListener(listener.Name);
+            Assert.Equal(new[] { TaskStatus.Pause, TaskStatus.Delete }, new[] { Info(paused).TaskStatus, Info(deleted).TaskStatus });
+            ScheduleManager.DeleteTask(paused.TaskId, true);
+            ScheduleManager.DeleteTask(deleted.TaskId, true);
+        }
+
+        [Fact]
+        public void StatefulTaskKeepsChangesToItsArgumentsAndStatelessTaskDoesNot()
+        {
+            Register("test.count", typeof(CountingTask), false);
+            TaskInfo stateful = NewTask("test.count", TriggerInfo.PeriodFromFixedTimSpan(TimeSpan.FromSeconds(1)), "stateful", parallel: false);
+            TaskInfo stateless = NewTask("test.count", TriggerInfo.PeriodFromFixedTimSpan(TimeSpan.FromSeconds(1)), "stateless");
+            ScheduleManager.CreateTask(stateful);
+            ScheduleManager.CreateTask(stateless);
+
+            Assert.True(WaitFor(() => RecordingTask.Runs("stateful").Count > 1 && RecordingTask.Runs("stateless").Count > 1));
+            Func<string, int[]> counts = key => RecordingTask.Runs(key).Take(2).Select(args => (int)args["Count"]).ToArray();
+            Assert.Equal(new[] { 1, 2 }, counts("stateful"));
+            Assert.Equal(new[] { 1, 1 }, counts("stateless"));
+            ScheduleManager.DeleteTask(stateful.TaskId, true);
+            ScheduleManager.DeleteTask(stateless.TaskId, true);
         }
 
         [Fact]
@@ -399,6 +466,44 @@ namespace VALRELIO.Runtime.Tests
                 List<Hashtable> runs;
                 return _runs.TryGetValue(key, out runs) ? runs : _runs[key] = new List<Hashtable>();
             }
+        }
+    }
+
+    /// <summary>
+    /// Adds one to its "Count" argument and then records its arguments as RecordingTask does.
+    /// </summary>
+    public class CountingTask : ITask
+    {
+        public void Execute(Hashtable args)
+        {
+            args["Count"] = (int)(args["Count"] ?? 0) + 1;
+            new RecordingTask().Execute(args);
+        }
+    }
+
+    /// <summary>
+    /// Holds up the first run of each task it is given between the firing of its trigger and the
+    /// start of the run, until the test lets it go.
+    /// </summary>
+    public class RunStartListener : TriggerListenerSupport
+    {
+        public readonly ConcurrentDictionary<string, bool> TaskIds = new ConcurrentDictionary<string, bool>();
+        public readonly SemaphoreSlim Fired = new SemaphoreSlim(0), Go = new SemaphoreSlim(0);
+
+        public override string Name
+        {
+            get { return typeof(RunStartListener).FullName; }
+        }
+
+        public override System.Threading.Tasks.Task TriggerFired(ITrigger trigger, IJobExecutionContext context, CancellationToken cancellationToken)
+        {
+            bool held;
+            if (TaskIds.TryRemove(trigger.JobKey.Name, out held))
+            {
+                Fired.Release();
+                Go.Wait(10000);
+            }
+            return base.TriggerFired(trigger, context, cancellationToken);
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace VALRELIO.Runtime.Common
 {
@@ -15,6 +16,8 @@ namespace VALRELIO.Runtime.Common
             : base(null, errorCode, parameters)
         {
         }
+
+        protected VALRELIOBatchException(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
         public IList<VALRELIOException> Exceptions
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace VALRELIO.Runtime.Common
 {
@@ -15,6 +16,8 @@ namespace VALRELIO.Runtime.Common
         {
             _prefix = prefix;
         }
+
+        protected VALRELIOBizException(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
         protected override string ErrorCodePrefix
         {

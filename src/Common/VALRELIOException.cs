@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.Serialization;
 
 namespace VALRELIO.Runtime.Common
 {
@@ -17,6 +18,20 @@ namespace VALRELIO.Runtime.Common
         {
             _errorCode = errorCode;
             _parameters = parameters ?? new object[0];
+        }
+
+        protected VALRELIOException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            _errorCode = info.GetString("ErrorCode");
+            _parameters = (object[])info.GetValue("Parameters", typeof(object[]));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ErrorCode", _errorCode);
+            info.AddValue("Parameters", _parameters);
         }
 
         /// <summary>

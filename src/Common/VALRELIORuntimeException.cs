@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace VALRELIO.Runtime.Common
 {
@@ -12,6 +13,7 @@ namespace VALRELIO.Runtime.Common
         public VALRELIORuntimeException(string errorCode, params object[] parameters) : base(null, errorCode, parameters) {}
         public VALRELIORuntimeException(Exception innerException, string errorCode) : base(innerException, errorCode, null) {}
         public VALRELIORuntimeException(Exception innerException, string errorCode, params object[] parameters) : base(innerException, errorCode, parameters) {}
+        protected VALRELIORuntimeException(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
         protected override string ErrorCodePrefix
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using VALRELIO.Runtime.Common;
 
 namespace VALRELIO.Runtime.Config
@@ -13,6 +14,8 @@ namespace VALRELIO.Runtime.Config
             : base(errorCode, parameters)
         {
         }
+
+        protected VALRELIOConfigurationException(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
         protected override string ErrorCodePrefix
         {

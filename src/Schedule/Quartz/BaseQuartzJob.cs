@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Quartz;
 using VALRELIO.Runtime.Schedule.Data;
 
@@ -29,6 +30,15 @@ namespace VALRELIO.Runtime.Schedule.Quartz
                 }
             }
             task.Execute(args);
+            // What the task leaves in its arguments goes back to the job; a stateful job keeps it.
+            foreach (string key in data.Keys.Where(k => !k.StartsWith("$__") && !args.ContainsKey(k)).ToList())
+            {
+                data.Remove(key);
+            }
+            foreach (DictionaryEntry entry in args)
+            {
+                data.Put(entry.Key.ToString(), entry.Value);
+            }
             return System.Threading.Tasks.Task.FromResult(0);
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 using VALRELIO.Runtime.Common;
 
@@ -55,6 +56,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             : base(innerException, errorCode, parameters)
         {
         }
+
+        protected VALRELIOTreeOperatorException(SerializationInfo info, StreamingContext context) : base(info, context) {}
 
         /// <summary>
         /// 错误码前缀

@@ -10,7 +10,7 @@ using VALRELIO.Runtime.Schedule.Triggers;
 namespace VALRELIO.Runtime.Schedule.Quartz.Listeners
 {
     /// <summary>
-    /// 记录任务的每次运行：运行前任务状态为 Executing；运行后写入一条执行信息（用时为毫秒，失败时备注为错误信息），
+    /// 记录任务的每次运行：运行前空闲的任务状态为 Executing；运行后写入一条执行信息（用时为毫秒，失败时备注为错误信息），
     /// 更新任务的上次、下次运行时间与执行次数，仍在运行状态的任务回到 Idle。作业名就是任务标识。
     /// </summary>
     internal class QuartzJobListener : JobListenerSupport
@@ -22,7 +22,12 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Listeners
 
         public override System.Threading.Tasks.Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken)
         {
-            TaskDao.UpdateTaskStaus(context.JobDetail.Key.Name, TaskStatus.Executing);
+            // A task paused or deleted after its trigger fired keeps that status.
+            TaskInfo task = TaskDao.GetTaskInfo(context.JobDetail.Key.Name);
+            if (task != null && task.TaskStatus == TaskStatus.Idle)
+            {
+                TaskDao.UpdateTaskStaus(context.JobDetail.Key.Name, TaskStatus.Executing);
+            }
             return base.JobToBeExecuted(context, cancellationToken);
         }
 
