@@ -16,6 +16,7 @@ using Quartz.Spi;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.Core;
 using VALRELIO.Runtime.Core.Schedule;
+using VALRELIO.Runtime.Core.Transactions;
 using VALRELIO.Runtime.Schedule;
 using VALRELIO.Runtime.Schedule.Data;
 using VALRELIO.Runtime.Schedule.Quartz;
@@ -343,8 +344,10 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal("000012", resolve("Unnamed", ""));
         }
 
-        [Fact]
-        public void TaskPausedOrDeletedAsItsRunStartsKeepsThatStatus()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TaskPausedOrDeletedAsItsRunStartsKeepsThatStatus(bool deleteStillInTransaction)
         {
             TaskInfo paused = NewTask("test.record", TriggerInfo.PeriodFromFixedTimSpan(TimeSpan.FromSeconds(1)), "start.paused");
             TaskInfo deleted = NewTask("test.record", TriggerInfo.PeriodFromFixedTimSpan(TimeSpan.FromSeconds(1)), "start.deleted");
@@ -357,8 +360,21 @@ namespace VALRELIO.Runtime.Tests
 
             Assert.True(listener.Fired.Wait(5000) && listener.Fired.Wait(5000));
             ScheduleManager.PauseTask(paused.TaskId);
-            ScheduleManager.DeleteTask(deleted.TaskId, false);
-            listener.Go.Release(2);
+            using (var tx = new DefaultTransactionScope(PropagationOption.Required))
+            {
+                ScheduleManager.DeleteTask(deleted.TaskId, false);
+                if (deleteStillInTransaction)
+                {
+                    // The runs start while the delete is not committed yet.
+                    listener.Go.Release(2);
+                    Thread.Sleep(500);
+                }
+                tx.Complete();
+            }
+            if (!deleteStillInTransaction)
+            {
+                listener.Go.Release(2);
+            }
             Assert.True(WaitFor(() => Info(paused).TotalExecuteNumber == 1 && Info(deleted).TotalExecuteNumber == 1));
             scheduler.ListenerManager.RemoveTriggerListener(listener.Name);
             Assert.Equal(new[] { TaskStatus.Pause, TaskStatus.Delete }, new[] { Info(paused).TaskStatus, Info(deleted).TaskStatus });

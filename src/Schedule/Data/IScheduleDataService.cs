@@ -63,6 +63,9 @@ namespace VALRELIO.Runtime.Schedule.Data
         [Update("UpdateTaskStatus")]
         void UpdateTaskStatus(string TaskId, TaskStatus Status);
 
+        [Update("UpdateTaskStatusFrom")]
+        void UpdateTaskStatusFrom(string TaskId, TaskStatus Status, TaskStatus FromStatus);
+
         /// <summary>
         /// Records one run's outcome together with its previous and next fire times.
         /// </summary>

@@ -127,6 +127,17 @@ namespace VALRELIO.Runtime.Schedule.Data
         }
 
         /// <summary>
+        /// 仅当任务当前状态为 fromStatus 时更新任务状态
+        /// </summary>
+        /// <param name="taskId">任务ID</param>
+        /// <param name="status">任务状态</param>
+        /// <param name="fromStatus">任务当前应有的状态</param>
+        public static void UpdateTaskStaus(string taskId, TaskStatus status, TaskStatus fromStatus)
+        {
+            _service.UpdateTaskStatusFrom(taskId, status, fromStatus);
+        }
+
+        /// <summary>
         /// 根据模板名称获取定时器模板信息
         /// </summary>
         /// <param name="taskTemplateName">定时器模板名称</param>

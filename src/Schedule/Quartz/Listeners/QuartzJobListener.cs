@@ -22,12 +22,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Listeners
 
         public override System.Threading.Tasks.Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken)
         {
-            // A task paused or deleted after its trigger fired keeps that status.
-            TaskInfo task = TaskDao.GetTaskInfo(context.JobDetail.Key.Name);
-            if (task != null && task.TaskStatus == TaskStatus.Idle)
-            {
-                TaskDao.UpdateTaskStaus(context.JobDetail.Key.Name, TaskStatus.Executing);
-            }
+            // A task paused or deleted after its trigger fired keeps that status, even while that
+            // change is still in its transaction.
+            TaskDao.UpdateTaskStaus(context.JobDetail.Key.Name, TaskStatus.Executing, TaskStatus.Idle);
             return base.JobToBeExecuted(context, cancellationToken);
         }
 
