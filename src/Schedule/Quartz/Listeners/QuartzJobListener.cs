@@ -45,11 +45,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Listeners
                     success ? null : jobException.GetBaseException().Message);
                 TaskDao.UpdateTaskExecuteResult(taskId, nextFireTime, fireTime, success);
                 // A task paused or deleted while it ran keeps that status.
-                TaskInfo task = TaskDao.GetTaskInfo(taskId);
-                if (task != null && task.TaskStatus == TaskStatus.Executing)
-                {
-                    TaskDao.UpdateTaskStaus(taskId, TaskStatus.Idle);
-                }
+                TaskDao.UpdateTaskStaus(taskId, TaskStatus.Idle, TaskStatus.Executing);
 
                 tx.Complete();
             }
