@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Common;
@@ -96,6 +98,14 @@ namespace VALRELIO.Runtime.Tests
             return Codes(new Criteria().SetFilter(filter));
         }
 
+        private static T RoundTrip<T>(T value)
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, value);
+            stream.Position = 0;
+            return (T)new BinaryFormatter().Deserialize(stream);
+        }
+
         [Fact]
         public void InsertThenSelectByKeyReadsBackEveryValueTypeAndLobsOnRequest()
         {
@@ -118,6 +128,9 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal("long text", order["Memo"]);
 
             Assert.Null(EntityServiceUtils.SelectEntity<Order>(DS, ((KeyCriteria)99).ToQuery(_order), null));
+
+            var copy = RoundTrip(key).AddProperty("Code");
+            Assert.Null(EntityServiceUtils.SelectEntity<Order>(DS, copy.ToQuery(_order), copy.GetLookup())["Amount"]);
         }
 
         [Fact]
@@ -176,7 +189,7 @@ namespace VALRELIO.Runtime.Tests
         [Fact]
         public void RawFiltersBindParametersAndRejectInjection()
         {
-            Assert.Equal(3, Count(Filter.Raw("AMOUNT > :min", new Dictionary<string, object> { { "min", 15m } })));
+            Assert.Equal(3, Count(RoundTrip(Filter.Raw("AMOUNT > :min", new Dictionary<string, object> { { "min", 15m } }))));
             Assert.Equal(2, Count(Filter.Raw("AMOUNT > 15 AND CODE LIKE 'B%'")));
             Assert.Throws<VALRELIORuntimeException>(() => Filter.Raw("1 = 1; DROP TABLE T_ORDER"));
             Assert.Throws<VALRELIORuntimeException>(() => Filter.Raw("1 = 1 UNION SELECT 1"));

@@ -172,6 +172,8 @@ namespace VALRELIO.Runtime.Tests
             TestRuntime.Execute("DELETE FROM T_REGION");
             Assert.Equal("0001=a 0001.0001=b 0001.0002=c 0002=d",
                 ImportTree(FindParentStyle.UseParentRowNo, "a:1", "b:2", "c:2", "d:1"));
+            TestRuntime.Execute("DELETE FROM T_REGION");
+            Assert.Equal("0001=a 0001.0001=b 0002=c", ImportTree(FindParentStyle.UseParentRowNo, "a:2", "b:3", "c:1"));
             Assert.Throws<InvalidCastException>(() => ImportTree(FindParentStyle.UseParentRowNo, "e:x"));
         }
     }

@@ -187,6 +187,7 @@ namespace VALRELIO.Runtime.Tests
             string[] keys = facade.InsertEntityList(new IEntity[] { order });
             long id = (long)order.GetEntityKey().Value;
             Assert.Equal("," + id, keys.Single());
+            Assert.Equal(",", facade.InsertEntityList(new[] { facade.CreateEntity("VALRELIO.Runtime.Tests.OrderSummary") }).Single());
 
             order["Amount"] = 3m;
             facade.UpdateEntityList(new IEntity[] { order });
@@ -250,6 +251,7 @@ namespace VALRELIO.Runtime.Tests
             Assert.Equal("A", service.GetEntityList(new Criteria().SetFilter(filter)).Single().GetString("Code"));
             filter = factory.SubQuery(null, SubQueryOperatorType.NotExists, Filter.Equal("Name", "Carol"), null, "VALRELIO.Runtime.Tests.Customer");
             Assert.Equal(2, service.GetEntityListCount(new Criteria().SetFilter(filter)));
+            Assert.Equal(2, service.GetEntityListCount(new Criteria().SetFilter(factory.Like("Code", "_"))));
         }
 
         [Fact]

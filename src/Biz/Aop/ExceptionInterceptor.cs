@@ -100,7 +100,7 @@ namespace VALRELIO.Runtime.Biz.Aop
                     }
                     else
                     {
-                        logger.WriteExceptionLog(e, "批异常信息。" + "exception:["
+                        logger.WriteExceptionLog(subException, "批异常信息。" + "exception:["
                         + subException.ToString() + "]");
                     }
                 }

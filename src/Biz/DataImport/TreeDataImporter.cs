@@ -203,10 +203,15 @@ namespace VALRELIO.Runtime.Biz.DataImport
                 else
                 {
                     // A smaller value closes the top branch, and the comparison repeats with its
-                    // ancestor.
+                    // ancestor; popping the last root makes the row the next root.
+                    if (_stack.Count == 1)
+                    {
+                        stackEntity.RootNum = _stack.Peek().RootNum + 1;
+                    }
                     _stack.Pop();
                 }
             }
+            PushStack(entity, stackEntity.RootNum.ToString("0000"), treeOperator, stackEntity, stackEntity.RootNum);
         }
 
         /// <summary>

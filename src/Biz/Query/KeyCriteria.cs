@@ -152,10 +152,11 @@ namespace VALRELIO.Runtime.Biz.Query
 
         /// <summary>
         /// Only the key is serialized; added properties, extra condition and join snippet are lost
-        /// on a round trip, and _properties stays null after deserializing.
+        /// on a round trip, and the properties start empty after deserializing.
         /// </summary>
         protected KeyCriteria(SerializationInfo info, StreamingContext context)
         {
+            _properties = new List<Property>();
             _key = info.GetValue("Key", typeof(object));
         }
 

@@ -8,6 +8,7 @@ namespace VALRELIO.Runtime.Biz.Query
     /// <summary>
     /// A filter holding a literal expression and its optional named parameters.
     /// </summary>
+    [System.Serializable]
     internal class RawExpressionFilter : Filter
     {
         private string _expression;

@@ -72,10 +72,17 @@ namespace VALRELIO.Runtime.Biz.Scripts
 			{
 				if (createIfNotExist)
 				{
-					target = new List<ScriptDescriptionInfo>();
-					// Hashtable.Add runs outside the cache lock, so concurrent first calls for the
-					// same key can collide.
-					table.Add(key, target);
+					// Checked again under the table's lock, so concurrent first calls for the same
+					// key share one list.
+					lock (table)
+					{
+						target = (IList<ScriptDescriptionInfo>)table[key];
+						if (target == null)
+						{
+							target = new List<ScriptDescriptionInfo>();
+							table.Add(key, target);
+						}
+					}
 				}
 			}
 

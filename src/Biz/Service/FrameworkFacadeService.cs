@@ -66,7 +66,7 @@ namespace VALRELIO.Runtime.Biz.Service
 					((svs as IBaseEntityService)).InsertEntity(entity);
 				}
 
-				keys[i] = oldKey + "," + entity.GetEntityKey().Value;
+				keys[i] = oldKey + "," + entity.GetEntityKey()?.Value;
 			}
 
 			return keys;

@@ -189,6 +189,7 @@ namespace VALRELIO.Runtime.Biz.Service
 			this.pageSize = info.GetInt32("PageSize");
 			this.pageIndex = info.GetInt32("PageIndex");
 			this.pageCount = info.GetInt32("PageCount");
+			this._isGreatThanMaxCount = info.GetBoolean("IsGreatThanMaxCount");
 			// This assumes the stored value is a List<TEntity>. Any other type fails the cast.
 			this.entities = (List<TEntity>)info.GetValue("Entities", typeof(List<TEntity>));
 		}
@@ -200,12 +201,12 @@ namespace VALRELIO.Runtime.Biz.Service
 		/// <param name="context"></param>
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			// Only these five values are written. The max-count flag is not among them, so it
-			// reads back as false.
+			// The max-count flag is written with the page.
 			info.AddValue("TotalCount", this.totalCount);
 			info.AddValue("PageSize", this.pageSize);
 			info.AddValue("PageIndex", this.pageIndex);
 			info.AddValue("PageCount", this.pageCount);
+			info.AddValue("IsGreatThanMaxCount", this._isGreatThanMaxCount);
 			info.AddValue("Entities", entities);
 		}
 

@@ -2,6 +2,7 @@ using VALRELIO.Runtime.Config.Runtime;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Core.Loaders;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -48,14 +49,14 @@ namespace VALRELIO.Runtime.Biz.Service
             logger.WriteSystemLog(LogLevel.Info, "完成初始化服务配置");
         }
 
-        static Dictionary<string, ServiceConfig> serviceConfigMap = new Dictionary<string, ServiceConfig>();
+        static ConcurrentDictionary<string, ServiceConfig> serviceConfigMap = new ConcurrentDictionary<string, ServiceConfig>();
         private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<ServiceConfigFactory>();
 
         internal static ServiceConfig GetServiceConfig(string serviceName)
         {
             ServiceConfig config = null;
-            // The first read is outside the lock; a Dictionary read while another thread adds is
-            // not guaranteed consistent.
+            // The first read is outside the lock, which a ConcurrentDictionary allows while another
+            // thread adds.
             if (!serviceConfigMap.TryGetValue(serviceName, out config))
             {
                 lock(serviceConfigMap)
@@ -66,7 +67,7 @@ namespace VALRELIO.Runtime.Biz.Service
                         config = new ServiceConfig();
                         //准备数据源
                         config.DataSource = GetDataSource(serviceName);
-                        serviceConfigMap.Add(serviceName, config);
+                        serviceConfigMap.TryAdd(serviceName, config);
                     }
                 }
             }

@@ -270,7 +270,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                 case "Microsoft SQL Server":
                     // Overrides the lock query for SQL Server; other supported databases keep the
                     // Quartz default.
-                    props["quartz.jobStore.selectWithLockSQL"] = "SELECT * FROM {0}LOCKS WHERE LOCK_NAME=:lockName";
+                    props["quartz.jobStore.selectWithLockSQL"] = "SELECT * FROM {0}LOCKS WITH (UPDLOCK,ROWLOCK) WHERE SCHED_NAME = :schedulerName AND LOCK_NAME = :lockName";
                     metaData.DbBinaryTypeName = "VarBinary";
                     break;
                 case "Oracle":
@@ -334,8 +334,8 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
             metaData.ParameterType = typeof(GSqlParameter);
             metaData.ParameterDbType = typeof(GSqlDbType);
             metaData.ParameterDbTypePropertyName = "GSqlDbType";
-            // Parameters are bound by name with a ":" prefix, matching the ":lockName" placeholder
-            // in the lock query.
+            // Parameters are bound by name with a ":" prefix, matching the ":schedulerName" and
+            // ":lockName" placeholders in the lock query.
             metaData.ParameterNamePrefix = ":";
             metaData.UseParameterNamePrefixInParameterCollection = true;
             metaData.BindByName = true;

@@ -54,7 +54,7 @@ namespace VALRELIO.Runtime.Biz.Query.Factory
             return Filter.Raw(rawExpression, parameters, needCheckingInjection);
         }
 
-        public Filter Like(string propertyName, string value, string cultureKey = null, MatchMode mode = MatchMode.Like)
+        public Filter Like(string propertyName, string value, string cultureKey = null, MatchMode mode = MatchMode.Raw)
         {
             return Filter.Like(propertyName, value, cultureKey, mode);
         }
@@ -65,8 +65,7 @@ namespace VALRELIO.Runtime.Biz.Query.Factory
         }
 
         /// <summary>
-        /// The default match mode here is Raw, while Like defaults to MatchMode.Like, so the two
-        /// are not symmetric.
+        /// The default match mode here is Raw, as for Like.
         /// </summary>
         public Filter NotLike(string propertyName, object value, string cultureKey = null,
                               MatchMode mode = MatchMode.Raw)

@@ -253,9 +253,8 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     }
                     script = double.Parse(defaultValue);
                 }
-                // The expression result must already be a boxed double; an int or decimal makes
-                // the cast throw.
-                total = total + (double)script;
+                // An int or decimal result is converted to double.
+                total = total + Convert.ToDouble(script);
             }
             return total;
         }
@@ -287,13 +286,13 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                 }
                 if (isfirst)
                 {
-                    total = (double)script;
+                    total = Convert.ToDouble(script);
                     isfirst = false;
                 }
 
-                if (total > (double)script)
+                if (total > Convert.ToDouble(script))
                 {
-                    total = (double)script;
+                    total = Convert.ToDouble(script);
                 }
             }
             return total;
@@ -326,13 +325,13 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                 }
                 if (isfirst)
                 {
-                    total = (double)script;
+                    total = Convert.ToDouble(script);
                     isfirst = false;
                 }
 
-                if (total < (double)script)
+                if (total < Convert.ToDouble(script))
                 {
-                    total = (double)script;
+                    total = Convert.ToDouble(script);
                 }
             }
             return total;
@@ -361,7 +360,7 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     }
                     script = double.Parse(defaultValue);
                 }
-                total = total + (double)script;
+                total = total + Convert.ToDouble(script);
             }
             // An empty list divides 0 by 0 and returns NaN.
             return total / entityList.Count;

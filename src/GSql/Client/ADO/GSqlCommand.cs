@@ -7,11 +7,12 @@ using Mono.Data.Sqlite;
 namespace VALRELIO.Runtime.GSql.Client.ADO
 {
     /// <summary>
-    /// GSQL 命令：把 GSQL 中 SQLite 不支持的写法（SELECT TOP n）改写后交给 SQLite 执行。
+    /// GSQL 命令：把 GSQL 中 SQLite 不支持的写法（SELECT TOP n、表提示 WITH (UPDLOCK,ROWLOCK)）改写后交给 SQLite 执行。
     /// </summary>
     public class GSqlCommand : DbCommand
     {
         private static readonly Regex _top = new Regex(@"^(\s*SELECT\s+(?:DISTINCT\s+)?)TOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
+        private static readonly Regex _lockHint = new Regex(@"\s+WITH\s*\(\s*UPDLOCK\s*(?:,\s*ROWLOCK\s*)?\)", RegexOptions.IgnoreCase);
         private readonly GSqlParameterCollection _parameters = new GSqlParameterCollection();
 
         /// <summary>
@@ -73,7 +74,8 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
         }
 
         /// <summary>
-        /// 把 GSQL 改写为 SQLite 的 SQL：SELECT TOP n ... 改为 SELECT ... LIMIT n。
+        /// 把 GSQL 改写为 SQLite 的 SQL：SELECT TOP n ... 改为 SELECT ... LIMIT n，去掉表提示 WITH (UPDLOCK,ROWLOCK)
+        /// （它的锁由事务取得，见 GSqlTransaction）。
         /// </summary>
         public static string ToSqliteSql(string gsql)
         {
@@ -82,7 +84,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
             {
                 gsql = top.Groups[1].Value + gsql.Substring(top.Length).TrimEnd().TrimEnd(';') + " LIMIT " + top.Groups[2].Value;
             }
-            return gsql;
+            return _lockHint.Replace(gsql, "");
         }
 
         private SqliteCommand CreateInner()
@@ -91,7 +93,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
             inner.CommandTimeout = CommandTimeout;
             if (Transaction != null)
             {
-                inner.Transaction = Transaction.For(inner.CommandText);
+                inner.Transaction = Transaction.For(CommandText);
             }
             foreach (GSqlParameter p in _parameters)
             {
