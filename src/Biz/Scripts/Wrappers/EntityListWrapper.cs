@@ -254,7 +254,8 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     script = double.Parse(defaultValue);
                 }
                 // An int or decimal result is converted to double.
-                total = total + Convert.ToDouble(script);
+                script = Convert.ToDouble(script);
+                total = total + (double)script;
             }
             return total;
         }
@@ -284,15 +285,17 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     }
                     script = double.Parse(defaultValue);
                 }
+                // An int or decimal result is converted to double.
+                script = Convert.ToDouble(script);
                 if (isfirst)
                 {
-                    total = Convert.ToDouble(script);
+                    total = (double)script;
                     isfirst = false;
                 }
 
-                if (total > Convert.ToDouble(script))
+                if (total > (double)script)
                 {
-                    total = Convert.ToDouble(script);
+                    total = (double)script;
                 }
             }
             return total;
@@ -323,15 +326,17 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     }
                     script = double.Parse(defaultValue);
                 }
+                // An int or decimal result is converted to double.
+                script = Convert.ToDouble(script);
                 if (isfirst)
                 {
-                    total = Convert.ToDouble(script);
+                    total = (double)script;
                     isfirst = false;
                 }
 
-                if (total < Convert.ToDouble(script))
+                if (total < (double)script)
                 {
-                    total = Convert.ToDouble(script);
+                    total = (double)script;
                 }
             }
             return total;
@@ -360,7 +365,9 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     }
                     script = double.Parse(defaultValue);
                 }
-                total = total + Convert.ToDouble(script);
+                // An int or decimal result is converted to double.
+                script = Convert.ToDouble(script);
+                total = total + (double)script;
             }
             // An empty list divides 0 by 0 and returns NaN.
             return total / entityList.Count;

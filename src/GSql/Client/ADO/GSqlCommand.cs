@@ -12,7 +12,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
     public class GSqlCommand : DbCommand
     {
         private static readonly Regex _top = new Regex(@"^(\s*SELECT\s+(?:DISTINCT\s+)?)TOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
-        private static readonly Regex _lockHint = new Regex(@"\s+WITH\s*\(\s*UPDLOCK\s*(?:,\s*ROWLOCK\s*)?\)", RegexOptions.IgnoreCase);
+        internal static readonly Regex LockHint = new Regex(@"\s+WITH\s*\(\s*UPDLOCK\s*(?:,\s*ROWLOCK\s*)?\)", RegexOptions.IgnoreCase);
         private readonly GSqlParameterCollection _parameters = new GSqlParameterCollection();
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
             {
                 gsql = top.Groups[1].Value + gsql.Substring(top.Length).TrimEnd().TrimEnd(';') + " LIMIT " + top.Groups[2].Value;
             }
-            return _lockHint.Replace(gsql, "");
+            return LockHint.Replace(gsql, "");
         }
 
         private SqliteCommand CreateInner()

@@ -108,12 +108,12 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
 
     /// <summary>
     /// GSQL 连接上的事务。与 SQL Server 的 READ COMMITTED 一样，查询不持锁：第一条写语句之前的查询在 SQLite
-    /// 事务之外运行；第一条写语句或带 UPDLOCK 的查询开始 SQLite 事务（BEGIN IMMEDIATE），此后写锁一直保持到提交或回滚。
+    /// 事务之外运行；第一条写语句或带 WITH (UPDLOCK) 的查询开始 SQLite 事务（BEGIN IMMEDIATE），此后写锁一直保持到提交或回滚。
     /// 这样一个线程在自己的事务里只读过数据时，另一个连接（如调度器的作业存储）仍可以写入。
     /// </summary>
     public class GSqlTransaction : DbTransaction
     {
-        private static readonly Regex _query = new Regex(@"^\s*SELECT\b(?!.*\bUPDLOCK\b)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex _query = new Regex(@"^\s*SELECT\b", RegexOptions.IgnoreCase);
         private readonly GSqlConnection _connection;
 
         internal GSqlTransaction(GSqlConnection connection)
@@ -131,7 +131,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
         /// </summary>
         internal SqliteTransaction For(string sql)
         {
-            if (Inner == null && !_query.IsMatch(sql))
+            if (Inner == null && (!_query.IsMatch(sql) || GSqlCommand.LockHint.IsMatch(sql)))
             {
                 Inner = _connection.Inner.BeginTransaction();
             }
