@@ -30,7 +30,7 @@ namespace VALRELIO.Runtime.Biz
 			}
 		}
 
-		#region IDisposable \u6210\u5458
+		#region IDisposable 成员
 
 		public void Dispose()
 		{

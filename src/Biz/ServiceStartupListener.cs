@@ -56,19 +56,17 @@ namespace VALRELIO.Runtime.Biz
             }
 
             //如果系统配置模块不存在，则不进行相关的配置
-            bool blnExistSection = config.IsExistSection(MODULE_SERVICE);
             // Without the internalService section, service config and logging initialisation are
             // both skipped; this is not an error.
-            if (!blnExistSection)
+            if (!config.IsExistSection(MODULE_SERVICE))
             {
                 logger.WriteTraceLog(LogLevel.Debug, string.Format("配置文件中未找到系统配置组:{0}。不进行任何配置操作。", MODULE_SERVICE));
                 return;
             }
 
             //加载服务配置信息
-            ServiceConfigSection svcconfig = config.GetSection<ServiceConfigSection>();
             // Service config is loaded before logging is initialised.
-            ServiceConfigFactory.InitServiceConfig(svcconfig);
+            ServiceConfigFactory.InitServiceConfig(config.GetSection<ServiceConfigSection>());
             //初始化日志相关的配置
             LoggingInitializaer.Initialize();
         }
@@ -86,9 +84,8 @@ namespace VALRELIO.Runtime.Biz
 
         public override void OnStop(Core.RuntimeEventArgs e)
         {
-            ScriptEngineManager scriptManager = ScriptEngineManager.Manager;
             // Clears the shared script engine manager that InitConfig configured on start.
-            scriptManager.Clear();
+            ScriptEngineManager.Manager.Clear();
             ScriptFunctionInfoUtils.Clear();
         }
     }

@@ -12,7 +12,7 @@ namespace VALRELIO.Runtime.Biz.Aop
 	/// </summary>
 	public class ExecutionInterceptor : IMethodInterceptor
 	{
-		#region IMethodInterceptor\u6210\u5458
+		#region IMethodInterceptor成员
 
 		/// <summary>
 		/// Shared by every interceptor instance, so all services add to the same

@@ -16,7 +16,7 @@ namespace VALRELIO.Runtime.Biz.Aop
         {
         }
 
-        #region IMethodInterceptor\u6210\u5458
+        #region IMethodInterceptor成员
 
         /// <summary>
         /// The transaction commits only if Proceed returns; an exception skips Complete, so

@@ -226,11 +226,9 @@ namespace VALRELIO.Runtime.Biz.Query
             if (properties != null && properties.Count > 0)
             {
                 lookup = new ProjectionLookup();
-                ProjectionMode pm;
                 foreach (var property in properties)
                 {
-                    pm = property.Include ? ProjectionMode.Include : ProjectionMode.Exclude;
-                    lookup.AddProjection(pm, property.RelationPath, property.PropertyName);
+                    lookup.AddProjection(property.Include ? ProjectionMode.Include : ProjectionMode.Exclude, property.RelationPath, property.PropertyName);
                 }
             }
             return lookup;

@@ -178,8 +178,7 @@ namespace VALRELIO.Runtime.Biz.Query
 			// Unlike Like, this calls ToString on value, so a null value throws
 			// NullReferenceException.
 			string pattern = Filter.PrepareLikePattern(value.ToString(), mode);
-			Filter filter = new SimpleFilter(propertyName, OperatorType.NotLike, pattern).SetCultureKey(cultureKey);
-			return (filter);
+			return new SimpleFilter(propertyName, OperatorType.NotLike, pattern).SetCultureKey(cultureKey);
 		}
 
 

@@ -42,10 +42,10 @@ namespace VALRELIO.Runtime.Biz.Query
             {
                 ProcessFilter(Filter, propertyName);
                 _isPartial = false;
-                var zoomFilterList = PropertyNames;
-                for (int i = 0; i < zoomFilterList.Count; i++)
+                var propertyNames = PropertyNames;
+                for (int i = 0; i < propertyNames.Count; i++)
                 {
-                    zoomFilterList[i] = ProcessPropertyName(zoomFilterList[i], propertyName);
+                    propertyNames[i] = ProcessPropertyName(propertyNames[i], propertyName);
                 }
             }
             return Filter;

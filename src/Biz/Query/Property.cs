@@ -78,10 +78,10 @@ namespace VALRELIO.Runtime.Biz.Query
             //目前只返回投影值对象
             if (property is Metadata.Model.IPropertyExpression)
             {
-                return EntityService.Projections.Projection.New(((Metadata.Model.IMetadataObject)property).Name, this._cultureKey);
+                return EntityService.Projections.Projection.New(property.Name, this._cultureKey);
             }
-            logger.WriteTraceLog(LogLevel.Error, "实体" + ((Metadata.Model.IRootMetadataObject)metadata).FullName + "不存在该属性" + ((IMetadataObject)property).Name);
-            throw new VALRELIOServiceException("000013$PROPERTY_NAME_NOT_EXIST", ((IRootMetadataObject)metadata).FullName, property);
+            logger.WriteTraceLog(LogLevel.Error, "实体" + metadata.FullName + "不存在该属性" + property.Name);
+            throw new VALRELIOServiceException("000013$PROPERTY_NAME_NOT_EXIST", metadata.FullName, property);
         }
 
         public static Property New(string propertyName)

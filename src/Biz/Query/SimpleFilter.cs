@@ -194,16 +194,16 @@ namespace VALRELIO.Runtime.Biz.Query
         /// <returns></returns>
         public override string ToString()
         {
-			string pn = _propertyName + ((_cultureKey != null) ? ("_" + _cultureKey + " ") : " ") ;
+			string propertyText = _propertyName + ((_cultureKey != null) ? ("_" + _cultureKey + " ") : " ") ;
 			// Upper-case form only changes the text, e.g. "upper(Name ) Like upper(a%)";
 			// ToCondition does not read the flag.
 			if (!this._toUpper)
 			{
-				return pn + " " + _operator + " " + _value ;
+				return propertyText + " " + _operator + " " + _value ;
 			}
 			else
 			{
-				return "upper(" + pn + ") " + _operator + " upper(" + _value + ")";
+				return "upper(" + propertyText + ") " + _operator + " upper(" + _value + ")";
 			}
         }
 	}

@@ -23,8 +23,7 @@ namespace VALRELIO.Runtime.Biz.Scopes
         {
             if (!IsDisposed)
             {
-                var declaringType = method.DeclaringType;
-                _declaringType = declaringType;
+                _declaringType = method.DeclaringType;
                 _method = method;
                 try
                 {
@@ -53,13 +52,12 @@ namespace VALRELIO.Runtime.Biz.Scopes
 
         public static ITransactionDefinition GetDefinition(MethodInfo method)
         {
-            System.Type type = method.DeclaringType;
             // The attribute is read only for methods declared on IService types. Every other type
             // gets a null definition.
-            bool hasAttribute = typeof(IService).IsAssignableFrom(type);
+            bool isService = typeof(IService).IsAssignableFrom(method.DeclaringType);
             TransactionAttribute attribute = null;
             {
-                if (hasAttribute)
+                if (isService)
                 {
                     attribute = ((TransactionAttribute)(System.Attribute.GetCustomAttribute(method,
                         typeof(TransactionAttribute))));
