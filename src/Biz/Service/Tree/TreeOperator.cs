@@ -87,7 +87,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             if (entity == null)
             {
                 logger.WriteTraceLog(LogLevel.Error, "根据实体名称未找到对应实体");
-                throw new VALRELIOTreeOperatorException("000004$ENTITY_NOT_FOUND_BY_ENTITYNAME", entityName);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ENTITY_NOT_FOUND_BY_ENTITYNAME, entityName);
             }
             this.Init(entity, dataSourceName);
         }
@@ -318,7 +318,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             if (result == null)
             {
                 logger.WriteTraceLog(LogLevel.Error, "根据编码未找到对应实体");
-                throw new VALRELIOTreeOperatorException("000001$ENTITY_NOT_FOUND_BY_CODE", fullcode);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ENTITY_NOT_FOUND_BY_CODE, fullcode);
             }
             return result;
         }
@@ -349,7 +349,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             if (result == null)
             {
                 logger.WriteTraceLog(LogLevel.Error, "根据ID未找到相应的树实体,id:[" + id + "]");
-                throw new VALRELIOTreeOperatorException("000009$ENTITY_NOT_FOUND_BY_ID", id);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ENTITY_NOT_FOUND_BY_ID, id);
             }
             return result;
         }
@@ -377,13 +377,11 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             IList<string> fullCodes = new List<string>();
             foreach (var node in nodes)
             {
-                string fullcode = node.GetString(FullCodeProperty);
-
-                fullCodes.Add(fullcode);
+                fullCodes.Add(node.GetString(FullCodeProperty));
             }
             // Codes that are already covered by an ancestor in the result are removed, so the OR
             // filter below has one prefix per separate subtree.
-            IList<string> pathCodes = GetResult(fullCodes);
+            IList<string> pathCodes = RemoveDescendantCodes(fullCodes);
 
             if (pathCodes.Count > 0)
             {
@@ -417,7 +415,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             if (result == null)
             {
                 logger.WriteTraceLog(LogLevel.Error, "根据编码未找到对应实体");
-                throw new VALRELIOTreeOperatorException("000009$ENTITY_NOT_FOUND_BY_ID", id);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ENTITY_NOT_FOUND_BY_ID, id);
             }
             return result;
         }
@@ -430,8 +428,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         [Obsolete("本方法已过期，请使用TryGetTreeNode方法")]
         public T TryGetNode(long id)
         {
-            Filter filter = GetIdFilter(id);
-            var result = QueryNodes(filter);
+            var result = QueryNodes(GetIdFilter(id));
             return result != null ? (result.Count != 0 ? result[0] : default(T)) : default(T);
         }
 
@@ -529,8 +526,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 // Only a name that appears in the change summary triggers the cascade. The
                 // subtree's full names are rewritten first, and then this node's full name is
                 // rebuilt from its stored parent path.
-                bool flagName = entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(NameProperty));
-                if (flagName)
+                if (entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(NameProperty)))
                 {
                     string name = entity.GetString(NameProperty);
                     ValidatorProperty(NameProperty, name);
@@ -542,8 +538,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             }
             // A new code must be unique among the siblings under the current parent. Passing the
             // node's own id leaves the node itself out of the check.
-            bool flag = entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(CodeProperty));
-            if (flag)
+            if (entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(CodeProperty)))
             {
                 string code = entity.GetString(CodeProperty);
                 ValidatorProperty(CodeProperty, code);
@@ -636,8 +631,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 this.ValidatorCodeRepeat(treeDataService, pid, code, filter);
             }
             string fullcode = node.GetString(FullCodeProperty);
-            bool flag = true;
-            int temp = 0;
+            bool allUpdated = true;
+            int updatedCount = 0;
             int orderNo = 0;
             // With a target, the node takes the target's order number, and the shift of the
             // siblings under the new parent must touch at least one row. Without a target, the
@@ -646,8 +641,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             {
                 T target = GetTreeNode(targetId);
                 orderNo = target.GetInteger(OrderNoProperty);
-                temp = UpdateOrdeByPid(treeDataService, pid, orderNo, filter);
-                flag = flag && (temp > 0);
+                updatedCount = UpdateOrdeByPid(treeDataService, pid, orderNo, filter);
+                allUpdated = allUpdated && (updatedCount > 0);
             }
             else
             {
@@ -656,8 +651,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             }
             // The node's own parent and order are written only after the siblings have been
             // shifted. This way the node keeps the order number taken from the target.
-            temp = UpdatePidAndOrde(treeDataService, pid, orderNo, id, filter);
-            flag = flag && (temp > 0);
+            updatedCount = UpdatePidAndOrde(treeDataService, pid, orderNo, id, filter);
+            allUpdated = allUpdated && (updatedCount > 0);
 
             // Full code, level, and the optional full name and full ID are rewritten only when the
             // parent changes. A parent ID of 0 means the root, so the prefixes stay empty.
@@ -701,8 +696,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
 
                 // Any step that updates no rows clears the flag, and a cleared flag ends in the
                 // exception below.
-                temp = treeDataService.UpdateCodeLevel(newparams);
-                flag = flag && (temp > 0);
+                updatedCount = treeDataService.UpdateCodeLevel(newparams);
+                allUpdated = allUpdated && (updatedCount > 0);
 
                 // The old parent becomes a leaf once its last child has moved away.
                 if (GetChildCount(treeDataService, oldPid, filter) == 0)
@@ -715,13 +710,13 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                     UpdateIsleaf(treeDataService, pid, false, filter);
             }
 
-            if (!flag)
+            if (!allUpdated)
             {
                 throw new Exception("treeNode move faild ");
             }
             else
             {
-                return flag;
+                return allUpdated;
             }
         }
 
@@ -753,22 +748,22 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 return result;
             }
 
-            string newFullCode = GetParentCode(fullcode);
-            if (string.IsNullOrEmpty(newFullCode))
+            string parentFullCode = GetParentCode(fullcode);
+            if (string.IsNullOrEmpty(parentFullCode))
             {
                 return result;
             }
 
-            T newNode = TryGetNode(newFullCode);
-            if (newNode == null)
+            T parentNode = TryGetNode(parentFullCode);
+            if (parentNode == null)
             {
                 return result;
             }
 
             // The parent becomes a leaf again once its last child is gone.
-            if (GetChildCount(treeDataService, newNode.GetLong(IDProperty), filter) == 0)
+            if (GetChildCount(treeDataService, parentNode.GetLong(IDProperty), filter) == 0)
             {
-                UpdateIsleaf(treeDataService, newNode.GetLong(IDProperty), true, filter);
+                UpdateIsleaf(treeDataService, parentNode.GetLong(IDProperty), true, filter);
             }
 
             return result;
@@ -956,14 +951,14 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 string condition = filter.ToCondition().ToGSQLString(this._entity);
                 param.Add("dynamicCondition", condition);
             }
-            object obj = treeDataService.MaxOrder(param);
+            object maxOrderValue = treeDataService.MaxOrder(param);
             int maxOrder = 0;
-            if (obj == null)
+            if (maxOrderValue == null)
             {
                 return maxOrder;
             }
             // A null or non-numeric maximum counts as 0.
-            int.TryParse(obj.ToString(), out maxOrder);
+            int.TryParse(maxOrderValue.ToString(), out maxOrder);
             return maxOrder;
         }
 
@@ -1017,22 +1012,22 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             if (value == null)
             {
                 logger.WriteTraceLog(LogLevel.Error, "参数名：[" + propertyName + "] 的值不允许为：[" + value + "]");
-                throw new VALRELIOTreeOperatorException("000007$ARGUMENT_IS_NULL_OR_EMPTY", propertyName, value);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ARGUMENT_IS_NULL_OR_EMPTY, propertyName, value);
             }
 
             if (value is string && string.IsNullOrEmpty(value as string))
             {
                 logger.WriteTraceLog(LogLevel.Error, "参数名：[" + propertyName + "] 的值不允许为：[" + value + "]");
-                throw new VALRELIOTreeOperatorException("000007$ARGUMENT_IS_NULL_OR_EMPTY", propertyName, value);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ARGUMENT_IS_NULL_OR_EMPTY, propertyName, value);
             }
 
             if (value is string)
             {
-                string temp = value as string;
-                if (temp.Trim().Length != temp.Length)
+                string stringValue = value as string;
+                if (stringValue.Trim().Length != stringValue.Length)
                 {
                     logger.WriteTraceLog(LogLevel.Error, "参数名：[" + propertyName + "] 的值不允许为：[" + value + "]");
-                    throw new VALRELIOTreeOperatorException("000007$ARGUMENT_IS_NULL_OR_EMPTY", propertyName, value);
+                    throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ARGUMENT_IS_NULL_OR_EMPTY, propertyName, value);
                 }
             }
         }
@@ -1050,7 +1045,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             if (value == null)
             {
                 logger.WriteTraceLog(LogLevel.Error, "执行update方法时，不允许设置" + propertyName + "为空");
-                throw new VALRELIOTreeOperatorException("000007$ARGUMENT_IS_NULL_OR_EMPTY", propertyName);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ARGUMENT_IS_NULL_OR_EMPTY, propertyName);
             }
             // The comparison uses Equals on the boxed values, so both the type and the value must
             // match the stored ones.
@@ -1071,15 +1066,14 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         {
             // Only properties listed in the change summary are checked. Untouched properties are
             // not compared.
-            bool flag = entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(propertyName));
-            if (flag)
+            if (entity.GetChangeSummary().ChangedProperties.Any(str => str.Equals(propertyName)))
             {
                 object value = entity.Get(propertyName);
                 object oldValue = oldEntity.Get(propertyName);
                 if (value == null)
                 {
                     logger.WriteTraceLog(LogLevel.Error, "执行save方法时，不允许设置" + propertyName + "为空");
-                    throw new VALRELIOTreeOperatorException("000007$ARGUMENT_IS_NULL_OR_EMPTY", propertyName);
+                    throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ARGUMENT_IS_NULL_OR_EMPTY, propertyName);
                 }
                 if (!value.Equals(oldValue))
                 {
@@ -1103,7 +1097,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 if (GetProperty(item) == string.Empty)
                 {
                     logger.WriteTraceLog(LogLevel.Error, "方法所需的属性值[" + item + "]不允许为空");
-                    throw new VALRELIOTreeOperatorException("000011$PROPERTY_IS_NULL", item);
+                    throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.PROPERTY_IS_NULL, item);
                 }
             }
         }
@@ -1113,7 +1107,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         /// </summary>
         /// <param name="codeList">要处理的查询路径列表</param>
         /// <returns>处理后的查询路径列表</returns>
-        private IList<string> GetResult(IList<string> codeList)
+        private IList<string> RemoveDescendantCodes(IList<string> codeList)
         {
             ((List<string>)codeList).Sort();
 
@@ -1208,11 +1202,10 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             }
             int count = treeDataService.ValidatorCodeRepair(param);
             // Any match other than the node id itself is a duplicate.
-            bool falg = count > 0;
-            if (falg)
+            if (count > 0)
             {
                 logger.WriteTraceLog(LogLevel.Error, (m) => { m("同一个父结点下不允许重复code:[{0}],pid:[{1}]", code, pid); });
-                throw new VALRELIOTreeOperatorException("000008$MOVE_TREE_ERROR_CODE_REPAID", code, pid);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.MOVE_TREE_ERROR_CODE_REPEAT, code, pid);
             }
         }
 
@@ -1264,10 +1257,10 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             _haveFullName = GetProperty(FullNameProperty) != string.Empty;
 
             // The same extra-data key on the entity itself overrides the default splitter.
-            string property = entity.ExtData.GetValue(TREE_PROPERTY_KEY);
-            if (!string.IsNullOrEmpty(property))
+            string splitter = entity.ExtData.GetValue(TREE_PROPERTY_KEY);
+            if (!string.IsNullOrEmpty(splitter))
             {
-                _splitter = property;
+                _splitter = splitter;
             }
             // The default sort is OrderNo and then PID, both ascending. All node queries use it.
             _simpleOrder = GetOrder(null).ToArray();
@@ -1316,10 +1309,8 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         private List<PropertySort> GetOrder(List<PropertySort> list)
         {
             List<PropertySort> result = new List<PropertySort>();
-            PropertySort sort = PropertySort.Asc(OrderNoProperty, null);
-            result.Add(sort);
-            sort = PropertySort.Asc(PIDProperty, null);
-            result.Add(sort);
+            result.Add(PropertySort.Asc(OrderNoProperty, null));
+            result.Add(PropertySort.Asc(PIDProperty, null));
             if (list != null)
             {
                 result.AddRange(list);
@@ -1385,8 +1376,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         {
             // The level bound is inclusive, so any node at or above this level matches. For
             // example, a node at level 2 queried with queryLevel 1 yields Level <= 3.
-            Filter filter = Filter.LessEqual(LevelProperty, levelNum);
-            return filter;
+            return Filter.LessEqual(LevelProperty, levelNum);
         }
     }
 }

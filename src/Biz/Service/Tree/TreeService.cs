@@ -41,7 +41,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
                 // Every tree operation goes through this method first. When the entity name is
                 // unknown, every query, insert, update, save, move and delete throws this same
                 // exception.
-                throw new VALRELIOTreeOperatorException("000004$ENTITY_NOT_FOUND_BY_ENTITYNAME",this.EntityName);
+                throw new VALRELIOTreeOperatorException(TreeOperatorErrorCode.ENTITY_NOT_FOUND_BY_ENTITYNAME,this.EntityName);
             }
 
             // The operator is bound to this service's data source name, so all tree reads and
@@ -146,9 +146,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         /// <returns></returns>
         BaseTree ITreeService.GetNodeByFullCode(string fullCode)
         {
-            // A direct cast is used here. BaseTree is a constraint of TEntity, so the cast always
-            // succeeds, and a null node stays null.
-            return (BaseTree)((ITreeService<TEntity>)this).GetNodeByFullCode(fullCode);
+            return ((ITreeService<TEntity>)this).GetNodeByFullCode(fullCode);
         }
 
         /// <summary>
@@ -159,7 +157,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         /// <returns></returns>
         BaseTree ITreeService.GetNodeByFullCodeFilter(string fullCode,Filter filter)
         {
-            return (BaseTree)((ITreeService<TEntity>)this).GetNodeByFullCodeFilter(fullCode, filter);
+            return ((ITreeService<TEntity>)this).GetNodeByFullCodeFilter(fullCode, filter);
         }
 
         /// <summary>
@@ -169,7 +167,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         /// <returns></returns>
         BaseTree ITreeService.GetNodeById(long id)
         {
-            return  (BaseTree)((ITreeService<TEntity>)this).GetNodeById(id);
+            return ((ITreeService<TEntity>)this).GetNodeById(id);
         }
 
         /// <summary>
