@@ -474,14 +474,14 @@ namespace VALRELIO.Runtime.Biz.Service
 
             //附加排序
             var orderBuilder = new System.Text.StringBuilder();
-            bool flag = false;
+            bool hasPrecedingSort = false;
             foreach (var sort in criteria.Sorts)
             {
-                if (flag)
+                if (hasPrecedingSort)
                 {
                     orderBuilder.Append(",");
                 }
-                flag = true;
+                hasPrecedingSort = true;
                 IPropertyInfo property = entityType[sort.PropertyName];
                 if (property is IQueryPropertyInfo)
                 {
@@ -492,8 +492,7 @@ namespace VALRELIO.Runtime.Biz.Service
                     // Name_zh.
                     if (queryPropertyInfo.IsMultilingual)
                     {
-                        string cultureKey = SystemInfo.Instance.CurrentCultureKey;
-                        orderBuilder.Append("_" + cultureKey);
+                        orderBuilder.Append("_" + SystemInfo.Instance.CurrentCultureKey);
                     }
                 }
                 else if (property is IPersistentPropertyInfo)

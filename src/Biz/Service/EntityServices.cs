@@ -17,8 +17,7 @@ namespace VALRELIO.Runtime.Biz.Service
 		/// </summary>
 		public static IQueryService GetService(this IEntity entity)
 		{
-			string metadataName = entity.GetTypeName();
-			return (IQueryService)ServiceFactory.GetService(metadataName);
+			return (IQueryService)ServiceFactory.GetService(entity.GetTypeName());
 		}		
 
 		public static IEntity GetEntityByIdString(this IQueryService service, string idValue)
@@ -29,8 +28,7 @@ namespace VALRELIO.Runtime.Biz.Service
 			// Parses the id string into a key typed by the entity's key definition before it is
 			// used for the lookup.
 			var key = AbstractKey.CreateEntityKey(entityInfo.EntityKey, idValue, true);
-			var criteria = KeyCriteria.FromValue(key.Value);
-			return service.GetEntity(criteria);
+			return service.GetEntity(KeyCriteria.FromValue(key.Value));
 		}
 	}
 }

@@ -31,9 +31,7 @@ namespace VALRELIO.Runtime.Biz.Service
 		/// </summary>
 		private IEntity CreateEntity(string entityName)
 		{
-			IEntity entity = EntityFactory.CreateEntity(entityName);
-
-			return entity;
+			return EntityFactory.CreateEntity(entityName);
 		}
 
 		#endregion
@@ -58,12 +56,12 @@ namespace VALRELIO.Runtime.Biz.Service
 				string oldKey = (sourceKey == null) ? "" : sourceKey.Value.ToString();
 
 
-				IService svs = ServiceFactory.GetService(entity.GetTypeName());
+				IService service = ServiceFactory.GetService(entity.GetTypeName());
 				// Entities whose service is not an IBaseEntityService are skipped silently, but
 				// they still get a result entry.
-				if (svs is IBaseEntityService)
+				if (service is IBaseEntityService)
 				{
-					((svs as IBaseEntityService)).InsertEntity(entity);
+					((service as IBaseEntityService)).InsertEntity(entity);
 				}
 
 				keys[i] = oldKey + "," + entity.GetEntityKey()?.Value;
@@ -80,10 +78,10 @@ namespace VALRELIO.Runtime.Biz.Service
 		{
 			foreach (IEntity entity in entityList)
 			{
-				IService svs = ServiceFactory.GetService(entity.GetTypeName());
-				if (svs is IBaseEntityService)
+				IService service = ServiceFactory.GetService(entity.GetTypeName());
+				if (service is IBaseEntityService)
 				{
-					((svs as IBaseEntityService)).DeleteEntity(KeyCriteria.FromValue(entity.GetEntityKey().Value));
+					((service as IBaseEntityService)).DeleteEntity(KeyCriteria.FromValue(entity.GetEntityKey().Value));
 				}
 			}
 		}
@@ -92,10 +90,10 @@ namespace VALRELIO.Runtime.Biz.Service
 		{
 			foreach (IEntity entity in entityList)
 			{
-				IService svs = ServiceFactory.GetService(entity.GetTypeName());
-				if (svs is IBaseEntityService)
+				IService service = ServiceFactory.GetService(entity.GetTypeName());
+				if (service is IBaseEntityService)
 				{
-					((svs as IBaseEntityService)).UpdateEntity(entity);
+					((service as IBaseEntityService)).UpdateEntity(entity);
 				}
 			}
 		}
@@ -107,10 +105,10 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             foreach (IEntity entity in entityList)
             {
-                IService svs = ServiceFactory.GetService(entity.GetTypeName());
-                if (svs is IBaseEntityService)
+                IService service = ServiceFactory.GetService(entity.GetTypeName());
+                if (service is IBaseEntityService)
                 {
-                    ((svs as IBaseEntityService)).SaveChanges((IBaseEntity)entity);
+                    ((service as IBaseEntityService)).SaveChanges((IBaseEntity)entity);
                 }
             }
         }

@@ -52,17 +52,16 @@ namespace VALRELIO.Runtime.Biz.Service
 				
 			}
 
-			var svs = ServiceFactory.GetService(_metadataName);
+			var service = ServiceFactory.GetService(_metadataName);
 
-			object[] parameters = (object[])args[1];
 			// The array is cloned so that converting key arguments below does not change the
 			// caller's array.
-			parameters = (object[])((ICloneable)args[1]).Clone();
+			object[] parameters = (object[])((ICloneable)args[1]).Clone();
 
-			ParameterInfo[] rifs = realMethod.GetParameters();
-			for (int i = 0; i < rifs.Length; i++)
+			ParameterInfo[] methodParameters = realMethod.GetParameters();
+			for (int i = 0; i < methodParameters.Length; i++)
 			{
-				ParameterInfo p = rifs[i];
+				ParameterInfo p = methodParameters[i];
 				// Raw key values are wrapped into KeyCriteria for every parameter that expects
 				// one, matched by position.
 				if (typeof(KeyCriteria).IsAssignableFrom(p.ParameterType))
@@ -73,7 +72,7 @@ namespace VALRELIO.Runtime.Biz.Service
 
 			try
 			{
-				return realMethod.Invoke(svs, parameters);
+				return realMethod.Invoke(service, parameters);
 			}
 			catch (Exception exp)
 			{

@@ -70,10 +70,10 @@ namespace VALRELIO.Runtime.Biz.Service
             // The Before event is published before the call and the After event after it. Both
             // events get the same dictionary instance.
             Publish("BeforeQuery", "InvokeNamedSql", EventType.Before, dict);
-            TEntity t = NamedSqlUtils.SelectEntity<TEntity>(_dataSourceName, _metadataName, sqlId, parameters);
+            TEntity result = NamedSqlUtils.SelectEntity<TEntity>(_dataSourceName, _metadataName, sqlId, parameters);
             // The After event is not published if the call throws.
             Publish("AfterQuery", "InvokeNamedSql", EventType.After, dict);
-            return t;
+            return result;
         }
 
         private void Publish(string eventName, string methodName, EventType type,

@@ -92,13 +92,11 @@ namespace VALRELIO.Runtime.Biz.Service
             if (properties != null && properties.Length > 0)
             {
                 lookup = new ProjectionLookup();
-                ProjectionMode mode;
                 foreach (var property in properties)
                 {
                     // Each named property is either included in or excluded from the selected
                     // columns, per its Include flag.
-                    mode = property.Include ? ProjectionMode.Include : ProjectionMode.Exclude;
-                    lookup.AddProjection(mode, property.RelationPath, property.PropertyName);
+                    lookup.AddProjection(property.Include ? ProjectionMode.Include : ProjectionMode.Exclude, property.RelationPath, property.PropertyName);
                 }
             }
             // Counting and existence checks pass includeOrderBy false, since ordering does not
@@ -177,7 +175,7 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             // The cast to KeyCriteria<TKey> throws if the caller passes a key criteria of another
             // key type.
-            return (IEntity)((IQueryService<TKey, TEntity>)this).GetEntity((KeyCriteria<TKey>)key);
+            return ((IQueryService<TKey, TEntity>)this).GetEntity((KeyCriteria<TKey>)key);
         }
 
         /// <summary>
@@ -188,7 +186,7 @@ namespace VALRELIO.Runtime.Biz.Service
         /// <returns>查询到的实体集合</returns>
         IEntity IQueryService.GetEntityWithLob(KeyCriteria key, string[] lobs)
         {
-            return (IEntity)((IQueryService<TKey, TEntity>)this).GetEntityWithLob((KeyCriteria<TKey>)key, lobs);
+            return ((IQueryService<TKey, TEntity>)this).GetEntityWithLob((KeyCriteria<TKey>)key, lobs);
         }
 
         /// <summary>
@@ -370,8 +368,7 @@ namespace VALRELIO.Runtime.Biz.Service
         bool IQueryService<TKey, TEntity>.ExistByCriteria(Criteria criteria)
         {
             // Unlike the other query members, this path raises no Before or After event.
-            bool isexist = Exist(criteria);
-            return isexist;
+            return Exist(criteria);
         }
 
         #endregion
@@ -437,7 +434,7 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             ProjectionLookup lookup;
             IQuery query = CreateQuery(criteria, true, out lookup);
-            IList<TEntity> resultList = (IList<TEntity>)EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query, lookup);
+            IList<TEntity> resultList = EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query, lookup);
             // The result is copied into a new List so callers get their own mutable list.
             return new List<TEntity>(resultList);
         }
@@ -471,7 +468,7 @@ namespace VALRELIO.Runtime.Biz.Service
             }
             //分页大小
             var startIndex = pageIndex * pageSize + ((query is IPlainQuery) ? 1 : 0);
-            IList<TEntity> resultList = (IList<TEntity>)EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query,
+            IList<TEntity> resultList = EntityServiceUtils.SelectEntityList<TEntity>(DataSourceName, query,
                                                                                      startIndex, pageSize, lookup);
             return new PagedList<TEntity>(resultList, count, pageSize, pageIndex, isGreatThanMaxCount);
         }
@@ -485,8 +482,7 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             ProjectionLookup lookup;
             IQuery query = CreateQuery(key, out lookup);
-            int count = EntityServiceUtils.Count(DataSourceName, query);
-            return count > 0;
+            return EntityServiceUtils.Count(DataSourceName, query) > 0;
         }
 
         /// <summary>
@@ -498,8 +494,7 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             ProjectionLookup lookup;
             IQuery query = CreateQuery(criteria, false, out lookup);
-            int count = EntityServiceUtils.Count(DataSourceName, query);
-            return count > 0;
+            return EntityServiceUtils.Count(DataSourceName, query) > 0;
         }
         #endregion
     }

@@ -14,7 +14,7 @@ namespace VALRELIO.Runtime.Biz.Service
             set { dataSource = value; }
         }
         /// <summary>
-        /// These lists are never filled by the factory shown; callers may add to them.
+        /// These lists are never filled by ServiceConfigFactory; callers may add to them.
         /// </summary>
         public List<string> Interceptors
         {

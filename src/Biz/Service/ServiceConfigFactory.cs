@@ -44,8 +44,7 @@ namespace VALRELIO.Runtime.Biz.Service
             _serviceSection = serviceSection;
             //先清空配置表
             serviceConfigMap.Clear();
-            PlatformBusinessClassLoader loader = new PlatformBusinessClassLoader();
-            BusinessClassLoader.InsertLoader(0, loader);
+            BusinessClassLoader.InsertLoader(0, new PlatformBusinessClassLoader());
             logger.WriteSystemLog(LogLevel.Info, "完成初始化服务配置");
         }
 
@@ -91,13 +90,13 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             // Requires InitServiceConfig to have run; otherwise _serviceSection is null and this
             // throws.
-            var list = _serviceSection.ServiceDataSources;
-			if (list == null)
+            var dataSources = _serviceSection.ServiceDataSources;
+			if (dataSources == null)
 			{
 				return "default" ;
 			}
 			// The first matching rule wins, so list order sets priority.
-			foreach (var r in list)
+			foreach (var r in dataSources)
 			{
                 if (IsMatch(serviceName, r.Pattern))
 				{

@@ -44,8 +44,7 @@ namespace VALRELIO.Runtime.Biz.Service
         /// <returns>给定影子类型对应的接口实例</returns>
         public static T GetService<T>() where T : IStronglyTypedService
         {
-            Type serviceType = typeof(T);
-            return (T)GetService(serviceType);
+            return (T)GetService(typeof(T));
         }
 
         /// <summary>
@@ -57,8 +56,7 @@ namespace VALRELIO.Runtime.Biz.Service
         {
             ServiceConfig config = ServiceConfigFactory.GetServiceConfig(metadataName);
             // Each call builds a new target and proxy; only the config is cached.
-            IService instance = GetFactory(config).GetService(metadataName, config);
-			return instance;
+            return GetFactory(config).GetService(metadataName, config);
         }
         
         /// <summary>
@@ -86,8 +84,7 @@ namespace VALRELIO.Runtime.Biz.Service
         /// <returns></returns>
         public static IQueryEntityService GetQueryService(string queryMetadataName)
         {
-            IQueryEntityService service = (IQueryEntityService)GetService(queryMetadataName) ;
-            return service ;
+            return (IQueryEntityService)GetService(queryMetadataName) ;
         }
 
 		
@@ -112,18 +109,15 @@ namespace VALRELIO.Runtime.Biz.Service
                 logger.WriteTraceLog(LogLevel.Error, "服务接口未发现") ;
                 throw new VALRELIOServiceException("000005$MISSING_METADATA_ATTRIBUTE", serviceInterfaceType.FullName);
             }
-            string metadataName = attrib.MetadataName;
-
-            return GetService(metadataName);
+            return GetService(attrib.MetadataName);
         }
         
         public static IGenericServiceInvoker GetServiceInvoker(string metadataName)
         {
             // Calls are routed by metadata name through the interceptor, with no typed service
             // interface.
-            IGenericServiceInvoker invoker = (IGenericServiceInvoker)ProxyFactory.GetProxy(
+            return (IGenericServiceInvoker)ProxyFactory.GetProxy(
                     typeof(IGenericServiceInvoker), new GenericServiceInvokerInterceptor(metadataName)) ;
-            return invoker ;
         }
         
         /// <summary>

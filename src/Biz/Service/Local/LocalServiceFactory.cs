@@ -68,14 +68,14 @@ namespace VALRELIO.Runtime.Biz.Service.Local
             
             
             //安全拦截器
-			Type intfType = RuntimeResolver.ResolveRuntimeType(
+			Type permissionAdviceFactoryType = RuntimeResolver.ResolveRuntimeType(
                 "VALRELIO.Auth.Permission",
                 RuntimeResolver.IsAssignableTo(RuntimeResolver.Predicate, factoryInterfaceType));
-            if (intfType != null)
+            if (permissionAdviceFactoryType != null)
             {
-                IAdviceFactory advice = (IAdviceFactory) Activator.CreateInstance(intfType);
-                logger.WriteTraceLog(LogLevel.Info, "使用平台内置的有权限验证的服务拦截器工厂类:" + intfType.FullName);
-                _beforeTransactionAdvices.Add(advice);
+                IAdviceFactory adviceFactory = (IAdviceFactory) Activator.CreateInstance(permissionAdviceFactoryType);
+                logger.WriteTraceLog(LogLevel.Info, "使用平台内置的有权限验证的服务拦截器工厂类:" + permissionAdviceFactoryType.FullName);
+                _beforeTransactionAdvices.Add(adviceFactory);
                 
             }
             
@@ -86,9 +86,9 @@ namespace VALRELIO.Runtime.Biz.Service.Local
 				RuntimeResolver.IsAssignableTo(RuntimeResolver.Predicate, factoryInterfaceType));
 			if (logInteceptorType != null)
 			{
-				IAdviceFactory advice = (IAdviceFactory) Activator.CreateInstance(logInteceptorType);
+				IAdviceFactory adviceFactory = (IAdviceFactory) Activator.CreateInstance(logInteceptorType);
                 logger.WriteTraceLog(LogLevel.Info, "使用平台内置的业务日志的服务拦截器工厂类:" + logInteceptorType.FullName);
-				_beforeTransactionAdvices.Add(advice);
+				_beforeTransactionAdvices.Add(adviceFactory);
 			}
 			
             
@@ -127,10 +127,10 @@ namespace VALRELIO.Runtime.Biz.Service.Local
 				factory.AddInterface(intf);
 			}
 			//添加默认的拦截器
-			IList<IAdvice> list = _defaultAdvices ;
-            for (int i=0; i<list.Count; i++)
+			IList<IAdvice> defaultAdvices = _defaultAdvices ;
+            for (int i=0; i<defaultAdvices.Count; i++)
             {
-                factory.AddAdvice(list[i]) ;
+                factory.AddAdvice(defaultAdvices[i]) ;
             }
 			
 			//添加平台默认提供的事务拦截器之后执行的拦截器
@@ -168,8 +168,7 @@ namespace VALRELIO.Runtime.Biz.Service.Local
             
             //获取业务类实例
             IRootMetadataObject md = MetadataEngineFactory.Engine.GetObject(metadataName);
-            RootObjectType objectType = md.ObjectType;
-            switch (objectType)
+            switch (md.ObjectType)
             {
                 case RootObjectType.BusinessFacadeService:
                 case RootObjectType.BusinessQueryDataService:
@@ -188,12 +187,12 @@ namespace VALRELIO.Runtime.Biz.Service.Local
                     Type entityRuntimeClass = EntityFactory.GetRuntimeClass(metadataName);
                     Type srvkeyType = typeof(object);
                     logger.WriteTraceLog( LogLevel.Debug, m => m("获取查询实体服务: {0}" , metadataName)) ;
-                    IEntityKeyInfo k = queryEntity.EntityKey;
-                    if (k != null)
+                    IEntityKeyInfo entityKey = queryEntity.EntityKey;
+                    if (entityKey != null)
                     {
                         // The key property's basic type becomes the first generic argument; with
                         // no key it stays object.
-                        srvkeyType = queryEntity[k.PropertyName].DataType.BasicRuntimeType ;
+                        srvkeyType = queryEntity[entityKey.PropertyName].DataType.BasicRuntimeType ;
                     }
                     Type srvClass = typeof(QueryEntityService<,>).MakeGenericType(srvkeyType, entityRuntimeClass) ;
                     serviceTarget = Activator.CreateInstance(srvClass, metadataName) ;
@@ -228,12 +227,12 @@ namespace VALRELIO.Runtime.Biz.Service.Local
 			List<Type> serviceIntfTypes = new List<Type>(capacity: allIntfTypes.Length) ;
 			for (int j=0; j<allIntfTypes.Length; j++)
             {
-				Type it = allIntfTypes[j] ;
+				Type interfaceType = allIntfTypes[j] ;
 				// Only interfaces that derive from IService are added as the strongly typed proxy
 				// interfaces.
-				if (identitiferType.IsAssignableFrom(it))
+				if (identitiferType.IsAssignableFrom(interfaceType))
 				{
-					serviceIntfTypes.Add(it) ;
+					serviceIntfTypes.Add(interfaceType) ;
 				}
             }
             return GetServiceProxy(serviceIntfTypes, serviceTarget, config);

@@ -64,8 +64,8 @@ namespace VALRELIO.Runtime.Biz.Service.Sort
             ISortDataService<TKey> service = NamedSqlUtils.GetStrongTypedSqlStatement<ISortDataService<TKey>>(DataSourceName);
             // TryGetObject's result is used without a check, so the entity name must resolve to
             // persistent entity metadata here.
-            IPersistentEntityInfo entity = MetadataHelper.GetEngine().TryGetObject<IPersistentEntityInfo>(EntityName);
-            string tableName = entity.Table.DbTableName;
+            IPersistentEntityInfo entityInfo = MetadataHelper.GetEngine().TryGetObject<IPersistentEntityInfo>(EntityName);
+            string tableName = entityInfo.Table.DbTableName;
 
             // Both order numbers are read before anything is updated, so the direction is chosen
             // from the positions as they were before the move.
