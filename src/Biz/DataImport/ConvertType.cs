@@ -70,14 +70,14 @@ namespace VALRELIO.Runtime.Biz.DataImport
             {
                 // Example: "a,b,c" splits into three parts and yields codes "0,1,2" with the text
                 // "a,b,c".
-                var array = new string[] { "," };
-                string[] splitArray = valueString.Split(array[0].ToCharArray());
+                var separators = new string[] { "," };
+                string[] splitArray = valueString.Split(separators[0].ToCharArray());
                 string splitString = string.Empty;
                 for (int i = 0; i < splitArray.Length; i++)
                 {
                     if (i > 0)
                     {
-                        splitString += array[0];
+                        splitString += separators[0];
                     }
                     splitString += i;
                 }

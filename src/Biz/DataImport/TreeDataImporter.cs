@@ -1,4 +1,3 @@
-using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Biz.Service;
 using VALRELIO.Runtime.Biz.Service.Tree;
 using VALRELIO.Runtime.Common;
@@ -222,17 +221,17 @@ namespace VALRELIO.Runtime.Biz.DataImport
             TreeOperator<IBaseEntity> treeOperator,
             StackEntity stackEntity, int orderNo = 1)
         {
-            IBaseEntity parentEntity = entity as IBaseEntity;
+            IBaseEntity parentEntity = entity;
 
             if (_stack.Count > 0)
             {
-                parentEntity = (IBaseEntity)_stack.Peek().Entity;
+                parentEntity = _stack.Peek().Entity;
             }
 
             // Code and order number are set before InsertNode so the tree operator receives them.
             entity[treeOperator.CodeProperty] = code;
             entity[treeOperator.OrderNoProperty] = orderNo;
-            treeOperator.InsertNode((IBaseEntity)entity, parentEntity, false, (Filter)null);
+            treeOperator.InsertNode(entity, parentEntity, false, null);
             _stack.Push(stackEntity);
 
         }

@@ -49,7 +49,7 @@ namespace VALRELIO.Runtime.Biz.Event
 
         /// <summary>
         /// A null section only logs a warning and returns, so startup goes on with no subscribers.
-        /// Filter runs before Load so that any filtering is applied before registration.
+        /// UnsubscribeGroups runs before Load, so each group's earlier subscriptions are removed before registration.
         /// </summary>
         public void InitEvent(EventConfigSection ec)
         {
@@ -59,7 +59,7 @@ namespace VALRELIO.Runtime.Biz.Event
                 return;
             }
             logger.WriteSystemLog(LogLevel.Info, "开始初始化Event配置");
-            Filter(ec);
+            UnsubscribeGroups(ec);
             Load(ec);
 
             logger.WriteSystemLog(LogLevel.Info, "Event配置初始化完成");
@@ -164,7 +164,7 @@ namespace VALRELIO.Runtime.Biz.Event
 
 
 
-        private void Filter(EventConfigSection eventConfig)
+        private void UnsubscribeGroups(EventConfigSection eventConfig)
         {
             foreach (EventGroup eg in eventConfig.EventGroups)
             {

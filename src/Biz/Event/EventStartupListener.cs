@@ -34,8 +34,7 @@ namespace VALRELIO.Runtime.Biz.Event
                 logger.WriteTraceLog(LogLevel.Error, "传入配置对象参数为null");
                 throw new VALRELIOConfigurationException("000025$CONFIG_IS_NULL");
             }
-            bool configGroupExists = config.IsExistSection(SUBSCRIBER_CONFIG);
-            if (!configGroupExists)
+            if (!config.IsExistSection(SUBSCRIBER_CONFIG))
             {
                 logger.WriteTraceLog(LogLevel.Warn,
                     string.Format("配置文件中未找到系统配置组:{0}。不进行任何配置操作。", SUBSCRIBER_CONFIG));

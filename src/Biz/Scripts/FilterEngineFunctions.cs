@@ -6,7 +6,7 @@ using VALRELIO.Runtime.Common;
 namespace VALRELIO.Runtime.Biz.Scripts
 {
 	[ScriptFunctions("filterEngine")]
-	class MyClass
+	class FilterEngineFunctions
 	{
 		[Script("CurrentWeek")]
 		[return: ScriptReturnType("System.DateTime", null)]
@@ -14,10 +14,10 @@ namespace VALRELIO.Runtime.Biz.Scripts
 		{
 			// The range is half-open: from the first day of the week up to, but not including, the
 			// same day seven days later, so the boundary instant belongs to the next week.
-			DateTime result = DateTimeUtils.GetAppFirstDayOfWeek();
-			DateTime nextWeek = result.AddDays(7);
+			DateTime weekStart = DateTimeUtils.GetAppFirstDayOfWeek();
+			DateTime nextWeek = weekStart.AddDays(7);
 
-			return new PartialFilter(Filter.GreatEqual("$", result) & Filter.LessThan("$", nextWeek));
+			return new PartialFilter(Filter.GreatEqual("$", weekStart) & Filter.LessThan("$", nextWeek));
 		}
 	}
 }

@@ -27,11 +27,9 @@ namespace VALRELIO.Runtime.Biz.Scripts
 		/// </summary>
 		public IList<IExtendedAccessor> ResolveProperty(Type type)
 		{
-			Type realType = type;
-
-			if (typeof(IEntity).IsAssignableFrom(realType))
+			if (typeof(IEntity).IsAssignableFrom(type))
 			{
-				IEntityInfo entityInfo = MetadataHelper.Instance.GetEntityInfo(realType);
+				IEntityInfo entityInfo = MetadataHelper.Instance.GetEntityInfo(type);
 				IPropertyInfo[] properties = entityInfo.GetAllProperties();
 
 				IList<IExtendedAccessor> result = new List<IExtendedAccessor>(properties.Length);

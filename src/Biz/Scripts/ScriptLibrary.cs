@@ -383,14 +383,14 @@ namespace VALRELIO.Runtime.Biz.Scripts
         /// <summary>
         /// 返回指定底数的对数
         /// </summary>
-        /// <param name="exponent"></param>
+        /// <param name="value"></param>
         /// <param name="_base"></param>
         /// <returns></returns>
         [Script("Log")]
-        public static double Log(double @exponent, double @_base)
+        public static double Log(double @value, double @_base)
         {
             // Argument order is value first, then base: Log(8, 2) returns 3.
-            return Math.Log(exponent, _base);
+            return Math.Log(value, _base);
         }
 
         /// <summary>
@@ -607,17 +607,17 @@ namespace VALRELIO.Runtime.Biz.Scripts
             // Unit table for 15 digits ending at fen; the tail matching the digit count is kept so
             // each digit lines up with its unit.
             string monUnits = "万仟佰拾亿仟佰拾万仟佰拾元角分";
-            string prefix = "";
-            string suffix = "";
+            string digitText = "";
+            string fenDigits = "";
             string retunMoney = "";
             int numLen;
-            string prevChar = "";
+            string digitWord = "";
             string p_units = "";
             int total0 = 0;
             number = Math.Round(Math.Abs(number), 2);
             // Example: 1234.56 becomes "123456", six digits, so the units in use are 仟佰拾元角分.
-            suffix = ((long)Math.Round(number * 100)).ToString();
-            numLen = suffix.Length;
+            fenDigits = ((long)Math.Round(number * 100)).ToString();
+            numLen = fenDigits.Length;
             // More than 15 digits of fen cannot be given units, so the fixed overflow text is
             // returned instead.
             if (numLen > 15)
@@ -625,54 +625,54 @@ namespace VALRELIO.Runtime.Biz.Scripts
             monUnits = monUnits.Substring(15 - numLen);
             for (var i = 0; i < numLen; i++)
             {
-                prefix = suffix.Substring(i, 1);
-                int jg = Convert.ToInt32(prefix);
+                digitText = fenDigits.Substring(i, 1);
+                int digit = Convert.ToInt32(digitText);
                 // Positions numLen-3, -7, -11 and -15 hold the 元, 万, 亿 and top 万 digits; they take
                 // the section rules below, the rest the ordinary digit rules.
                 if (i != numLen - 3 && i != numLen - 7 && i != numLen - 11 && i != numLen - 15)
                 {
                     // A run of zeros writes nothing and is counted so that one 零 can be put before
                     // the next nonzero digit.
-                    if (prefix == "0")
+                    if (digitText == "0")
                     {
-                        prevChar = "";
+                        digitWord = "";
                         p_units = "";
                         total0++;
                     }
-                    else if (prefix != "0" && total0 != 0)
+                    else if (digitText != "0" && total0 != 0)
                     {
-                        prevChar = "零" + s_ch.Substring(jg, 1);
+                        digitWord = "零" + s_ch.Substring(digit, 1);
                         p_units = monUnits.Substring(i, 1);
                         total0 = 0;
                     }
                     else
                     {
-                        prevChar = s_ch.Substring(jg, 1);
+                        digitWord = s_ch.Substring(digit, 1);
                         p_units = monUnits.Substring(i, 1);
                         total0 = 0;
                     }
                 }
-                else if (prefix != "0" && total0 != 0)
+                else if (digitText != "0" && total0 != 0)
                 {
-                    prevChar = "零" + s_ch.Substring(jg, 1);
+                    digitWord = "零" + s_ch.Substring(digit, 1);
                     p_units = monUnits.Substring(i, 1);
                     total0 = 0;
                 }
-                else if (prefix != "0" && total0 == 0)
+                else if (digitText != "0" && total0 == 0)
                 {
-                    prevChar = s_ch.Substring(jg, 1);
+                    digitWord = s_ch.Substring(digit, 1);
                     p_units = monUnits.Substring(i, 1);
                     total0 = 0;
                 }
-                else if (prefix == "0" && total0 >= 3)
+                else if (digitText == "0" && total0 >= 3)
                 {
-                    prevChar = "";
+                    digitWord = "";
                     p_units = "";
                     total0++;
                 }
                 else
                 {
-                    prevChar = "";
+                    digitWord = "";
                     p_units = monUnits.Substring(i, 1);
                     total0++;
                 }
@@ -682,9 +682,9 @@ namespace VALRELIO.Runtime.Biz.Scripts
                 {
                     p_units = monUnits.Substring(i, 1);
                 }
-                retunMoney = retunMoney + prevChar + p_units;
+                retunMoney = retunMoney + digitWord + p_units;
                 // A zero last digit means no fen, so 整 is added after the amount.
-                if (i == numLen - 1 && prefix == "0")
+                if (i == numLen - 1 && digitText == "0")
                 {
                     retunMoney = retunMoney + '整';
                 }

@@ -70,7 +70,7 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
         /// <param name="subscribers">订阅事件的对象</param>
         public static void Subscribe(string key, string regex, IList<IEventSubscriber> subscribers)
         {
-            long trackingId1 = logger.BeginWriteTraceLog(LogLevel.Debug, string.Format("事件引擎--注册事件开始：key=【{0}】;regex=【{1}】",key,regex));
+            long trackingId = logger.BeginWriteTraceLog(LogLevel.Debug, string.Format("事件引擎--注册事件开始：key=【{0}】;regex=【{1}】",key,regex));
             foreach (var eventSubscriber in subscribers)
             {
                 logger.WriteTraceLog(LogLevel.Debug, string.Format("注册事件订阅者：【{0}】", eventSubscriber.ToString()));
@@ -91,7 +91,7 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
 
             SetRegex2Subscriber(regex, subscribers);
 
-            logger.EndWriteTraceLog(trackingId1, LogLevel.Debug, string.Format("事件引擎--注册事件结束：key=【{0}】;regex=【{1}】", key, regex));
+            logger.EndWriteTraceLog(trackingId, LogLevel.Debug, string.Format("事件引擎--注册事件结束：key=【{0}】;regex=【{1}】", key, regex));
         }
         /// <summary>
         /// 设置元数据映射表
@@ -110,8 +110,7 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
             }
             else
             {
-                Set<string> set = new HashedSet<string>();
-                _key2regex.Add(key, set);
+                _key2regex.Add(key, new HashedSet<string>());
                 _key2regex[key].Add(newRegex);
             }
         }
@@ -129,16 +128,15 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
                 foreach (var subscriber in subscribers)
                 {
                     EventTranlator et = new EventTranlator {Subscriber = subscriber};
-                    string newRegex1;
-                    if (IsBizForm(regex, out newRegex1))
+                    string newRegex;
+                    if (IsBizForm(regex, out newRegex))
                         et.BizFormName = regex.Substring(0, regex.IndexOf('@'));
                     _key2subscriber[key].Add(et);
                 }
             }
             else
             {
-                IList<EventTranlator> newList=new List<EventTranlator>();
-                _key2subscriber.Add(key,newList);
+                _key2subscriber.Add(key, new List<EventTranlator>());
                 // Recurses once, now that the key exists, to fill the new list.
                 SetKey2Subscriber(key,regex,subscribers);
 
@@ -246,20 +244,20 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
                     {
                         //先把要解除的订阅者找出来,再用删除
                         var subscribers = _regex2subscriber[regex];
-                        var needdelSs = new List<EventTranlator>();
-                        foreach (var temp in subscribers)
+                        var toRemove = new List<EventTranlator>();
+                        foreach (var regexEntry in subscribers)
                         {
-                            foreach (var temp1 in _key2subscriber[key])
+                            foreach (var keyEntry in _key2subscriber[key])
                             {
-                                if (temp1.Equals(temp))
+                                if (keyEntry.Equals(regexEntry))
                                 {
-                                    needdelSs.Add(temp);
+                                    toRemove.Add(regexEntry);
                                 }
                             }
                         }
-                        foreach (var data in needdelSs)
+                        foreach (var entry in toRemove)
                         {
-                            subscribers.Remove(data);
+                            subscribers.Remove(entry);
                         }
                     }
 
@@ -284,7 +282,7 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
         /// <param name="dict"></param>
         public static void Publish(object sender, string eventName, string methodName, string metadataName,EventType type, IDictionary<string, object> dict)
         {
-            long fragmentId1 = logger.BeginWriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件开始"));
+            long fragmentId = logger.BeginWriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件开始"));
             logger.WriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件参数：sender=【{0}】;eventName=【{1}】;methodName=【{2}】;metadataName=【{3}】;EventType=【{4}】", sender, eventName, methodName, metadataName, type));
             VALRELIOEventArgs args = new VALRELIOEventArgs();
             args.Sender = sender;
@@ -312,26 +310,26 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
                 logger.WriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件--当前触发的事件没有找到相应该的订阅者。转到事件结束。"));
             }
             int n = 0;
-            foreach (var es in subscribers)
+            foreach (var translator in subscribers)
             {
                 // Entity subscribers always run; form subscribers run only when their form name
                 // equals the request's BizComponentName, which is "" when there is no request
                 // context.
-                if (string.IsNullOrEmpty(es.BizFormName))
+                if (string.IsNullOrEmpty(translator.BizFormName))
                 {
-                    logger.WriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件--序号【{0}】：订阅者名称：【{1}】;类型：实体", ++n,es.GetType().ToString()));
-                    DoPublish(es.Subscriber, args);
+                    logger.WriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件--序号【{0}】：订阅者名称：【{1}】;类型：实体", ++n,translator.GetType().ToString()));
+                    DoPublish(translator.Subscriber, args);
                 }
                 else
                 {
-                    if (es.BizFormName == bizComponentName)
+                    if (translator.BizFormName == bizComponentName)
                     {
-                        logger.WriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件--序号【{0}】：订阅者名称：【{1}】;类型：业务组件", ++n,es.GetType().ToString()));
-                        DoPublish(es.Subscriber, args);
+                        logger.WriteTraceLog(LogLevel.Debug, string.Format("事件引擎--触发事件--序号【{0}】：订阅者名称：【{1}】;类型：业务组件", ++n,translator.GetType().ToString()));
+                        DoPublish(translator.Subscriber, args);
                     }
                 }
             }
-            logger.EndWriteTraceLog(fragmentId1, LogLevel.Debug, "事件引擎--触发事件结束");
+            logger.EndWriteTraceLog(fragmentId, LogLevel.Debug, "事件引擎--触发事件结束");
         }
         /// <summary>
         /// 业务处理事件订阅者
@@ -389,13 +387,12 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
                 String re = "^" + regex.Replace("*", "(.*)") + "$";
                 // A new Regex is compiled for every pattern on every publish.
                 Regex pattern = new Regex(re);
-                bool isMatch = pattern.IsMatch(args.MetadataName + "@" + args.EventName);
-                if (isMatch)
+                if (pattern.IsMatch(args.MetadataName + "@" + args.EventName))
                 {
-                    var tempSubscribers = _regex2subscriber[regex];
-                    foreach (var tempSubscriber in tempSubscribers)
+                    var matched = _regex2subscriber[regex];
+                    foreach (var translator in matched)
                     {
-                        subscribers.Add(tempSubscriber);
+                        subscribers.Add(translator);
                     }
                 }
             }
@@ -421,7 +418,7 @@ namespace VALRELIO.Runtime.Biz.Event.Engine
             catch (Exception ex)
             {
                 logger.WriteTraceLog(LogLevel.Error, "未找到指定的事件订阅者类型");
-                throw new VALRELIOEventException(ex, "000002$NOT_FOUND_SUBSCRIBER",
+                throw new VALRELIOEventException(ex, EventErrorCode.NOT_FOUND_SUBSCRIBER,
                         RuntimeResolver.CreateQualifiedName(type));
             }
             

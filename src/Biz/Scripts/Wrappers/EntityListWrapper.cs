@@ -102,8 +102,7 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                 sc.SetParameter("$", item);
                 // Each item is exposed as "$" and the filter runs inside with($), so bare field
                 // names resolve on the item; the result must be a bool or the cast throws.
-                bool b = (bool)Engine.Run(sc, "with($){" + filter + "}");
-                if (b)
+                if ((bool)Engine.Run(sc, "with($){" + filter + "}"))
                 {
                     result.Add(item);
                 }
@@ -242,20 +241,20 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
             foreach (IEntity entity in entityList)
             {
                 sc.SetParameter("$", entity);
-                var script = Engine.Run(sc, "with($){" + expression + "}");
+                var value = Engine.Run(sc, "with($){" + expression + "}");
                 // A null result with no default stops the whole sum and returns null; a given
                 // default must parse as a double.
-                if (script == null)
+                if (value == null)
                 {
                     if (defaultValue == null)
                     {
-                        return script;
+                        return value;
                     }
-                    script = double.Parse(defaultValue);
+                    value = double.Parse(defaultValue);
                 }
                 // An int or decimal result is converted to double.
-                script = Convert.ToDouble(script);
-                total = total + (double)script;
+                value = Convert.ToDouble(value);
+                total = total + (double)value;
             }
             return total;
         }
@@ -269,36 +268,36 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
         public object Min(string expression, string defaultValue = null)
         {
             IList entityList = this;
-            double total = 0.00;
+            double min = 0.00;
             // The first value seeds the minimum; an empty list returns 0 rather than null.
             bool isfirst = true;
             var sc = ScriptEngineManager.Manager.CreateContext();
             foreach (IEntity entity in entityList)
             {
                 sc.SetParameter("$", entity);
-                var script = Engine.Run(sc, "with($){" + expression + "}");
-                if (script == null)
+                var value = Engine.Run(sc, "with($){" + expression + "}");
+                if (value == null)
                 {
                     if (defaultValue == null)
                     {
-                        return script;
+                        return value;
                     }
-                    script = double.Parse(defaultValue);
+                    value = double.Parse(defaultValue);
                 }
                 // An int or decimal result is converted to double.
-                script = Convert.ToDouble(script);
+                value = Convert.ToDouble(value);
                 if (isfirst)
                 {
-                    total = (double)script;
+                    min = (double)value;
                     isfirst = false;
                 }
 
-                if (total > (double)script)
+                if (min > (double)value)
                 {
-                    total = (double)script;
+                    min = (double)value;
                 }
             }
-            return total;
+            return min;
         }
 
         /// <summary>
@@ -310,36 +309,36 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
         public object Max(string expression, string defaultValue = null)
         {
             IList entityList = this;
-            double total = 0.00;
+            double max = 0.00;
             // The first value seeds the maximum; an empty list returns 0 rather than null.
             bool isfirst = true;
             var sc = ScriptEngineManager.Manager.CreateContext();
             foreach (IEntity entity in entityList)
             {
                 sc.SetParameter("$", entity);
-                var script = Engine.Run(sc, "with($){" + expression + "}");
-                if (script == null)
+                var value = Engine.Run(sc, "with($){" + expression + "}");
+                if (value == null)
                 {
                     if (defaultValue == null)
                     {
-                        return script;
+                        return value;
                     }
-                    script = double.Parse(defaultValue);
+                    value = double.Parse(defaultValue);
                 }
                 // An int or decimal result is converted to double.
-                script = Convert.ToDouble(script);
+                value = Convert.ToDouble(value);
                 if (isfirst)
                 {
-                    total = (double)script;
+                    max = (double)value;
                     isfirst = false;
                 }
 
-                if (total < (double)script)
+                if (max < (double)value)
                 {
-                    total = (double)script;
+                    max = (double)value;
                 }
             }
-            return total;
+            return max;
         }
 
         /// <summary>
@@ -356,18 +355,18 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
             foreach (IEntity entity in entityList)
             {
                 sc.SetParameter("$", entity);
-                var script = Engine.Run(sc, "with($){" + expression + "}");
-                if (script == null)
+                var value = Engine.Run(sc, "with($){" + expression + "}");
+                if (value == null)
                 {
                     if (defaultValue == null)
                     {
-                        return script;
+                        return value;
                     }
-                    script = double.Parse(defaultValue);
+                    value = double.Parse(defaultValue);
                 }
                 // An int or decimal result is converted to double.
-                script = Convert.ToDouble(script);
-                total = total + (double)script;
+                value = Convert.ToDouble(value);
+                total = total + (double)value;
             }
             // An empty list divides 0 by 0 and returns NaN.
             return total / entityList.Count;
@@ -421,8 +420,8 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
             foreach (IEntity entity in entityList)
             {
                 sc.SetParameter("$", entity);
-                var script = Engine.Run(sc, "with($){" + expression + "}");
-                if (script == null)
+                var value = Engine.Run(sc, "with($){" + expression + "}");
+                if (value == null)
                 {
                     if (defaultValue == null)
                     {
@@ -430,9 +429,9 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
                     }
                     // The default is parsed as a double even though other rows may hold values of
                     // other types.
-                    script = double.Parse(defaultValue);
+                    value = double.Parse(defaultValue);
                 }
-                newList.Add(script);
+                newList.Add(value);
             }
             return newList;
         }

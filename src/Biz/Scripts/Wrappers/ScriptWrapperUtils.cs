@@ -14,8 +14,7 @@ namespace VALRELIO.Runtime.Biz.Scripts.Wrappers
 		{
 			if (entity is EntityWrapper)
 			{
-				var wrapper = (EntityWrapper)entity;
-				return wrapper.Target;
+				return ((EntityWrapper)entity).Target;
 			}
 
 			return entity;
