@@ -23,15 +23,15 @@ namespace VALRELIO.Runtime.Schedule
         public string ResolveTaskType(byte[] rawAssembly)
         {
             Assembly assmbly= Assembly.Load(rawAssembly);
-            Type[] rts = RuntimeResolver.ResolveRuntimeTypes(assmbly, 
+            Type[] taskTypes = RuntimeResolver.ResolveRuntimeTypes(assmbly, 
                 RuntimeResolver.IsAssignableTo(RuntimeResolver.Predicate, typeof(ITask)));
 
             List<ScheduleTaskTemplate> taskTemplateList = new List<ScheduleTaskTemplate>();
 
-            foreach (Type rt in rts)
+            foreach (Type taskType in taskTypes)
             {
                 ScheduleTaskDescriptionAttribute attr =
-                     (ScheduleTaskDescriptionAttribute)Attribute.GetCustomAttribute(rt, typeof(ScheduleTaskDescriptionAttribute));
+                     (ScheduleTaskDescriptionAttribute)Attribute.GetCustomAttribute(taskType, typeof(ScheduleTaskDescriptionAttribute));
                 if (attr != null)
                 {
                     if (String.IsNullOrEmpty(attr.TypeAlias))
@@ -47,13 +47,13 @@ namespace VALRELIO.Runtime.Schedule
                     ScheduleTaskTemplate template = new ScheduleTaskTemplate(attr.TaskTemplateName)
                     {
                         TypeAlias = attr.TypeAlias,
-                        FullTypeName = rt.FullName,
-                        AssemblyName = rt.Assembly.GetName().Name,
+                        FullTypeName = taskType.FullName,
+                        AssemblyName = taskType.Assembly.GetName().Name,
                         IsSystem = false
                     };
 
                     ScheduleTaskParameterAttribute[] parameterAttrs =
-                        (ScheduleTaskParameterAttribute[])Attribute.GetCustomAttributes(rt, typeof(ScheduleTaskParameterAttribute));
+                        (ScheduleTaskParameterAttribute[])Attribute.GetCustomAttributes(taskType, typeof(ScheduleTaskParameterAttribute));
                     // ParamInfoList is set only when at least one parameter attribute exists;
                     // otherwise it keeps whatever ScheduleTaskTemplate sets by default.
                     if (parameterAttrs != null && parameterAttrs.Length > 0)
@@ -184,8 +184,7 @@ namespace VALRELIO.Runtime.Schedule
             AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
             setup.LoaderOptimization = LoaderOptimization.SingleDomain;
             setup.ShadowCopyFiles = "false";
-            AppDomain appDomain = AppDomain.CreateDomain(Guid.NewGuid().ToString("N"), null, setup);
-            return appDomain;
+            return AppDomain.CreateDomain(Guid.NewGuid().ToString("N"), null, setup);
         }
 
         public static ScheduleTaskAssembly GetAssembly(string assemblyId)

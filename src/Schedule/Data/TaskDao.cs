@@ -246,8 +246,7 @@ namespace VALRELIO.Runtime.Schedule.Data
         {
             // Template names are unique: registering a name that already exists throws error
             // "00008". The check and the insert are separate calls, though.
-            ScheduleTaskTemplate scheduleTaskTemplate = _service.GetTaskTemplate(taskTemplateName);
-            if (scheduleTaskTemplate != null)
+            if (_service.GetTaskTemplate(taskTemplateName) != null)
             {
                 throw new VALRELIORuntimeException("00008", taskTemplateName);
             }

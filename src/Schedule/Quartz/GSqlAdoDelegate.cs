@@ -13,9 +13,8 @@ namespace VALRELIO.Runtime.Schedule.Quartz
       string sql = StdAdoConstants.SqlSelectNextTriggerToAcquire;
       // Removes the leading "SELECT" keyword and puts "SELECT TOP n" in its place. Example: with
       // maxCount 5 the query starts "SELECT TOP 5".
-      sql = "SELECT TOP " + maxCount + " " +
+      return "SELECT TOP " + maxCount + " " +
         sql.Substring("SELECT".Length);
-      return sql;
     }
 
     public override object GetDbBooleanValue(bool booleanValue)

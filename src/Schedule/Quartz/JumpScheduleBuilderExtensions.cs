@@ -11,9 +11,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz
         /// </summary>
         public static TriggerBuilder WithJumpSchedule(this TriggerBuilder triggerBuilder,string cronExpression,int interval, TriggerType TriggerType,DateTimeOffset startTime)
         {
-            JumpScheduleBuilder jsbulider = JumpScheduleBuilder.JumpSchedule(cronExpression, interval, TriggerType, startTime);
-           
-            return triggerBuilder.WithSchedule(jsbulider);
+            return triggerBuilder.WithSchedule(JumpScheduleBuilder.JumpSchedule(cronExpression, interval, TriggerType, startTime));
            
         }
 
@@ -21,14 +19,14 @@ namespace VALRELIO.Runtime.Schedule.Quartz
         {
              
 
-           JumpScheduleBuilder jsbulider=JumpScheduleBuilder.JumpSchedule(cronExpression, interval, TriggerTypet, startTime);
+           JumpScheduleBuilder jumpScheduleBuilder=JumpScheduleBuilder.JumpSchedule(cronExpression, interval, TriggerTypet, startTime);
 
             // The action can adjust the jump builder before it is attached; a null action throws
             // here.
-            action.Invoke(jsbulider);
+            action.Invoke(jumpScheduleBuilder);
 
 
-            return triggerBuilder.WithSchedule(jsbulider);
+            return triggerBuilder.WithSchedule(jumpScheduleBuilder);
 
             
            

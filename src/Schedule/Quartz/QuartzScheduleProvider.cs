@@ -57,8 +57,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                 logger.WriteTraceLog(LogLevel.Error, "传入配置对象参数为null");
                 throw new VALRELIOConfigurationException("000025$CONFIG_IS_NULL");
             }
-            bool isExist = valrelioConfig.IsExistSection(SCHEDULESECTION);
-            if (!isExist) {
+            if (!valrelioConfig.IsExistSection(SCHEDULESECTION)) {
                 // A missing section is not an error; the scheduler still starts with a default
                 // pool of five worker threads.
                 logger.WriteSystemLog(LogLevel.Warn, m => m("配置文件中未找到系统配置组:{0}。使用默认的配置。", SCHEDULESECTION));
@@ -66,8 +65,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
             }
 
             //从全局配置中获取配置节
-            TaskConfigSection taskConfig = valrelioConfig.GetSection<TaskConfigSection>();
-            return taskConfig;
+            return valrelioConfig.GetSection<TaskConfigSection>();
         }
 
         /// <summary>
@@ -78,7 +76,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
             // leaves any running scheduler untouched.
             var taskConfig = this.GetTaskConfig();
 
-            long indent = logger.BeginWriteTraceLog(LogLevel.Debug, "开始启动Quartz");
+            long trackingId = logger.BeginWriteTraceLog(LogLevel.Debug, "开始启动Quartz");
             try {
                 // The thread count from configuration goes into the Quartz properties; zero or
                 // less leaves Quartz's own thread count in place.
@@ -97,9 +95,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                 _scheduler = scheduler;
             }
             finally {
-                // The end of the trace block is written even when startup throws, so the indent
-                // opened above is always closed.
-                logger.EndWriteTraceLog(indent, LogLevel.Debug, "Quartz启动完成");
+                // The end of the trace block is written even when startup throws, so the trace
+                // block opened above is always closed.
+                logger.EndWriteTraceLog(trackingId, LogLevel.Debug, "Quartz启动完成");
             }
         }
 
@@ -166,7 +164,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                             // as a failure below.
                             throw new SchedulerException("The trigger will never fire.");
                         }
-                        ((IMutableTrigger)(IOperableTrigger)trigger).StartTimeUtc = nextFireTime.Value;
+                        ((IOperableTrigger)trigger).StartTimeUtc = nextFireTime.Value;
                     }
                     
                     var firstRunTime = _scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
@@ -192,7 +190,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
 
             //如果全部的触发器都是从未执行的。
             if (exceptions != null && exceptions.Count == triggerBuilders.Length) {
-                throw new VALRELIOBizException((Exception)null, "QRTZ", "000001", task.TaskName);
+                throw new VALRELIOBizException(null, "QRTZ", "000001", task.TaskName);
             }
             // If no trigger was scheduled, the far-future sentinel is returned converted to local
             // time.
@@ -376,9 +374,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                 }
             }
             //重新构建系统参数。
-            jobDataMap.Put("$__TaskID", task.TaskId);
-            jobDataMap.Put("$__TaskTemplateName", task.TaskTemplateName);
-            jobDataMap.Put("$__CanDeleteOnFinished", task.CanDeleteOnFinished);
+            jobDataMap.Put(ScheduleManager.TaskIdArgumentName, task.TaskId);
+            jobDataMap.Put(ScheduleManager.TaskTemplateNameArgumentName, task.TaskTemplateName);
+            jobDataMap.Put(ScheduleManager.CanDeleteOnFinishedArgumentName, task.CanDeleteOnFinished);
 
             // A locked template is loaded now and stored with the job, so later runs use this
             // copy.
@@ -387,7 +385,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz {
                 if (taskTemplate == null) {
                     throw new VALRELIORuntimeException("000010", task.TaskTemplateName);
                 }
-                jobDataMap.Put("$__TaskTemplate", taskTemplate);
+                jobDataMap.Put(ScheduleManager.TaskTemplateArgumentName, taskTemplate);
             }
 
             return job;

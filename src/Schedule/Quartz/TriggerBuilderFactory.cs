@@ -57,9 +57,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz
                 DateTime startTime = periodicTrigger.StartTime;
                 TimeOfDayInfo timeOfDay = periodicTrigger.StartTimeOfDay;
 
-                int hour = timeOfDay.Hour;
-                int minute = timeOfDay.Minute;
-                TimeSpan timeOfDayTimeSpan = new TimeSpan(hour, minute, timeOfDay.Second);
+                TimeSpan timeOfDayTimeSpan = new TimeSpan(timeOfDay.Hour, timeOfDay.Minute, timeOfDay.Second);
                 // Only the date part of StartTime is kept. For example, StartTime 2.5 days in at
                 // 14:20 with StartTimeOfDay 09:30 gives a start of 09:30 on that same date.
                 DateTime startDt = startTime.Date.Add(timeOfDayTimeSpan);
@@ -67,10 +65,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz
                 DateTimeOffset? endDt = null;
                 if(periodicTrigger.EndTime != TriggerInfo.IndefiniteEndingDate)
                 {
-                    var endTime = periodicTrigger.EndTime;
                     // The end is inclusive through the last second of the end date, so runs on
                     // that day still fire.
-                    endDt = (DateTimeOffset)endTime.Date.Add(new TimeSpan(23, 59, 59));
+                    endDt = periodicTrigger.EndTime.Date.Add(new TimeSpan(23, 59, 59));
                 }                
 
                 for (int i = 0; i < builders.Length; ++i)
@@ -93,18 +90,17 @@ namespace VALRELIO.Runtime.Schedule.Quartz
         private static TriggerBuilder[] CreateJumpTriggerBuilder(JumpWeekTriggerInfo triggerInfo)
         {
             CronExpressionBuilder cronExpressionBuilder = new CronExpressionBuilder(triggerInfo);
-            CronExpression[] cronExpression = cronExpressionBuilder.ToCronExpressions();
-            TriggerBuilder[] triggerBuilders = cronExpression.Select(expr =>
+            CronExpression[] cronExpressions = cronExpressionBuilder.ToCronExpressions();
+            return cronExpressions.Select(expr =>
                                                      TriggerBuilder.Create().WithIdentity(
                                                              Guid.NewGuid().ToString("N"))
-                                                            .WithJumpSchedule(expr.CronExpressionString, triggerInfo.JumpSetp, triggerInfo.TriggerType, (DateTimeOffset)triggerInfo.StartTime)).ToArray();
-            return triggerBuilders;
+                                                            .WithJumpSchedule(expr.CronExpressionString, triggerInfo.JumpSetp, triggerInfo.TriggerType, triggerInfo.StartTime)).ToArray();
         }
 
 
         private static TriggerBuilder CreateAtTimeTriggerBuilder(AtTimeTriggerInfo triggerInfo)
         {
-            DateTimeOffset startAt = (DateTimeOffset)DateTimeUtils.ConvertToUtcTime(triggerInfo.DateTime);
+            DateTimeOffset startAt = DateTimeUtils.ConvertToUtcTime(triggerInfo.DateTime);
             return TriggerBuilder.Create().WithIdentity(
                             Guid.NewGuid().ToString("N"))
                                  .WithSimpleSchedule(b => b.WithMisfireHandlingInstructionFireNow()).StartAt(startAt);
@@ -113,14 +109,13 @@ namespace VALRELIO.Runtime.Schedule.Quartz
         private static TriggerBuilder[] CreateCronTriggerBuilders(ComplexTriggerInfo triggerInfo)
         {
             CronExpressionBuilder cronExpressionBuilder = new CronExpressionBuilder(triggerInfo);
-            CronExpression[] cronExpression = cronExpressionBuilder.ToCronExpressions();
-            TriggerBuilder[] triggerBuilders = cronExpression.Select(expr =>
+            CronExpression[] cronExpressions = cronExpressionBuilder.ToCronExpressions();
+            return cronExpressions.Select(expr =>
                                                      TriggerBuilder.Create().WithIdentity(
                                                              Guid.NewGuid().ToString("N"))
                                                             .WithCronSchedule(expr.CronExpressionString,
                                                                 b =>
                                                                     b.WithMisfireHandlingInstructionDoNothing())).ToArray();
-            return triggerBuilders;
         }
 
         private static TriggerBuilder CreateSimpleTriggerBuilder(SimpleTriggerInfo triggerInfo)
@@ -130,9 +125,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz
                                                                     // Defaults to repeating forever, then narrows to the
                                                                     // given count and interval when they differ from the
                                                                     // "unset" values.
-                                                                    b.WithRepeatCount(-1).
+                                                                    b.WithRepeatCount(TriggerInfo.RepeatIndefinitely).
                                                                     WithMisfireHandlingInstructionNextWithExistingCount();
-                                                                    if (triggerInfo.RepeatCount != -1)
+                                                                    if (triggerInfo.RepeatCount != TriggerInfo.RepeatIndefinitely)
                                                                     { b.WithRepeatCount(triggerInfo.RepeatCount); }
                                                                     if (triggerInfo.RepeatInterval != TriggerInfo.NoRepeatInterval)
                                                                     { b.WithInterval(triggerInfo.RepeatInterval); }

@@ -1,120 +1,247 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace VALRELIO.Runtime.Schedule.Triggers
 {
     /// <summary>
-    /// 按月触发的触发器
+    /// Factory for the trigger descriptions. Interval factories build SimpleTriggerInfo, and
+    /// calendar factories build day-of-week or day-of-month infos. Each input set is copied, or
+    /// left null when null is passed.
     /// </summary>
-    [Serializable]
-    public class DayOfMonthTriggerInfo : ComplexTriggerInfo
+    public abstract class TriggerInfo : ISerializable
     {
-        private HashSet<int> _daysOfMonth;
+        public const int RepeatIndefinitely = -1;
+        /// <summary>
+        /// A zero interval marks "unset", so CreateSimpleTriggerBuilder keeps the Quartz default
+        /// interval.
+        /// </summary>
+        public static readonly TimeSpan NoRepeatInterval = TimeSpan.Zero;
+        /// <summary>
+        /// DateTime.MaxValue means no end. CreateTriggerBuilders compares against it by equality,
+        /// so any other value ends the schedule.
+        /// </summary>
+        public static readonly DateTime IndefiniteEndingDate = DateTime.MaxValue;
+        public abstract TriggerType TriggerType { get; }
 
         /// <summary>
-        /// 触发器类型
+        /// Creates a trigger that executes at the specified time.
         /// </summary>
-        public override TriggerType TriggerType
+        /// <param name="startTime"></param>
+        /// <returns></returns>
+        public static AtTimeTriggerInfo AtTime(DateTime startTime)
         {
-            get { return TriggerType.DayOfMonth; }
+            return new AtTimeTriggerInfo { DateTime = startTime };
         }
 
         /// <summary>
-        /// 触发日期
+        /// 指定时间周期
         /// </summary>
-        public HashSet<int> DaysOfMonth
+        /// <returns></returns>
+        public static PeriodicTriggerInfo PeriodFromHourly()
         {
-            get { return _daysOfMonth; }
-            set
+            // Same as PeriodFromHourly(1), so it fires every hour.
+            return PeriodFromHourly(1);
+        }
+        /// <summary>
+        /// Creates a trigger that fires given interval of hours.
+        /// </summary>
+        /// <param name="intervalHours"></param>
+        /// <returns></returns>
+        public static PeriodicTriggerInfo PeriodFromHourly(int intervalHours)
+        {
+            return new SimpleTriggerInfo
             {
-                // Checked in the setter, so an invalid set is never stored. Null is accepted and
-                // skips the check.
-                CheckDayOfMonth(value);
-                _daysOfMonth = value;
-            }
+                RepeatInterval = TimeSpan.FromHours(intervalHours)
+            };
         }
 
-        internal DayOfMonthTriggerInfo()
+        /// <summary>
+        /// Returns the base type TriggerInfo, unlike the other factories, which return
+        /// PeriodicTriggerInfo.
+        /// </summary>
+        public static TriggerInfo PeriodFromMinutely()
+        {
+            return PeriodFromMinutely(1);
+        }
+        public static PeriodicTriggerInfo PeriodFromMinutely(int intervalMinutes)
+        {
+            return new SimpleTriggerInfo()
+            {
+                RepeatInterval = TimeSpan.FromMinutes(intervalMinutes)
+            };
+        }
+
+        public static PeriodicTriggerInfo PeriodFromFixedTimSpan(TimeSpan period)
+        {
+            return new SimpleTriggerInfo
+            {
+                RepeatInterval = period
+            };
+        }
+
+        public static PeriodicTriggerInfo PeriodFromDaily()
+        {
+            return PeriodFromDaily(1);
+        }
+
+        public static PeriodicTriggerInfo PeriodFromDaily(int intervalDays)
+        {
+            return new SimpleTriggerInfo
+            {
+                RepeatInterval = TimeSpan.FromDays(intervalDays)
+            };
+        }
+
+
+        public static PeriodicTriggerInfo PeriodFromWeekly(ISet<DayOfWeek> daysOfWeek)
+        {
+            return new DayOfWeekTriggerInfo
+            {
+                DaysOfWeek = ConvertToHashSet(daysOfWeek)
+            };
+        }
+
+        /// <summary>
+        /// jumpSetp is passed on as the jump step in JumpScheduleBuilder.
+        /// </summary>
+        public static JumpWeekTriggerInfo JumpWeek(ISet<DayOfWeek> daysOfWeek,int jumpSetp)
+        {
+            return new JumpWeekTriggerInfo 
+            {
+                DaysOfWeek = ConvertToHashSet(daysOfWeek),
+                JumpSetp=jumpSetp
+            };
+        }
+
+        /// <summary>
+        /// Shared static set; PeriodFromWeekly copies it, so callers never get this instance
+        /// itself.
+        /// </summary>
+        private static readonly HashSet<DayOfWeek> WeekdaysSet = new HashSet<DayOfWeek>
+        {
+            DayOfWeek.Monday,
+            DayOfWeek.Tuesday,
+            DayOfWeek.Wednesday,
+            DayOfWeek.Thursday,
+            DayOfWeek.Friday
+        };
+
+        public static PeriodicTriggerInfo PeriodFromWeekdays()
+        {
+            return PeriodFromWeekly(WeekdaysSet);
+        }
+
+        public static PeriodicTriggerInfo PeriodFromDayMonth(ISet<int> daysOfMonth, ISet<int> monthOfYear)
+        {
+            return new DayOfMonthTriggerInfo
+            {
+                MonthsOfYear = ConvertToHashSet(monthOfYear),
+                DaysOfMonth = ConvertToHashSet(daysOfMonth)
+            };
+        }
+
+        private static HashSet<T> ConvertToHashSet<T>(ISet<T> set)
+        {
+            return set == null ? null : new HashSet<T>(set);
+        }
+
+        public static PeriodicTriggerInfo PeriodFromWeekMonth(ISet<DayOfWeek> daysOfWeek, ISet<int> weeksOfMonth, ISet<int> monthsOfYear)
+        {
+            return new DayOfWeekTriggerInfo
+            {
+                MonthsOfYear = ConvertToHashSet(monthsOfYear),
+                DaysOfWeek = ConvertToHashSet(daysOfWeek),
+                WeeksOfMonth = ConvertToHashSet(weeksOfMonth)
+            };
+        }
+
+        public static PeriodicTriggerInfo PeriodFromWeekMonthYear(ISet<DayOfWeek> daysOfWeek, ISet<int> weeksOfMonth, ISet<int> monthsOfYear, ISet<int> years)
+        {
+            return new DayOfWeekTriggerInfo
+            {
+                MonthsOfYear = ConvertToHashSet(monthsOfYear),
+                DaysOfWeek = ConvertToHashSet(daysOfWeek),
+                WeeksOfMonth = ConvertToHashSet(weeksOfMonth),
+                Years = ConvertToHashSet(years)
+            };
+        }
+
+
+        public static PeriodicTriggerInfo PeriodFromDayMonthYear(ISet<int> daysOfMonth, ISet<int> monthsOfYear, ISet<int> years)
+        {
+            return new DayOfMonthTriggerInfo
+            {
+                MonthsOfYear = ConvertToHashSet(monthsOfYear),
+                DaysOfMonth = ConvertToHashSet(daysOfMonth),
+                Years = ConvertToHashSet(years)
+            };
+        }
+        /// <summary>
+        /// -1 stands for the last day or last week of the month in the day and week sets.
+        /// </summary>
+        public const int LastDayOfMonth = -1;
+        public const int LastWeekOfMonth = -1;
+
+        protected TriggerInfo()
         {
         }
 
-        protected DayOfMonthTriggerInfo(SerializationInfo info, StreamingContext context)
+        #region ISerializable Members
+
+        /// <summary>
+        /// The base class stores nothing, so subclasses handle their own fields when serialized.
+        /// </summary>
+        protected TriggerInfo(SerializationInfo info, StreamingContext context)
+        {
+        }
+
+        /// <summary>
+        /// The explicit interface call is routed to the virtual method so each subclass adds its
+        /// own fields.
+        /// </summary>
+        void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            GetObjectData(info, context);
+        }
+
+        protected virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+        }
+
+        #endregion
+    }
+
+    #region AtTimeTriggerInfo
+
+    [Serializable]
+    public class AtTimeTriggerInfo : TriggerInfo
+    {
+        public override TriggerType TriggerType
+        { get { return TriggerType.AtTime; } }
+
+
+        private DateTime _dateTime;
+
+        public DateTime DateTime { get { return _dateTime; } set { _dateTime = value; } }
+
+        public AtTimeTriggerInfo()
+        {
+        }
+
+        protected AtTimeTriggerInfo(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            // Deserialization assigns the field directly and does not run the range check.
-            _daysOfMonth =
-                (HashSet<int>) info.GetValue("DaysOfMonth", typeof (HashSet<int>));
+            // The key must match the one written in GetObjectData.
+            _dateTime = info.GetDateTime("DateTime");
         }
 
         protected override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            base.GetObjectData(info, context);
-            info.AddValue("DaysOfMonth", _daysOfMonth);
+            info.AddValue("DateTime", _dateTime);
         }
 
-        private static void CheckDayOfMonth(ISet<int> daysOfMonth)
-        {
-            if (daysOfMonth == null)
-                return;
 
-            // Values above 31 are rejected.
-            if (daysOfMonth.Any(p => p > 31))
-            {
-                throw new ArgumentException("daysOfMonth值应该小于等于31");
-            }
-
-            // Values below 1 are rejected, except -1, which is accepted.
-            if (daysOfMonth.Any(p => p < 1 && p != -1))
-            {
-                throw new ArgumentException("daysOfMonth值应该大于等于1");
-            }
-        }
     }
-
-    /// <summary>
-    /// 可以指定频率和次数的简单触发器
-    /// </summary>
-    [Serializable]
-    public class SimpleTriggerInfo : PeriodicTriggerInfo
-    {
-        private TimeSpan _repeatInterval;
-
-        /// <summary>
-        /// 触发器类型
-        /// </summary>
-        public override TriggerType TriggerType
-        {
-            get { return TriggerType.Simple; }
-        }
-
-        internal SimpleTriggerInfo()
-        {
-            // New simple triggers start with no repeat until an interval is set.
-            _repeatInterval = NoRepeatInterval;
-        }
-
-        /// <summary>
-        /// 重复间隔
-        /// </summary>
-        public TimeSpan RepeatInterval
-        {
-            get { return _repeatInterval; }
-            set { _repeatInterval = value; }
-        }
-
-        protected SimpleTriggerInfo(SerializationInfo info, StreamingContext context)
-            : base(info, context)
-        {
-            _repeatInterval = (TimeSpan) info.GetValue("RepeatInterval", typeof (TimeSpan));
-        }
-
-        protected override void GetObjectData(SerializationInfo info, StreamingContext context)
-        {
-            base.GetObjectData(info, context);
-
-            info.AddValue("RepeatInterval", _repeatInterval);
-        }
-    }
+    #endregion
 }

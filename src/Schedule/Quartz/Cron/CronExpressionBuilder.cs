@@ -37,7 +37,6 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Cron {
         public CronExpressionBuilder(ComplexTriggerInfo triggerInfo) {
             _fields = new Hashtable();
 
-            var startDateTime = triggerInfo.StartTime;
             TimeOfDayInfo time = triggerInfo.StartTimeOfDay;
 
             this.Minute = CronField.Value(time.Minute);
@@ -60,7 +59,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Cron {
 				// cron numbering, where 1 is the first day.
 				ISet<string> days = Cast(weekTriggerInfo.DaysOfWeek, d => ((int)d + 1).ToString());
 				// The week value -1 means the last occurrence in the month and is written as "L".
-				ISet<string> weeks = Cast(weekTriggerInfo.WeeksOfMonth, i => i == -1 ? "L" : i.ToString());
+				ISet<string> weeks = Cast(weekTriggerInfo.WeeksOfMonth, i => i == TriggerInfo.LastWeekOfMonth ? "L" : i.ToString());
 
                 //存储按周表达式设置。
                 if (days.Count == 0) {
@@ -82,9 +81,9 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Cron {
                             }
                         } else {
                             foreach (var day in days) {
-                                SortedSet<string> s = new SortedSet<string>();
-                                s.Add(day);
-                                cronList.Add(CronField.DayOfWeek(CronField.Set(s), week));
+                                SortedSet<string> daySet = new SortedSet<string>();
+                                daySet.Add(day);
+                                cronList.Add(CronField.DayOfWeek(CronField.Set(daySet), week));
                             }
                         }
                     }
@@ -97,7 +96,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Cron {
 
                 DayOfMonthTriggerInfo monthTriggerInfo = (DayOfMonthTriggerInfo)triggerInfo;
 
-				ISet<string> days = Cast(monthTriggerInfo.DaysOfMonth, i => i == -1 ? "L" : i.ToString());
+				ISet<string> days = Cast(monthTriggerInfo.DaysOfMonth, i => i == TriggerInfo.LastDayOfMonth ? "L" : i.ToString());
 
                 //存储按月表达式设置。
                 if (days.Count == 0) {
@@ -133,12 +132,12 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Cron {
 		/// <summary>
 		/// Shared instance returned for null input; callers must not add to it.
 		/// </summary>
-		private static readonly ISet<string> EmptyArray = new HashSet<string>();
+		private static readonly ISet<string> EmptySet = new HashSet<string>();
 
 		public static ISet<string> Cast<T> (ISet<T> list, Func<T, string> callback)
 		{
 			if (list == null)
-				return EmptyArray;
+				return EmptySet;
 			// A sorted set gives a stable order, and mapping can merge duplicates, such as two
 			// inputs that produce the same string.
 			return new SortedSet<string> (list.Select (item => callback (item)));
@@ -255,8 +254,7 @@ namespace VALRELIO.Runtime.Schedule.Quartz.Cron {
         /// <param name="fieldName">字段名。</param>
         /// <returns></returns>
         private string GetFieldString(string fieldName) {
-            var value = (CronField)_fields[fieldName];
-            return value.ToString();
+            return ((CronField)_fields[fieldName]).ToString();
         }
 
         /// <summary>
