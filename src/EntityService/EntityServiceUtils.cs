@@ -214,8 +214,7 @@ namespace VALRELIO.Runtime.EntityService
         /// </summary>
         public static int SaveEntityChanges(string dataSourceName, IBaseEntity entity)
         {
-            var changed = entity.GetChangeSummary().ChangedProperties;
-            return Update(dataSourceName, entity, changed.Contains);
+            return Update(dataSourceName, entity, entity.GetChangeSummary().ChangedProperties.Contains);
         }
 
         public static int DeleteEntity(string dataSourceName, string entityName, Condition condition)

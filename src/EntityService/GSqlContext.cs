@@ -12,7 +12,7 @@ using VALRELIO.Runtime.Metadata.Model.Entity;
 namespace VALRELIO.Runtime.EntityService
 {
     /// <summary>
-    /// 把条件、排序和投影写成一个实体上的 GSQL：属性名换成列名，值写成参数（:pN）或写成字面量。
+    /// 把条件、排序和投影写成一个实体上的 GSQL：属性名换成列名，值写成参数（:_pN）或写成字面量。
     /// </summary>
     internal class GSqlContext
     {

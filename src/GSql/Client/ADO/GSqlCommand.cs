@@ -104,7 +104,7 @@ namespace VALRELIO.Runtime.GSql.Client.ADO
                 }
                 string name = p.ParameterName.StartsWith(":") ? p.ParameterName : ":" + p.ParameterName;
                 object value = p.Value ?? System.DBNull.Value;
-                inner.Parameters.Add(new SqliteParameter(name, value is bool ? (object)((bool)value ? 1 : 0) : value));
+                inner.Parameters.Add(new SqliteParameter(name, value is bool ? ((bool)value ? 1 : 0) : value));
             }
             return inner;
         }
