@@ -3,7 +3,6 @@ using System.Text;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Metadata.Model;
 using VALRELIO.Runtime.Common;
 
 namespace VALRELIO.Runtime.Biz.Query
